@@ -1,0 +1,12 @@
+using Foundation;
+
+namespace BreatheLite.MauiBlazor;
+
+[Register("AppDelegate")]
+public class AppDelegate : MauiUIApplicationDelegate
+{
+    /// <summary>
+    /// Uses the same startup as iOS, through MauiProgram.
+    /// </summary>
+    protected override MauiApp CreateMauiApp() => MauiProgram.CreateMauiApp();
+}

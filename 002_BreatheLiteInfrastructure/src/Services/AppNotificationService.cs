@@ -1,0 +1,141 @@
+using BreatheLite.Core.Models;
+using BreatheLite.Core.Services;
+using BreatheLite.Infrastructure.Repositories;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.Logging;
+
+namespace BreatheLite.Infrastructure.Services;
+
+/// <summary>
+/// Keeps an in-memory list of unread notifications alongside the SQLite table; every change updates
+/// both.
+/// </summary>
+public class AppNotificationService : IAppNotificationService
+{
+    /// <summary>
+    /// Holds only unread notifications, oldest first, as loaded at construction; entries leave it
+    /// when marked read or cleared.
+    /// </summary>
+    public List<AppNotification> NotificationCache { get; private set; } = new();
+
+    private readonly SqliteDbContext _sqliteDbContext;
+    private readonly ILogger<AppNotificationService> _logger;
+
+    public AppNotificationService(SqliteDbContext sqliteDbContext,
+        ILogger<AppNotificationService> logger)
+    {
+        _sqliteDbContext = sqliteDbContext;
+        _logger = logger;
+        // Blocks the constructor until the unread list is loaded, so the cache is filled before
+        // any caller uses the service.
+        UpdateNotificationsCache().GetAwaiter().GetResult();
+    }
+
+    public async Task<bool> AddAsync(AppNotification notification)
+    {
+        try
+        {
+            ArgumentNullException.ThrowIfNull(notification);
+
+            // Contains uses the type's equality, so a notification already cached is neither added
+            // again nor saved twice; that case still reports success.
+            if (!NotificationCache.Contains(notification))
+            {
+                NotificationCache.Add(notification);
+                _sqliteDbContext.AppNotifications.Add(notification);
+                // The notification is cached before saving, so a failed save leaves it in the
+                // cache but not in the database.
+                return (await _sqliteDbContext.SaveChangesAsync()) > 0;
+            }
+
+            return true;
+        }
+        catch (Exception e)
+        {
+            _logger.LogError(e, "AddAsync");
+            return false;
+        }
+    }
+
+    public async Task<bool> MarkAsReadAsync(AppNotification notification)
+    {
+        try
+        {
+            notification.IsRead = true;
+            _sqliteDbContext.AppNotifications.Update(notification);
+            if ((await _sqliteDbContext.SaveChangesAsync()) > 0)
+            {
+                // Leaves the cache only once the database confirms the change; on failure it stays
+                // listed as unread.
+                NotificationCache.Remove(notification);
+                return true;
+            }
+
+            return false;
+        }
+        catch (Exception e)
+        {
+            _logger.LogError(e, "MarkAsReadAsync");
+            return false;
+        }
+    }
+
+    public async Task<bool> ClearAllNotificationsAsync()
+    {
+        try
+        {
+            // Runs as a single SQL UPDATE without tracking, so already-loaded entities keep their
+            // old IsRead value in memory.
+            await _sqliteDbContext.AppNotifications
+                .Where(n => !n.IsRead)
+                .ExecuteUpdateAsync(setters => setters
+                    .SetProperty(n => n.IsRead, true));
+            NotificationCache.Clear();
+            return true;
+        }
+        catch (Exception e)
+        {
+            _logger.LogError(e, "ClearAllNotificationsAsync");
+            return false;
+        }
+    }
+
+    private async Task<bool> UpdateNotificationsCache()
+    {
+        try
+        {
+            var query = _sqliteDbContext.AppNotifications
+                .Where(s => s.IsRead == false)
+                .OrderBy(o => o.Timestamp)
+                .AsNoTracking();
+            NotificationCache = await query.ToListAsync();
+            return true;
+        }
+        catch (Exception e)
+        {
+            _logger.LogError(e, "UpdateNotificationsCache");
+            return false;
+        }
+    }
+
+    public async Task<bool> RemoveOldNotificationsAsync()
+    {
+        try
+        {
+            // Only read notifications older than 30 days are deleted; unread ones are kept
+            // regardless of age.
+            var cutoffUtc = DateTime.UtcNow.AddDays(-30);
+
+            var deletedCount = await _sqliteDbContext.AppNotifications
+                .Where(n => n.IsRead && n.Timestamp < cutoffUtc)
+                .ExecuteDeleteAsync();
+
+            return deletedCount > 0;
+        }
+        catch (Exception e)
+        {
+            _logger.LogError(e, "RemoveOldNotificationsAsync");
+            return false;
+        }
+    }
+}

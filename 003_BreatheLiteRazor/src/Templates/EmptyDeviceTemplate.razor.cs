@@ -1,0 +1,5 @@
+using Microsoft.AspNetCore.Components;
+
+namespace BreatheLite.Razor.Templates;
+
+public partial class EmptyDeviceTemplate : ComponentBase;

@@ -1,0 +1,60 @@
+namespace XdOnePlusComms.Enums;
+
+/// <summary>
+/// Values are command codes on the wire; renumbering any entry breaks the protocol.
+/// </summary>
+internal enum Command : byte
+{
+    Ping = 0x00,
+    GetBatteryLevel = 0x01,
+    GetAlarmCount = 0x02,
+    GetEventCount = 0x03,
+    GetTelemetryCount = 0x04,
+    GetFirmwareVersion = 0x05,
+    GetLiveTelemetry = 0x06,
+    Identify = 0x07,
+    GetParticleDensity = 0x08,
+    GetNewTelemetry = 0x10,
+    GetNewEvents = 0x11,
+    GetNewAlarms = 0x12,
+    ClearMemory = 0x16,
+    GetAlarmThresholds = 0x17,
+    SetAlarmThresholds = 0x18,
+    GetAlarmPeriods = 0x19,
+    SetAlarmPeriods = 0x1A,
+    GetOperatingMode = 0x1B,
+    SetOperatingMode = 0x1C,
+    GetDateTime = 0x1D,
+    SetDateTime = 0x1E,
+    GetName = 0x1F,
+    SetName = 0x20,
+    GetLogRate = 0x21,
+    SetLogRate = 0x22,
+    SetComplianceCheckMode = 0x23,
+    GetComplianceCheckResult = 0x24,
+    GetPmSize = 0x25,
+    SetPmSize = 0x26,
+    GetShiftSummary = 0x28,
+    GetMinimumShiftTime = 0x29,
+    SetMinimumShiftTime = 0x2A,
+    GetShiftSummaryCount = 0x2B,
+    GetComplianceCheckDeadline = 0x2C,
+    GetUserCalibrationMultiplier = 0x2D,
+    SetUserCalibrationMultiplier = 0x2E,
+    SettingsLock = 0x30,
+    SetSerialNumber = 0x31,
+    SetParticleDensity = 0x32,
+    GetOpcSerial = 0x33,
+    GetBatteryCycleCount = 0x34,
+    ForceChargerOnOff = 0x35,
+    SetBatteryParameters = 0x36,
+    SetComplianceDeadline = 0x37,
+    GetBluetoothMacAddress = 0x38,
+    RemoteShutdown = 0x39,
+    GetCalibrationMultiplier = 0x3A,
+    SetCalibrationMultiplier = 0x3B,
+    /// <summary>
+    /// Start has no request of its own; its value sits outside the command code range.
+    /// </summary>
+    Start = 0xAA,
+}
