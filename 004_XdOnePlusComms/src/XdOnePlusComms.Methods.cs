@@ -1,5 +1,5 @@
 using Microsoft.Extensions.Logging;
-using Trolex.Particulates.Enums;
+using Jalmebex.Particulates.Enums;
 using XdOnePlusComms.Enums;
 using XdOnePlusComms.Models;
 

@@ -1,4 +1,4 @@
-using Trolex.Particulates.Enums;
+using Jalmebex.Particulates.Enums;
 using XdOnePlusComms.Enums;
 
 namespace BreatheLite.Core.Models;

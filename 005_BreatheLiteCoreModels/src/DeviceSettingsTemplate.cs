@@ -1,6 +1,6 @@
 using BreatheLite.Core.Interfaces;
 using System.Text;
-using Trolex.Particulates.Enums;
+using Jalmebex.Particulates.Enums;
 using XdOnePlusComms.Enums;
 
 namespace BreatheLite.Core.Models;

@@ -1,6 +1,6 @@
 using BreatheLite.Core.Models;
 using Plotly.Blazor.Traces;
-using Trolex.Particulates.Enums;
+using Jalmebex.Particulates.Enums;
 using XdOnePlusComms.Enums;
 using ChartOptions = BreatheLite.Core.Enums.ChartOptions;
 using ChartType = BreatheLite.Core.Enums.ChartType;

@@ -151,7 +151,7 @@ public class SqliteDbContext : DbContext
                     OperatingMode = XdOnePlusComms.Enums.OperatingMode.Guardian,
                     PmSize = XdOnePlusComms.Enums.PmSizes.Um10,
                     ParticleDensity = 1.65f,
-                    Units = Jalmebex.Particulates.Enums.Units.gm,
+                    Units = Jalmebex.Particulates.Enums.Units.µg_m3,
                     MinimumShiftTime = 240,
                     FirmwareVersion = "1.0.0"
                 }

@@ -2,7 +2,7 @@ using BreatheLite.Core.Models;
 using BreatheLite.Core.Services;
 using Microsoft.Extensions.Logging;
 using Microsoft.EntityFrameworkCore;
-using Trolex.Particulates.Enums;
+using Jalmebex.Particulates.Enums;
 using XdOnePlusComms.Models;
 using XdOnePlusComms.Interfaces;
 using XdOnePlusComms.Enums;
@@ -45,11 +45,11 @@ public sealed class AlarmService : IAlarmService
 
             // Entities are tracked here, so this division changes only the returned objects;
             // nothing is saved from this context.
-            if (units == Units.Milligrams)
+            if (units == Units.mg_m3)
             {
                 foreach (var alarm in alarms)
                 {
-                    alarm.Units = Units.Milligrams;
+                    alarm.Units = Units.mg_m3;
                     alarm.Value /= MgConversion;
                 }
             }
@@ -95,11 +95,11 @@ public sealed class AlarmService : IAlarmService
                 }
             }
 
-            if (alarms != null && pmUnits == Units.Milligrams)
+            if (alarms != null && pmUnits == Units.mg_m3)
             {
                 foreach (var alarm in alarms)
                 {
-                    alarm.Units = Units.Milligrams;
+                    alarm.Units = Units.mg_m3;
                     alarm.Value /= MgConversion;
                 }
             }

@@ -78,7 +78,7 @@ public sealed class AuditService : IAuditService
                 foreach (var deviceEvent in deviceEvents)
                 {
                     // Only LogEvent entries become audits; other event types are skipped.
-                    if (deviceEvent.Event == Trolex.Particulates.Enums.EventType.LogEvent)
+                    if (deviceEvent.Event == Jalmebex.Particulates.Enums.EventType.LogEvent)
                     {
                         var audit = Convert(deviceEvent, serialNumber);
                         if (audit is not null)

@@ -8,7 +8,7 @@ using Plotly.Blazor.Traces;
 using Plotly.Blazor.Traces.ScatterLib;
 using Plotly.Blazor.Traces.ScatterLib.MarkerLib;
 
-using Trolex.Particulates.Extensions;
+using Jalmebex.Particulates.Extensions;
 
 using XdOnePlusComms.Enums;
 using XdOnePlusComms.Models;
@@ -102,7 +102,7 @@ namespace BreatheLite.Infrastructure.Services
         /// </summary>
         public async Task<List<Scatter>> CreateDataAnalysisTimeSeriesAsync(XdOneDevice device,
                                                                            PmSizes pmSize,
-                                                                           Trolex.Particulates.Enums.Units units,
+                                                                           Jalmebex.Particulates.Enums.Units units,
                                                                            DateTime startDate,
                                                                            DateTime endDate,
                                                                            bool displayAlarmThresholds,

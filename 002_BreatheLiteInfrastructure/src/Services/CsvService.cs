@@ -4,8 +4,8 @@ using Microsoft.Extensions.Logging;
 using System.Diagnostics;
 using System.Globalization;
 using System.Text;
-using Trolex.Particulates.Enums;
-using Trolex.Particulates.Extensions;
+using Jalmebex.Particulates.Enums;
+using Jalmebex.Particulates.Extensions;
 using XdOnePlusComms.Enums;
 using XdOnePlusComms.Interfaces;
 

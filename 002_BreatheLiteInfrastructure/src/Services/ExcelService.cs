@@ -90,12 +90,12 @@ public class ExcelService : IExcelService
                 var worksheet = workbook.Worksheets.Add(device.Name);
                 // Test exports are always in ug, both for the header label and for the telemetry
                 // fetched below.
-                GenerateTestWorksheetHeader(device, inCabTest, worksheet, Units.Ug);
+                GenerateTestWorksheetHeader(device, inCabTest, worksheet, Units.µg_m3);
 
                 var row = TelemetryStartRow;
                 // The final argument is true here and false in the date-range export, the only
                 // difference between the two fetches.
-                var telemetries = await _telemetryService.GetAsync(device.Serial, inCabTest.Start, inCabTest.End, Units.Ug, true);
+                var telemetries = await _telemetryService.GetAsync(device.Serial, inCabTest.Start, inCabTest.End, Units.µg_m3, true);
                 foreach (var telemetry in telemetries)
                 {
                     AddTestTelemetryToWorksheet(worksheet, inCabTest, telemetry, row);
@@ -320,8 +320,8 @@ public class ExcelService : IExcelService
             // exported in mg gives 0.5. Any other export unit yields 0.
             return units switch
             {
-                Units.Ug => device.Units == Units.Ug ? threshold : threshold * 1000,
-                Units.Mg => device.Units == Units.Mg ? threshold : threshold / 1000,
+                Units.µg_m3 => device.Units == Units.µg_m3 ? threshold : threshold * 1000,
+                Units.mg_m3 => device.Units == Units.mg_m3 ? threshold : threshold / 1000,
                 _ => 0
             };
         }

@@ -3,7 +3,7 @@ using BreatheLite.Core.Services;
 using BreatheLite.Infrastructure.Repositories;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
-using Trolex.Particulates.Enums;
+using Jalmebex.Particulates.Enums;
 using XdOnePlusComms.Models;
 
 namespace BreatheLite.Infrastructure.Services
@@ -43,7 +43,7 @@ namespace BreatheLite.Infrastructure.Services
 
                 // The conversion edits the loaded objects only; they are untracked so nothing is
                 // written back to the database.
-                if (shiftSummaries is not null && units == Units.MgPerM3)
+                if (shiftSummaries is not null && units == Units.mg_m3)
                 {
                     // Convert exposure readings from ug/m3 to mg/m3
                     foreach (var item in shiftSummaries)

@@ -3,7 +3,7 @@ using BreatheLite.Core.Services;
 using BreatheLite.Infrastructure.Repositories;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
-using Trolex.Particulates.Enums;
+using Jalmebex.Particulates.Enums;
 using XdOnePlusComms.Models;
 
 namespace BreatheLite.Infrastructure.Services;
@@ -42,9 +42,9 @@ public class TelemetryService : ITelemetryService
             var telemetries =  utcTime ? await context.Telemetries.Where(s => s.Serial == serialNumber && s.Timestamp >= startDate && s.Timestamp <= endDate).AsNoTracking().OrderBy(o=>o.Timestamp).ToListAsync() : 
                 await context.Telemetries.Where(s => s.Serial == serialNumber && s.Timestamp >= startDate.ToUniversalTime() && s.Timestamp <= endDate.ToUniversalTime()).AsNoTracking().OrderBy(o=>o.Timestamp).ToListAsync();
             
-            // Conversion only happens for Units.Milligrams. Any other unit returns the stored
+            // Conversion only happens for Units.mg_m3. Any other unit returns the stored
             // values unchanged.
-            if(telemetries != null && units == Units.Milligrams)
+            if(telemetries != null && units == Units.mg_m3)
             {
                 // The rows were read with AsNoTracking, so dividing them here changes only the
                 // returned objects and never the database.
@@ -85,7 +85,7 @@ public class TelemetryService : ITelemetryService
                 // unchanged, and Unspecified or Local values are treated as local time.
                 var tempData = await context.Telemetries.Where(s => s.Serial == serialNumber && s.Timestamp >= startDate.ToUniversalTime() && s.Timestamp <= endDate.ToUniversalTime()).AsNoTracking().OrderBy(o=>o.Timestamp).ToListAsync();
                 
-                if(tempData != null && units == Units.Milligrams)
+                if(tempData != null && units == Units.mg_m3)
                 {
                     tempData = ConvertToMgUnits(tempData);
                 }

@@ -5,7 +5,7 @@ using Easy.MessageHub;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.Extensions.Logging;
-using Trolex.Particulates.Enums;
+using Jalmebex.Particulates.Enums;
 using Microsoft.FluentUI.AspNetCore.Components;
 using Microsoft.FluentUI.AspNetCore.Components.Extensions;
 using System.Globalization;
@@ -194,7 +194,7 @@ namespace BreatheLite.Razor.Components
             }
 
             // Only these two units are offered.
-            units = [Units.PPM, Units.μg_m3];
+            units = [Units.PPM, Units.µg_m3];
 
             pmSizes = Enum.GetValues(typeof(PmSizes))
                 .Cast<PmSizes>()

@@ -2,7 +2,7 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.FluentUI.AspNetCore.Components;
 using Microsoft.FluentUI.AspNetCore.Components.Icons.Regular;
-using Trolex.Particulates.Enums;
+using Jalmebex.Particulates.Enums;
 using XdOnePlusComms.Enums;
 using BreatheLite.Core.Models;
 using BreatheLite.Razor.ViewModels;

@@ -216,7 +216,7 @@ namespace BreatheLite.Razor.Components
                         LineColor = fontColor,
                         Title = new Plotly.Blazor.LayoutLib.YAxisLib.Title
                         {
-                            Text = Jalmebex.Particulates.Enums.Units.MgPerMCubed.GetDisplayName()
+                            Text = Jalmebex.Particulates.Enums.Units.mg_m3.GetDisplayName()
                         }
                     }
                 },

@@ -1,6 +1,5 @@
 using Microsoft.AspNetCore.Components;
 using BreatheLite.Core.Models;
-using Jalmebex.Particulates.Models;
 using Jalmebex.Particulates.Enums;
 using XdOnePlusComms.Enums;
 using BreatheLite.Razor.ViewModels;

@@ -77,7 +77,7 @@ public partial class ShiftSummaries : ComponentBase
 	private void UpdateTableHeaders(Units units)
 	{
 		// Both branches produce the same header, so every unit gets its display name in brackets.
-		if (units == Units.mgm3)
+		if (units == Units.mg_m3)
 		{
 			StelHeader = $"STEL ({units.GetDisplayName()})";
 			TwaHeader = $"TWA ({units.GetDisplayName()})";

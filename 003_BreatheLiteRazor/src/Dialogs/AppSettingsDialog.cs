@@ -192,7 +192,7 @@ namespace BreatheLite.Razor.Dialogs
                         // Choosing a unit changes the label, format and range of the threshold
                         // field, but the stored TwaThreshold number is kept as is. For example, 5
                         // stays 5 whether it reads as μg/m³ or mg/m³.
-                        if (deviceSettingsTemplate.Units == Units.MicrogramsPerM3)
+                        if (deviceSettingsTemplate.Units == Units.µg_m3)
                         {
                             __builder3.OpenComponent<FluentNumberField<float>>(77);
                             __builder3.AddComponentParameter(78, "Style", "width: 100%;");
@@ -237,7 +237,7 @@ namespace BreatheLite.Razor.Dialogs
                         __builder3.CloseComponent();
                         // The unit switch works the same way as for TWA: the number in
                         // StelThreshold is not rescaled when the unit changes.
-                        if (deviceSettingsTemplate.Units == Units.MicrogramsPerM3)
+                        if (deviceSettingsTemplate.Units == Units.µg_m3)
                         {
                             __builder3.OpenComponent<FluentNumberField<float>>(107);
                             __builder3.AddComponentParameter(108, "Style", "width: 100%;");
@@ -339,8 +339,8 @@ namespace BreatheLite.Razor.Dialogs
 
             units = new List<Units>
             {
-                Units.MicrogramsPerM3,
-                Units.MilligramsPerM3
+                Units.µg_m3,
+                Units.mg_m3
             };
             // The list is built from every PmSizes member, then one size is dropped from the
             // choices.

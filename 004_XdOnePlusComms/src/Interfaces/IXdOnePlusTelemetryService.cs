@@ -1,5 +1,4 @@
-using Trolex.Particulates.Enums;
-using Trolex.Particulates.Interfaces;
+using Jalmebex.Particulates.Enums;
 using XdOnePlusComms.Enums;
 using XdOnePlusComms.Models;
 

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Trolex.Particulates.Enums;
+using Jalmebex.Particulates.Enums;
 using XdOnePlusComms.Enums;
 using XdOnePlusComms.Interfaces;
 

@@ -1,8 +1,6 @@
 using Microsoft.Extensions.Logging;
 using System.Collections.Generic;
 using System.Linq;
-using XdOnePlusComms.Configuration;
-using XdOnePlusComms.Exceptions;
 using XdOnePlusComms.Interfaces;
 using XdOnePlusComms.Models;
 

@@ -1,6 +1,5 @@
 using Microsoft.Extensions.Logging;
 using System.Security.Cryptography;
-using XdOnePlusComms.Exceptions;
 using XdOnePlusComms.Interfaces;
 
 namespace XdOnePlusComms.Services

@@ -1,7 +1,6 @@
 using Microsoft.Extensions.Logging;
-using Trolex.Particulates.Enums;
+using Jalmebex.Particulates.Enums;
 using XdOnePlusComms.Enums;
-using XdOnePlusComms.Exceptions;
 using XdOnePlusComms.Interfaces;
 using XdOnePlusComms.Models;
 

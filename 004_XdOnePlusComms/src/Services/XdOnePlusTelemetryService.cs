@@ -1,6 +1,6 @@
 using System;
 using Microsoft.Extensions.Logging;
-using Trolex.Particulates.Enums;
+using Jalmebex.Particulates.Enums;
 using XdOnePlusComms.Enums;
 using XdOnePlusComms.Interfaces;
 using XdOnePlusComms.Models;
@@ -250,7 +250,7 @@ namespace XdOnePlusComms.Services
                 var model = GenerateXdOneTelemetry(data);
                 // Only the dust levels are scaled; Tsp is a particle count and location is in
                 // degrees, so neither is divided.
-                if (null != model && units == Units.MgM3)
+                if (null != model && units == Units.mg_m3)
                 {
                     model.Pm1Live /= MgConversion;
                     model.Pm25Live /= MgConversion;
@@ -284,7 +284,7 @@ namespace XdOnePlusComms.Services
                 if (null == data || data.Length < XdOnePlusMinimumDataSize) return null;
 
                 var model = GenerateXdOnePlusTelemetry(data);
-                if (null != model && units == Units.MgM3)
+                if (null != model && units == Units.mg_m3)
                 {
                     model.Pm1Live /= MgConversion;
                     model.Pm25Live /= MgConversion;
