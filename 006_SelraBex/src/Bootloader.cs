@@ -21,6 +21,16 @@ public sealed class Bootloader : IBootloader
     private readonly IXdOneBootloaderClient _client;
     private readonly ILogger<Bootloader> _logger;
 
+    public Bootloader(IXdOneBootloaderClient client, ILogger<Bootloader> logger)
+    {
+        _client = client ?? throw new ArgumentNullException(nameof(client));
+        _logger = logger ?? throw new ArgumentNullException(nameof(logger));
+        // RetryPolicyAsync's own default attempt count; the delay matches the client's 500 ms reply window.
+        MaxRetries = 20;
+        RetryDelayMs = 500;
+        Status = string.Empty;
+    }
+
     #endregion
 
     #region Properties

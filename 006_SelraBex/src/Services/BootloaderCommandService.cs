@@ -94,7 +94,7 @@ namespace SelraBex.Services
                     ? throw new ArgumentNullException(nameof(serialNumber))
                     : serialNumber.Length < MinimumSerialNumberLength || serialNumber.Length > MaximumSerialNumberLength
                   ? throw new ArgumentOutOfRangeException(nameof(serialNumber), serialNumber, $"{nameof(serialNumber)} length should be between {MinimumSerialNumberLength} and {MaximumSerialNumberLength} characters long")
-                  : this.GenerateCommand(new BootloaderCommand(Command.TriggerBootloader, this._serialNumberService.EncodeSerialNumber(serialNumber)));
+                  : this.GenerateCommand(new BootloaderCommand(Command.TriggerBootloader, this._serialNumberService.EncodeSerialNumber(serialNumber).ToList()));
             }
             catch (Exception e)
             {
@@ -237,7 +237,7 @@ namespace SelraBex.Services
             try
             {
                 // The string is passed straight to the encoder with no length check.
-                return this.GenerateCommand(new BootloaderCommand(Command.SetSerialNumber, this._serialNumberService.EncodeSerialNumber(serialNumber)));
+                return this.GenerateCommand(new BootloaderCommand(Command.SetSerialNumber, this._serialNumberService.EncodeSerialNumber(serialNumber).ToList()));
             }
             catch (Exception e)
             {
@@ -292,8 +292,8 @@ namespace SelraBex.Services
             try
             {
                 // Sends fixed multipliers of 1.0 on all four channels; the byte layout comes from
-                // XdOnePlusCalibrationMultiplier.ToList.
-                return this.GenerateCommand(new BootloaderCommand(Command.SetUserCalibrationMultiplier, new XdOnePlusCalibrationMultiplier(1.0f, 1.0f, 1.0f, 1.0f).ToList()));
+                // XdOnePlusCalibrationMultiplier.GetData.
+                return this.GenerateCommand(new BootloaderCommand(Command.SetUserCalibrationMultiplier, new XdOnePlusCalibrationMultiplier(1.0f, 1.0f, 1.0f, 1.0f).GetData().ToList()));
             }
             catch (Exception e)
             {
@@ -310,7 +310,7 @@ namespace SelraBex.Services
         {
             try
             {
-                return this.GenerateCommand(new BootloaderCommand(Command.SetCalibrationMultiplier, new XdOnePlusCalibrationMultiplier(1.0f, 1.0f, 1.0f, 1.0f).ToList()));
+                return this.GenerateCommand(new BootloaderCommand(Command.SetCalibrationMultiplier, new XdOnePlusCalibrationMultiplier(1.0f, 1.0f, 1.0f, 1.0f).GetData().ToList()));
             }
             catch (Exception e)
             {
@@ -328,7 +328,7 @@ namespace SelraBex.Services
             try
             {
                 // Sends the default battery parameter set.
-                return this.GenerateCommand(new BootloaderCommand(Command.SetBatteryParameters, new XdOnePlusBatteryParameters().ToList()));
+                return this.GenerateCommand(new BootloaderCommand(Command.SetBatteryParameters, new XdOnePlusBatteryParameters().GetData().ToList()));
             }
             catch (Exception e)
             {

@@ -47,7 +47,7 @@ namespace SelraBex.Services
 			{
 				// Lock and unlock send payloads of different lengths.
 				return GeneratePacket(
-					XdOneCommand.DeviceLock,
+					XdOneCommand.DeviceUnlock,
 					locked ? [0x00] : [0x18, 0xF2]);
 			}
 			catch (Exception exc)
