@@ -9,8 +9,8 @@ public sealed partial class XdOnePlusComms
 {
     /// <summary>
     /// Requests one record per loop pass, up to telemetryCount passes. Cancellation returns
-    /// Status.None with the records gathered so far. A NoData record ends the loop early with
-    /// NoMoreData. If a request gets no reply or the record fails to decode, that pass is skipped
+    /// Status.None with the records gathered so far. A Nack (no more data) reply ends the loop early
+    /// with NoMoreData. If a request gets no reply or the record fails to decode, that pass is skipped
     /// but still counts toward the total.
     /// </summary>
     internal async Task<(Status, List<XdOnePlusTelemetry>)> DownloadTelemetryAsync(XdOneModels model, uint telemetryCount, CancellationToken cancellationToken)
@@ -41,11 +41,11 @@ public sealed partial class XdOnePlusComms
                     XdOnePlusTelemetry telemetry = _telemetryService.GenerateTelemetry(model, _receivedData);
                     switch (telemetry.Status)
                     {
-                        case Status.None:
+                        case Status.OK:
                             _logger.LogInformation("{Telemetry}", telemetry.ToString());
                             deviceTelemetries.Add(telemetry);
                             break;
-                        case Status.NoData:
+                        case Status.Nack:
                             _logger.LogInformation("No more telemetry to download");
                             return (Status.NoMoreData, deviceTelemetries);
                         case Status.Error:

@@ -269,7 +269,7 @@ internal sealed class XdOnePlusComplianceCheckService(IXdOnePlusDateTimeService 
             // float.Epsilon is the smallest positive float, so these tests only pass on an exact
             // bit match. Any value that matches none of them maps to TSP.
             return Math.Abs(pmSize - 1.0f) < float.Epsilon ? PmSizes.PM1
-                : Math.Abs(pmSize - 2.5f) < float.Epsilon ? PmSizes.PM425
+                : Math.Abs(pmSize - 2.5f) < float.Epsilon ? PmSizes.PM25
                 : Math.Abs(pmSize - 4.25f) < float.Epsilon ? PmSizes.PM425
                 : Math.Abs(pmSize - 10.0f) < float.Epsilon ? PmSizes.PM10
                 : PmSizes.TSP;
