@@ -23,7 +23,7 @@ public class DeviceSettingsTemplate : IDeviceSettings
 	/// <summary>
 	/// Gets or sets the instrument model associated with this template.
 	/// </summary>
-	public XdOneModels Model { get; set; } = XdOneModels.XDOnePlus;
+	public XdOneModels Model { get; set; } = XdOneModels.XdOnePlus;
 
 	// Firmware Information
 

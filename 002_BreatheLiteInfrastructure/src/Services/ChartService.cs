@@ -206,7 +206,7 @@ namespace BreatheLite.Infrastructure.Services
                         }
 
                         // Add reference point data
-                        if (chartOptions.Contains(ChartOptions.RANGE))
+                        if (chartOptions.Contains(ChartOptions.Wel))
                         {
                             referenceX.Add(telemetry.Timestamp.ToLocalTime());
                             referenceY.Add(referencePoint);
@@ -215,7 +215,7 @@ namespace BreatheLite.Infrastructure.Services
                 }
 
                 // Add live series
-                if (chartOptions.Contains(ChartOptions.READING))
+                if (chartOptions.Contains(ChartOptions.Live))
                 {
                     // Determine the max reading for the video icon placement
                     CalculateMaxReading(liveY.Count > 0 ? (float)liveY.Max() : 0);
@@ -226,7 +226,7 @@ namespace BreatheLite.Infrastructure.Services
                 if (pmSize != PmSizes.TSP)
                 {
                     // Add the STEL series
-                    if (chartOptions.Contains(ChartOptions.STEL))
+                    if (chartOptions.Contains(ChartOptions.Stel))
                     {
                         // Determine the max reading for the video icon placement
                         CalculateMaxReading(stelY.Count > 0 ? (float)stelY.Max() : 0);
@@ -234,7 +234,7 @@ namespace BreatheLite.Infrastructure.Services
                     }
 
                     // Add the TWA series
-                    if (chartOptions.Contains(ChartOptions.TWA))
+                    if (chartOptions.Contains(ChartOptions.Twa))
                     {
                         // Determine the max reading for the video icon placement
                         CalculateMaxReading(twaY.Count > 0 ? (float)twaY.Max() : 0);
@@ -250,7 +250,7 @@ namespace BreatheLite.Infrastructure.Services
                 }
 
                 // Add reference point series
-                if (chartOptions.Contains(ChartOptions.RANGE))
+                if (chartOptions.Contains(ChartOptions.Wel))
                 {
                     // Determine the max reading for the video icon placement
                     CalculateMaxReading(referenceY.Count > 0 ? (float)referenceY.Max() : 0);
@@ -258,7 +258,7 @@ namespace BreatheLite.Infrastructure.Services
                 }
 
                 // Add Measured Sample average
-                if (chartOptions.Contains(ChartOptions.MEASURED_AVERAGE))
+                if (chartOptions.Contains(ChartOptions.MeasuredAverage))
                 {
                     // Determine the max reading for the video icon placement
                     CalculateMaxReading(measuredAverageY.Count > 0 ? (float)measuredAverageY.Max() : 0);
@@ -266,7 +266,7 @@ namespace BreatheLite.Infrastructure.Services
                 }
 
                 // Add average series
-                if (chartOptions.Contains(ChartOptions.AVERAGE))
+                if (chartOptions.Contains(ChartOptions.MonitoringPeriodAverage))
                 {
                     // Determine the max reading for the video icon placement
                     CalculateMaxReading(averageY.Count > 0 ? (float)averageY.Max() : 0);

@@ -185,7 +185,7 @@ namespace BreatheLite.Razor.Components
 
                 foreach (XdOneDevice device in devices)
                 {
-                    List<Scatter> series = await chartService.CreateDataAnalysisTimeSeriesAsync(device, pmSize, units, startDate, endDate, false, ChartType.PmLineChart, chartOptions, welReferencePoint);
+                    List<Scatter> series = await chartService.CreateDataAnalysisTimeSeriesAsync(device, pmSize, units, startDate, endDate, false, ChartType.LINE, chartOptions, welReferencePoint);
                     foreach (Scatter item in series)
                     {
                         // Each device can yield several series, and each is added as its own trace

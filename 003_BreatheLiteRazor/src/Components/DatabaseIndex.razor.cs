@@ -56,7 +56,7 @@ public partial class DatabaseIndex : ComponentBase
 
         await appNotificationService.AddAsync( new AppNotification(
             "system",
-            NotificationType.Information,
+            NotificationType.Info,
             "Database Indexing Started",
             "The database indexing process has started."
         ));

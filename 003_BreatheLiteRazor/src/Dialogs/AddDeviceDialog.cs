@@ -7,7 +7,7 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.FluentUI.AspNetCore.Components;
 using Microsoft.FluentUI.AspNetCore.Components.Extensions;
-using static BreatheLite.Core.Enums;
+using BreatheLite.Core.Enums;
 
 namespace BreatheLite.Razor.Dialogs;
 

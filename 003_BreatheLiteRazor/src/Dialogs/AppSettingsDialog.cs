@@ -423,7 +423,7 @@ namespace BreatheLite.Razor.Dialogs
                     // Add a user notification
                     await appNotificationService.AddAsync(new BreatheLite.Core.Models.AppNotification(
                         "system",
-                        NotificationType.info,
+                        NotificationType.Info,
                         "Settings Updated",
                         "The app settings have been updated successfully."));
 
@@ -439,7 +439,7 @@ namespace BreatheLite.Razor.Dialogs
                     // Add a user notification for error
                     await appNotificationService.AddAsync(new BreatheLite.Core.Models.AppNotification(
                         "system",
-                        NotificationType.error,
+                        NotificationType.Error,
                         "Settings Update Failed",
                         "The app settings could not be updated."));
                 }

@@ -91,7 +91,7 @@ public class NotificationDialog : ComponentBase, IDialogContentComponent<AppSett
         // Only notification messages trigger a refresh; every other message type is ignored.
         switch (message.MessageType)
         {
-            case MessageType.Notification:
+            case MessageType.Notifications:
                 await InvokeAsync(StateHasChanged);
                 break;
             default:

@@ -61,6 +61,6 @@ public partial class NotificationTemplate
         // rebuilding the screen see it as read.
         await appNotificationService.MarkAsReadAsync(Notification);
 
-        messageHub.Publish(new Message(MessageType.RefreshedUi));
+        messageHub.Publish(new Message(MessageType.RefreshUI));
     }
 }
