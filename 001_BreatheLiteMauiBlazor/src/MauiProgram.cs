@@ -1,5 +1,4 @@
 using System.Runtime.InteropServices;
-using ApexCharts;
 using BreatheLite.Core.Models;
 using BreatheLite.Infrastructure;
 using BreatheLite.Infrastructure.Repositories;
@@ -56,7 +55,6 @@ public static class MauiProgram
             // Passing null uses the static Log.Logger. dispose: false leaves closing it to
             // Log.CloseAndFlush.
             builder.Logging.AddSerilog(null, dispose: false);
-            builder.Services.AddApexCharts();
 
             // Initialize SQL
             using var dbContext = new SqliteDbContext();

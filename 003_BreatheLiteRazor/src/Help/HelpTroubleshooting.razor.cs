@@ -1,0 +1,8 @@
+using Microsoft.AspNetCore.Components;
+
+namespace BreatheLite.Razor.Help
+{
+    public partial class HelpTroubleshooting : ComponentBase
+    {
+    }
+}
