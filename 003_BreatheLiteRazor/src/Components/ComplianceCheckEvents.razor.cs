@@ -80,7 +80,7 @@ public class ComplianceCheckEvents : ComponentBase
             {
                 // Only Passed gets the green checkmark; every other result, including None and
                 // InProgress, shows the red warning icon.
-                if (context.Result == XdOnePlusComms.Enums.ComplianceCheckResult.Passed)
+                if (context.Result == XdOnePlusComms.Enums.ComplianceCheckResult.Pass)
                 {
                     cell.OpenComponent<FluentIcon<Size20.CheckmarkCircle>>(14);
                     cell.AddComponentParameter(15, "Value", new Size20.CheckmarkCircle());

@@ -1,5 +1,4 @@
 using BreatheLite.Core.Enums;
-using BreatheLite.Core.Extensions;
 using BreatheLite.Core.Models;
 using BreatheLite.Core.Services;
 using Easy.MessageHub;
@@ -7,6 +6,8 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.Extensions.Logging;
 using Microsoft.FluentUI.AspNetCore.Components;
+using Message = BreatheLite.Core.Models.Message;
+using MessageType = BreatheLite.Core.Enums.MessageType;
 using Microsoft.FluentUI.AspNetCore.Components.Icons.Regular;
 
 namespace BreatheLite.Razor.Components;
@@ -78,7 +79,7 @@ public class ComplianceCheckRunner : ComponentBase, IDisposable
             {
                 // The four result checks are separate ifs, but Result holds one value, so at most
                 // one block renders; a result outside these groups shows only the stack.
-                if (ComplianceCheck.Result == XdOnePlusComms.Enums.ComplianceCheckResult.None)
+                if (ComplianceCheck.Result == XdOnePlusComms.Enums.ComplianceCheckResult.NotRunning)
                 {
                     content.OpenElement(5, "img");
                     content.AddAttribute(6, "style", "margin-top: 20px;");
@@ -127,7 +128,7 @@ public class ComplianceCheckRunner : ComponentBase, IDisposable
                     content.AddComponentParameter(33, "Value", Device.CompliancePercentage);
                     content.CloseComponent();
                 }
-                if (ComplianceCheck.Result == XdOnePlusComms.Enums.ComplianceCheckResult.Passed)
+                if (ComplianceCheck.Result == XdOnePlusComms.Enums.ComplianceCheckResult.Pass)
                 {
                     content.OpenElement(34, "img");
                     content.AddAttribute(35, "style", "margin-top: 20px;");
@@ -146,9 +147,9 @@ public class ComplianceCheckRunner : ComponentBase, IDisposable
                 // Aborted, Exception and Timeout are all shown to the user as "Failed", with the
                 // same troubleshooting tips.
                 if(ComplianceCheck.Result == XdOnePlusComms.Enums.ComplianceCheckResult.Failed || 
-                                                     ComplianceCheck.Result == XdOnePlusComms.Enums.ComplianceCheckResult.Aborted ||
-                                                     ComplianceCheck.Result == XdOnePlusComms.Enums.ComplianceCheckResult.Exception || 
-                                                     ComplianceCheck.Result == XdOnePlusComms.Enums.ComplianceCheckResult.Timeout)
+                                                     ComplianceCheck.Result == XdOnePlusComms.Enums.ComplianceCheckResult.AbortedByUser ||
+                                                     ComplianceCheck.Result == XdOnePlusComms.Enums.ComplianceCheckResult.InvalidSessionToken || 
+                                                     ComplianceCheck.Result == XdOnePlusComms.Enums.ComplianceCheckResult.AbortedByDevice)
                 {
                     content.OpenElement(45, "img");
                     content.AddAttribute(46, "style", "margin-top: 20px;");
@@ -314,7 +315,7 @@ public class ComplianceCheckRunner : ComponentBase, IDisposable
     {
         switch (xdOnePlusComplianceCheck.Result)
         {
-            case XdOnePlusComms.Enums.ComplianceCheckResult.Passed:
+            case XdOnePlusComms.Enums.ComplianceCheckResult.Pass:
                 // The message is HTML, with bold and line-break tags, so whatever displays
                 // notifications must render markup.
                 await appNotificationService!.AddAsync(new AppNotification(Device!.Serial, NotificationType.Success, "Compliance Check Passed", $"The compliance check for <b>{Device!.Name}</b> has passed successfully.<br> Next check is due: {Device!.LastComplianceCheck.ToString("yyyy-MM-dd")}"));
@@ -322,17 +323,17 @@ public class ComplianceCheckRunner : ComponentBase, IDisposable
             case XdOnePlusComms.Enums.ComplianceCheckResult.Failed:
                 await appNotificationService!.AddAsync(new AppNotification(Device!.Serial, NotificationType.Error, "Compliance Check Failed", $"The compliance check for <b>{Device!.Name}</b> has failed. Please try again."));
                 break;
-            case XdOnePlusComms.Enums.ComplianceCheckResult.Aborted:
+            case XdOnePlusComms.Enums.ComplianceCheckResult.AbortedByUser:
                 await appNotificationService!.AddAsync(new AppNotification(Device!.Serial, NotificationType.Error, "Compliance Check Aborted", $"The compliance check for <b>{Device!.Name}</b> has been aborted. Please try again."));
                 break;
-            case XdOnePlusComms.Enums.ComplianceCheckResult.Timeout:
+            case XdOnePlusComms.Enums.ComplianceCheckResult.AbortedByDevice:
                 // Timeout uses the same title and text as Aborted.
                 await appNotificationService!.AddAsync(new AppNotification(Device!.Serial, NotificationType.Error, "Compliance Check Aborted", $"The compliance check for <b>{Device!.Name}</b> has been aborted. Please try again."));
                 break;
-            case XdOnePlusComms.Enums.ComplianceCheckResult.Exception:
+            case XdOnePlusComms.Enums.ComplianceCheckResult.InvalidSessionToken:
                 await appNotificationService!.AddAsync(new AppNotification(Device!.Serial, NotificationType.Error, "Compliance Check Failed", $"The compliance check for <b>{Device!.Name}</b> has failed. Please try again."));
                 break;
-            case XdOnePlusComms.Enums.ComplianceCheckResult.None:
+            case XdOnePlusComms.Enums.ComplianceCheckResult.NotRunning:
                 break;
             case XdOnePlusComms.Enums.ComplianceCheckResult.InProgress:
                 break;

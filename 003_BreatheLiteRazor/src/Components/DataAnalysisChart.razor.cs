@@ -49,7 +49,7 @@ namespace BreatheLite.Razor.Components
         private IList<ITrace> chartData = new List<ITrace>();
         private List<XdOneDevice> selectedDevices = new();
         private Units selectedUnits = Units.Celsius; // Used for click event
-        private PmSizes selectedPmSize = PmSizes.Pm2p5; // Used for click event
+        private PmSizes selectedPmSize = PmSizes.PM25; // Used for click event
 
         #endregion
 
@@ -195,7 +195,7 @@ namespace BreatheLite.Razor.Components
                 }
 
                 // Update chart title
-                if (pmSize == PmSizes.Counts)
+                if (pmSize == PmSizes.TSP)
                 {
                     layout.YAxis[0].Title.Text = "Counts";
                 }

@@ -7,6 +7,8 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.Extensions.Logging;
 using Jalmebex.Particulates.Enums;
 using Microsoft.FluentUI.AspNetCore.Components;
+using Message = BreatheLite.Core.Models.Message;
+using MessageType = BreatheLite.Core.Enums.MessageType;
 using Microsoft.FluentUI.AspNetCore.Components.Extensions;
 using System.Globalization;
 using System.Linq.Expressions;
@@ -199,10 +201,6 @@ namespace BreatheLite.Razor.Components
             pmSizes = Enum.GetValues(typeof(PmSizes))
                 .Cast<PmSizes>()
                 .ToList();
-
-            // Error is an enum member but not a size the user may choose, so it is removed from
-            // the options.
-            pmSizes.Remove(PmSizes.Error);
         }
 
         private static string SetDeviceDisplayText(XdOneDevice device)

@@ -361,9 +361,7 @@ public class DeviceVideoImport : ComponentBase
         }
         catch (Exception e)
         {
-            // The log label names another type. Only the message text points to where the error
-            // came from.
-            logger.LogError(e, nameof(BootloaderModal) + ".HandleFileSelected");
+            logger.LogError(e, nameof(DeviceVideoImport) + ".HandleFileSelected");
             
             await appNotificationService.AddAsync(new AppNotification(serialNumber: Device.Serial,
                 type: NotificationType.Error,

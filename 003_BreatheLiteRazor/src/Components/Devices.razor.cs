@@ -8,6 +8,8 @@ using BreatheLite.Core.Services;
 using BreatheLite.Core.Enums;
 using BreatheLite.Core.Models;
 using Microsoft.FluentUI.AspNetCore.Components;
+using Message = BreatheLite.Core.Models.Message;
+using MessageType = BreatheLite.Core.Enums.MessageType;
 
 namespace BreatheLite.Razor.Components;
 

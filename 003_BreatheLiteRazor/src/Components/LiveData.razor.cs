@@ -200,7 +200,7 @@ namespace BreatheLite.Razor.Components
             }
             string bgColor = "#333333";
             string fontColor = "#ffffff";
-            chartLayout = new Layout
+            chartLayout = new Plotly.Blazor.Layout
             {
                 Height = plotHeight,
                 PaperBgColor = bgColor,
@@ -209,9 +209,9 @@ namespace BreatheLite.Razor.Components
                 {
                     Color = fontColor
                 },
-                YAxis = new List<YAxis>()
+                YAxis = new List<Plotly.Blazor.LayoutLib.YAxis>()
                 {
-                    new YAxis
+                    new Plotly.Blazor.LayoutLib.YAxis
                     {
                         LineColor = fontColor,
                         Title = new Plotly.Blazor.LayoutLib.YAxisLib.Title
@@ -385,30 +385,30 @@ namespace BreatheLite.Razor.Components
                 chartLayout.YAxis[0].Title.Text = units.GetDisplayName();
                 switch (selectedDevice.PmSize)
                 {
-                    case PmSizes.Pm1:
+                    case PmSizes.PM1:
                         // Values are shown with four decimal places followed by the unit name, for
                         // example 0.0123 followed by the unit's display name.
                         liveReading = $"{liveService.LatestReading.Pm1Live:0.0000} {units.GetDisplayName()}";
                         stelReading = $"{liveService.LatestReading.Pm1Stel:0.0000} {units.GetDisplayName()}";
                         twaReading = $"{liveService.LatestReading.Pm1Twa:0.0000} {units.GetDisplayName()}";
                         break;
-                    case PmSizes.Pm2_5:
+                    case PmSizes.PM25:
                         liveReading = $"{liveService.LatestReading.Pm25Live:0.0000} {units.GetDisplayName()}";
                         stelReading = $"{liveService.LatestReading.Pm25Stel:0.0000} {units.GetDisplayName()}";
                         twaReading = $"{liveService.LatestReading.Pm25Twa:0.0000} {units.GetDisplayName()}";
                         break;
-                    case PmSizes.Pm4_25:
+                    case PmSizes.PM425:
                         liveReading = $"{liveService.LatestReading.Pm425Live:0.0000} {units.GetDisplayName()}";
                         stelReading = $"{liveService.LatestReading.Pm425Stel:0.0000} {units.GetDisplayName()}";
                         twaReading = $"{liveService.LatestReading.Pm425Twa:0.0000} {units.GetDisplayName()}";
                         break;
-                    case PmSizes.Pm10:
-                        liveReading = $"{liveService.LatestReading.Pm425Live:0.0000} {units.GetDisplayName()}";
-                        stelReading = $"{liveService.LatestReading.Pm425Stel:0.0000} {units.GetDisplayName()}";
-                        twaReading = $"{liveService.LatestReading.Pm425Twa:0.0000} {units.GetDisplayName()}";
+                    case PmSizes.PM10:
+                        liveReading = $"{liveService.LatestReading.Pm10Live:0.0000} {units.GetDisplayName()}";
+                        stelReading = $"{liveService.LatestReading.Pm10Stel:0.0000} {units.GetDisplayName()}";
+                        twaReading = $"{liveService.LatestReading.Pm10Twa:0.0000} {units.GetDisplayName()}";
                         break;
                     // For the all setting, the three readings keep whatever text they last had.
-                    case PmSizes.all:
+                    case PmSizes.TSP:
                         break;
                     default:
                         liveReading = "Error";

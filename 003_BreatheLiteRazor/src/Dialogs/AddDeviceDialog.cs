@@ -6,6 +6,9 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.FluentUI.AspNetCore.Components;
+using Icons = Microsoft.FluentUI.AspNetCore.Components.Icons;
+using Message = BreatheLite.Core.Models.Message;
+using MessageType = BreatheLite.Core.Enums.MessageType;
 using Microsoft.FluentUI.AspNetCore.Components.Extensions;
 using BreatheLite.Core.Enums;
 

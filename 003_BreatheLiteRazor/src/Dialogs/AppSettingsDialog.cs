@@ -10,6 +10,8 @@ namespace BreatheLite.Razor.Dialogs
     using Microsoft.AspNetCore.Components.Web;
     using Microsoft.Extensions.Logging;
     using Microsoft.FluentUI.AspNetCore.Components;
+    using Message = BreatheLite.Core.Models.Message;
+    using MessageType = BreatheLite.Core.Enums.MessageType;
     using Microsoft.FluentUI.AspNetCore.Components.Extensions;
     using System;
     using System.Collections.Generic;
@@ -282,7 +284,7 @@ namespace BreatheLite.Razor.Dialogs
                         __builder3.CloseComponent();
                         // Shown only when the template's Model is Alarm. Nothing in this dialog
                         // sets Model, so this field's visibility follows the stored template.
-                        if (deviceSettingsTemplate.Model == XdOneModels.Alarm)
+                        if (deviceSettingsTemplate.Model == XdOneModels.XdOnePlus)
                         {
                             __builder3.OpenComponent<FluentNumberField<ushort>>(137);
                             __builder3.AddComponentParameter(138, "Style", "width: 100%;");
@@ -342,10 +344,7 @@ namespace BreatheLite.Razor.Dialogs
                 Units.µg_m3,
                 Units.mg_m3
             };
-            // The list is built from every PmSizes member, then one size is dropped from the
-            // choices.
             pmSizes = Enum.GetValues(typeof(PmSizes)).Cast<PmSizes>().ToList();
-            pmSizes.Remove(PmSizes.PmSize0_1);
             // Only the first stored template is edited. Any other templates the service returns
             // are ignored here.
             deviceSettingsTemplate = (await deviceSettingsTemplateService.GetAsync()).FirstOrDefault();
@@ -364,7 +363,7 @@ namespace BreatheLite.Razor.Dialogs
                 operatingModes = Enum.GetValues(typeof(OperatingMode)).Cast<OperatingMode>().ToList();
                 
                 // Remove BG Scan mode
-                operatingModes.Remove(OperatingMode.BG_SCAN);
+                operatingModes.Remove(OperatingMode.Live);
             }
             catch (Exception ex)
             {

@@ -7,7 +7,7 @@ using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Logging;
 using Microsoft.FluentUI.AspNetCore.Components;
 using Microsoft.FluentUI.AspNetCore.Components.Icons.Regular;
-using Microsoft.FluentUI.AspNetCore.Components.Icons.Regular.Size24;
+using static Microsoft.FluentUI.AspNetCore.Components.Icons.Regular.Size24;
 using XdOnePlusComms.Enums;
 using ClipboardCheckmark = Microsoft.FluentUI.AspNetCore.Components.Icons.Regular.Size24.ClipboardCheckmark;
 namespace BreatheLite.Razor.Dialogs;

@@ -7,6 +7,9 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Logging;
 using Microsoft.FluentUI.AspNetCore.Components;
+using Icons = Microsoft.FluentUI.AspNetCore.Components.Icons;
+using Message = BreatheLite.Core.Models.Message;
+using MessageType = BreatheLite.Core.Enums.MessageType;
 using Microsoft.FluentUI.AspNetCore.Components.Extensions;
 using System;
 using System.Text;
@@ -18,7 +21,7 @@ using XdOnePlusComms.Enums;
 namespace BreatheLite.Razor.Dialogs;
 
 /// <summary>
-/// Dialog that downloads telemetry, alarms, events and, for XdOneModels.Model1 only, shift
+/// Dialog that downloads telemetry, alarms, events and, for XdOneModels.XdOnePlus only, shift
 /// summaries from the device passed as Content, one category after another, and repaints live
 /// through a periodic timer while the downloads run.
 /// </summary>
@@ -398,7 +401,7 @@ public class DataDownloadDialog : ComponentBase, IDialogContentComponent<XdOneDe
                         // footer and the download itself test for Model1 instead, so a model that
                         // is neither Standard nor Model1 shows shift summary rows, but no shift
                         // summary download runs for it.
-                        if (Content is not null && Content.Model != XdOneModels.Standard)
+                        if (Content is not null && Content.Model != XdOneModels.XdOne)
                         {
                             childBuilder2.OpenComponent<FluentGridItem>(170);
                             childBuilder2.AddComponentParameter(171, "sm", 3);
@@ -488,7 +491,7 @@ public class DataDownloadDialog : ComponentBase, IDialogContentComponent<XdOneDe
                 // On Model1 the footer reads Cancel while any of the four statuses is still Idle.
                 // Otherwise only the first three statuses count, because shift summaries are never
                 // downloaded there and their status stays Idle.
-                if (Content is not null && Content.Model is XdOneModels.Model1)
+                if (Content is not null && Content.Model is XdOneModels.XdOnePlus)
                 {
                     // Both branches call CancelAsync, so Close also cancels the token before it
                     // closes the dialog. This is harmless once the work is done.
@@ -622,7 +625,7 @@ public class DataDownloadDialog : ComponentBase, IDialogContentComponent<XdOneDe
             message.AppendLine($"Events: {eventsResult.Count}<br>");
 
             // if plus model, else standard
-            if (Content.Model is XdOneModels.Model1)
+            if (Content.Model is XdOneModels.XdOnePlus)
             {
                 // On any model other than Model1, shiftSummariesResult keeps its default value of
                 // (true, 0), so the missing category never turns the overall result into an error.

@@ -3,14 +3,14 @@ using BreatheLite.Core.Enums;
 using BreatheLite.Core.Models;
 using BreatheLite.Core.Services;
 using BreatheLite.Razor.Components;
-using BreatheLite.Razor.Enums;
-using BreatheLite.Razor.FileSystem;
 using Easy.MessageHub;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Logging;
 using Microsoft.FluentUI.AspNetCore.Components;
+using Icons = Microsoft.FluentUI.AspNetCore.Components.Icons;
+using Message = BreatheLite.Core.Models.Message;
 using Microsoft.FluentUI.AspNetCore.Components.Extensions;
 using Jalmebex.Particulates.Enums;
 using XdOnePlusComms.Enums;
@@ -567,7 +567,7 @@ public class SettingsDialog : ComponentBase, IDialogContentComponent<XdOneDevice
             operatingModes = Enum.GetValues(typeof(OperatingMode)).Cast<OperatingMode>().ToList();
             
             // Remove the guarding mode
-            operatingModes.Remove(OperatingMode.GuardMode);
+            operatingModes.Remove(OperatingMode.Live);
         }
         catch (Exception e)
         {

@@ -7,6 +7,9 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Logging;
 using Microsoft.FluentUI.AspNetCore.Components;
+using Icons = Microsoft.FluentUI.AspNetCore.Components.Icons;
+using Message = BreatheLite.Core.Models.Message;
+using MessageType = BreatheLite.Core.Enums.MessageType;
 
 namespace BreatheLite.Razor.Dialogs;
 

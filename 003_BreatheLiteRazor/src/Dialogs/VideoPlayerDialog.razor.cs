@@ -3,10 +3,7 @@ using System.Runtime.InteropServices.JavaScript;
 
 using BreatheLite.Core.Models;
 using BreatheLite.Core.Services;
-using BreatheLite.Core.Services.Settings;
-using BreatheLite.Infrastructure.Helpers;
 using BreatheLite.Infrastructure.Services;
-using BreatheLite.Razor.Utils;
 using BreatheLite.Razor.ViewModels;
 
 using Easy.MessageHub;
@@ -85,7 +82,7 @@ public partial class VideoPlayerDialog : ComponentBase, IDialogContentComponent<
                 isLoading = true;
                 await InvokeAsync(StateHasChanged);
                 // Only the hour starting at the video's timestamp is loaded.
-                telemetry = await telemetryService.GetAsync(Content.SerialNo, Content.TimeStamp, Content.TimeStamp.AddHours(1), Content.Units, useCache: true);
+                telemetry = await telemetryService.GetAsync(Content.SerialNo, Content.TimeStamp, Content.TimeStamp.AddHours(1), Content.Units, utcTime: true);
                 videoFile = embeddedHttpServer.GetVideoUrl(Path.GetFileName(Content.Video.FilePath));
                 // Video time 0 maps to Content.TimeStamp, so 90 s into playback shows TimeStamp
                 // plus 1:30.
@@ -194,12 +191,12 @@ public partial class VideoPlayerDialog : ComponentBase, IDialogContentComponent<
                 var stelData1 = telemetry.Select(t => (float)t.Pm1Stel).ToArray();
                 var twaData1 = telemetry.Select(t => (float)t.Pm1Twa).ToArray();
                 return (labels, liveData1, stelData1, twaData1);
-            case PmSizes.PM2_5:
+            case PmSizes.PM25:
                 var liveData25 = telemetry.Select(t => (float)t.Pm25Live).ToArray();
                 var stelData25 = telemetry.Select(t => (float)t.Pm25Stel).ToArray();
                 var twaData25 = telemetry.Select(t => (float)t.Pm25Twa).ToArray();
                 return (labels, liveData25, stelData25, twaData25);
-            case PmSizes.PM4_25:
+            case PmSizes.PM425:
                 var liveData425 = telemetry.Select(t => (float)t.Pm425Live).ToArray();
                 var stelData425 = telemetry.Select(t => (float)t.Pm425Stel).ToArray();
                 var twaData425 = telemetry.Select(t => (float)t.Pm425Twa).ToArray();

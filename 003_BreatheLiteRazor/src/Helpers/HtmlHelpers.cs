@@ -19,19 +19,16 @@ public static class HtmlHelpers
 	public static string GetPillColour(ComplianceCheckResult result)
 		=> result switch
 		{
-			ComplianceCheckResult.Fail => ColourRed,
+			ComplianceCheckResult.Failed => ColourRed,
 			ComplianceCheckResult.Pass => ColourGreen,
-			ComplianceCheckResult.FailStel => ColourOrange,
-			ComplianceCheckResult.FailTwa => ColourOrange,
-			ComplianceCheckResult.FailTwaThenFailStel => ColourOrange,
 			_ => ColourRed
 		};
 
 	public static string GetAlarmColour(AlarmTypes alarm)
 		=> alarm switch
 		{
-			AlarmTypes.Advisory => ColourOrange,
-			AlarmTypes.Major => ColourRed,
+			AlarmTypes.STEL => ColourOrange,
+			AlarmTypes.TWA => ColourRed,
 			_ => ColourRed
 		};
 
@@ -66,7 +63,7 @@ public static class HtmlHelpers
 	/// Matches on display text, so renaming the Advisory display name turns these badges red.
 	/// </summary>
 	private static string GetAlarmResult(string result)
-		=> result == AlarmTypes.Advisory.GetDisplayName()
+		=> result == AlarmTypes.STEL.GetDisplayName()
 				? ColourOrange
 				: ColourRed;
 

@@ -6,6 +6,8 @@ using BreatheLite.Razor.Dialogs;
 using Easy.MessageHub;
 using Microsoft.AspNetCore.Components;
 using Microsoft.FluentUI.AspNetCore.Components;
+using Message = BreatheLite.Core.Models.Message;
+using MessageType = BreatheLite.Core.Enums.MessageType;
 
 namespace BreatheLite.Razor.Layout;
 

@@ -8,6 +8,8 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Logging;
 using Microsoft.FluentUI.AspNetCore.Components;
+using Icons = Microsoft.FluentUI.AspNetCore.Components.Icons;
+using Message = BreatheLite.Core.Models.Message;
 using Microsoft.FluentUI.AspNetCore.Components.Components.Tooltip;
 
 namespace BreatheLite.Razor.Pages;

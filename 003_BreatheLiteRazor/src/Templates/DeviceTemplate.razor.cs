@@ -11,8 +11,10 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Logging;
 using Microsoft.FluentUI.AspNetCore.Components;
+using Message = BreatheLite.Core.Models.Message;
+using MessageType = BreatheLite.Core.Enums.MessageType;
 using Microsoft.FluentUI.AspNetCore.Components.Components.Tooltip;
-using Microsoft.FluentUI.AspNetCore.Components.Icons.Regular.Size24;
+using static Microsoft.FluentUI.AspNetCore.Components.Icons.Regular.Size24;
 using XdOnePlusComms.Enums;
 
 namespace BreatheLite.Razor.Templates;
@@ -523,7 +525,7 @@ public partial class DeviceTemplate
             var dialogResult = await dialog.Result;
             if (!dialogResult.Cancelled)
             {
-                var result = await Device.ClearMemoryAsync(MemoryType.Device);
+                var result = await Device.ClearMemoryAsync(MemoryType.All);
                 if (result)
                 {
                     toastService.ShowSuccess($"{Device.Name} data has been cleared.");
@@ -608,7 +610,7 @@ public partial class DeviceTemplate
 
             int shiftSummariesCount = 0;
             bool shiftSummariesResult = true;
-            if (Device.Model == XdOneModels.XdPlusS1)
+            if (Device.Model == XdOneModels.XdOnePlus)
             {
                 var (shiftDownload, shiftData) = await Device.DownloadShiftSummariesAsync(_cts.Token);
                 shiftSummariesCount = shiftData?.Count ?? 0;
@@ -626,7 +628,7 @@ public partial class DeviceTemplate
             // XdPlusS1 model and otherwise count as successful.
             if (telemetryResult && alarmsResult && eventsResult && shiftSummariesResult)
             {
-                await Device.ClearMemoryAsync(MemoryType.Device);
+                await Device.ClearMemoryAsync(MemoryType.All);
                 await appNotificationService.AddAsync(new AppNotification(Device.Serial, NotificationType.Download, "Data Downloaded", message.ToString()));
             }
             else

@@ -5,6 +5,8 @@ using Easy.MessageHub;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.FluentUI.AspNetCore.Components;
+using Message = BreatheLite.Core.Models.Message;
+using MessageType = BreatheLite.Core.Enums.MessageType;
 using Microsoft.FluentUI.AspNetCore.Components.Extensions;
 using ColorIcons = Microsoft.FluentUI.AspNetCore.Components.Icons.Color;
 using RegularIcons = Microsoft.FluentUI.AspNetCore.Components.Icons.Regular;

@@ -27,19 +27,19 @@ namespace BreatheLite.Razor.ViewModels
             // A size not listed here leaves Stel and Twa at zero instead of throwing.
             switch (pmSize)
             {
-                case PmSizes.Pm1:
+                case PmSizes.PM1:
                     Stel = shiftSummary.Pm1Stel;
                     Twa = shiftSummary.Pm1Twa;
                     break;
-                case PmSizes.Pm25:
+                case PmSizes.PM25:
                     Stel = shiftSummary.Pm25Stel;
                     Twa = shiftSummary.Pm25Twa;
                     break;
-                case PmSizes.Pm425:
+                case PmSizes.PM425:
                     Stel = shiftSummary.Pm425Stel;
                     Twa = shiftSummary.Pm425Twa;
                     break;
-                case PmSizes.Pm10:
+                case PmSizes.PM10:
                     Stel = shiftSummary.Pm10Stel;
                     Twa = shiftSummary.Pm10Twa;
                     break;

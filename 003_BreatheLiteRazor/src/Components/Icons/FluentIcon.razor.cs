@@ -1,7 +1,7 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.FluentUI.AspNetCore.Components;
 
-namespace BreatheLite.Razor.Components.Icons;
+namespace BreatheLite.Razor.Components.FluentIcons;
 
 public partial class FluentIcon : ComponentBase
 {

@@ -1,5 +1,4 @@
 using Microsoft.AspNetCore.Components;
-using BreatheLite.Core.Interfaces.Repositories;
 using BreatheLite.Razor.Layout;
 
 namespace BreatheLite.Razor.Components.SettingsDialogs;
