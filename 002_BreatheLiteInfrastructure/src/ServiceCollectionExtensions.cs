@@ -39,6 +39,7 @@ public static class ServiceCollectionExtensions
         services.AddSingleton<IAppNotificationService, AppNotificationService>();
 
         // firmware update
+        services.AddSingleton<HttpClient>();
         services.AddSingleton<IFirmwareUpdateService, FirmwareUpdateService>();
 
         // video manager service

@@ -177,13 +177,13 @@ public sealed class AlarmService : IAlarmService
                 Serial = serialNumber,
                 StartTimestamp = new DateTime(deviceEvent.Timestamp.Year, deviceEvent.Timestamp.Month, deviceEvent.Timestamp.Day, deviceEvent.Timestamp.Hour, deviceEvent.Timestamp.Minute, deviceEvent.Timestamp.Second, DateTimeKind.Utc),
                 EndTimestamp = new DateTime(deviceEvent.Timestamp.Year, deviceEvent.Timestamp.Month, deviceEvent.Timestamp.Day, deviceEvent.Timestamp.Hour, deviceEvent.Timestamp.Minute, deviceEvent.Timestamp.Second, DateTimeKind.Utc),
-                AlarmType = deviceEvent.Event == EventType.ThresholdAlarmDetected ? AlarmTypes.Alarm : AlarmTypes.Warning,
-                Threshold = Convert.ToSingle(deviceEvent.Events[EventKeys.AlarmLevelKey]),
-                Value = Convert.ToSingle(deviceEvent.Events[EventKeys.AlarmDataKey]),
-                PmSize = (PmSizes)Convert.ToUInt32(deviceEvent.Events[EventKeys.ParticleSizeKey]),
-                Units = Units.Particles,
-                Latitude = Convert.ToSingle(deviceEvent.Events[EventKeys.LatitudeKey]),
-                Longitude = Convert.ToSingle(deviceEvent.Events[EventKeys.LongitudeKey])
+                AlarmType = deviceEvent.Event == EventType.ThresholdAlarmDetected ? AlarmTypes.STEL : AlarmTypes.TWA,
+                Threshold = Convert.ToSingle(deviceEvent.Events[EventKeys.Threshold]),
+                Value = Convert.ToSingle(deviceEvent.Events[EventKeys.Value]),
+                PmSize = (PmSizes)Convert.ToUInt32(deviceEvent.Events[EventKeys.PmSize]),
+                Units = Units.µg_m3,
+                Latitude = Convert.ToSingle(deviceEvent.Events[EventKeys.Latitude]),
+                Longitude = Convert.ToSingle(deviceEvent.Events[EventKeys.Longitude])
             };
 
             return alarm;

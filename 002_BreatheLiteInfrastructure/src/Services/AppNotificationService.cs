@@ -18,13 +18,13 @@ public class AppNotificationService : IAppNotificationService
     /// </summary>
     public List<AppNotification> NotificationCache { get; private set; } = new();
 
-    private readonly SqliteDbContext _sqliteDbContext;
+    private readonly IDbContextFactory<SqliteDbContext> _contextFactory;
     private readonly ILogger<AppNotificationService> _logger;
 
-    public AppNotificationService(SqliteDbContext sqliteDbContext,
+    public AppNotificationService(IDbContextFactory<SqliteDbContext> contextFactory,
         ILogger<AppNotificationService> logger)
     {
-        _sqliteDbContext = sqliteDbContext;
+        _contextFactory = contextFactory;
         _logger = logger;
         // Blocks the constructor until the unread list is loaded, so the cache is filled before
         // any caller uses the service.
@@ -42,10 +42,11 @@ public class AppNotificationService : IAppNotificationService
             if (!NotificationCache.Contains(notification))
             {
                 NotificationCache.Add(notification);
-                _sqliteDbContext.AppNotifications.Add(notification);
+                using var context = _contextFactory.CreateDbContext();
+                context.AppNotifications.Add(notification);
                 // The notification is cached before saving, so a failed save leaves it in the
                 // cache but not in the database.
-                return (await _sqliteDbContext.SaveChangesAsync()) > 0;
+                return (await context.SaveChangesAsync()) > 0;
             }
 
             return true;
@@ -62,8 +63,9 @@ public class AppNotificationService : IAppNotificationService
         try
         {
             notification.IsRead = true;
-            _sqliteDbContext.AppNotifications.Update(notification);
-            if ((await _sqliteDbContext.SaveChangesAsync()) > 0)
+            using var context = _contextFactory.CreateDbContext();
+            context.AppNotifications.Update(notification);
+            if ((await context.SaveChangesAsync()) > 0)
             {
                 // Leaves the cache only once the database confirms the change; on failure it stays
                 // listed as unread.
@@ -86,7 +88,8 @@ public class AppNotificationService : IAppNotificationService
         {
             // Runs as a single SQL UPDATE without tracking, so already-loaded entities keep their
             // old IsRead value in memory.
-            await _sqliteDbContext.AppNotifications
+            using var context = _contextFactory.CreateDbContext();
+            await context.AppNotifications
                 .Where(n => !n.IsRead)
                 .ExecuteUpdateAsync(setters => setters
                     .SetProperty(n => n.IsRead, true));
@@ -104,7 +107,8 @@ public class AppNotificationService : IAppNotificationService
     {
         try
         {
-            var query = _sqliteDbContext.AppNotifications
+            using var context = _contextFactory.CreateDbContext();
+            var query = context.AppNotifications
                 .Where(s => s.IsRead == false)
                 .OrderBy(o => o.Timestamp)
                 .AsNoTracking();
@@ -126,7 +130,8 @@ public class AppNotificationService : IAppNotificationService
             // regardless of age.
             var cutoffUtc = DateTime.UtcNow.AddDays(-30);
 
-            var deletedCount = await _sqliteDbContext.AppNotifications
+            using var context = _contextFactory.CreateDbContext();
+            var deletedCount = await context.AppNotifications
                 .Where(n => n.IsRead && n.Timestamp < cutoffUtc)
                 .ExecuteDeleteAsync();
 

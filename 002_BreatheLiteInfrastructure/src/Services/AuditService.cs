@@ -77,8 +77,8 @@ public sealed class AuditService : IAuditService
                 var audits = new List<Audit>();
                 foreach (var deviceEvent in deviceEvents)
                 {
-                    // Only LogEvent entries become audits; other event types are skipped.
-                    if (deviceEvent.Event == Jalmebex.Particulates.Enums.EventType.LogEvent)
+                    // Only Audit entries become audits; other event types are skipped.
+                    if (deviceEvent.Event == Jalmebex.Particulates.Enums.EventType.Audit)
                     {
                         var audit = Convert(deviceEvent, serialNumber);
                         if (audit is not null)
@@ -126,7 +126,7 @@ public sealed class AuditService : IAuditService
                     deviceEvent.Timestamp.Minute,
                     deviceEvent.Timestamp.Second,
                     DateTimeKind.Utc),
-                Parameter = System.Convert.ToUInt32(deviceEvent.Events[XdOnePlusComms.Enums.EventKeys.Param]),
+                Parameter = System.Convert.ToUInt32(deviceEvent.Events[XdOnePlusComms.Enums.EventKeys.Parameter]),
                 Original = System.Convert.ToUInt32(deviceEvent.Events[XdOnePlusComms.Enums.EventKeys.Original]),
                 New = System.Convert.ToUInt32(deviceEvent.Events[XdOnePlusComms.Enums.EventKeys.New])
             };

@@ -202,7 +202,7 @@ public partial class AutomaticDeviceDiscoveryService : IAutomaticDeviceDiscovery
                 deviceDiscoveryInfo.BatteryLevel = await _xdOnePlusComms.GetBatteryLevelAsync();
                 // The compliance deadline is read only for this model; for others
                 // ComplianceDueDate is left unset.
-                if (deviceDiscoveryInfo.PingResult.Model == XdOneModels.BreatheLite)
+                if (deviceDiscoveryInfo.PingResult.Model == XdOneModels.XdOnePlus)
                 {
                     deviceDiscoveryInfo.ComplianceDueDate = (await _xdOnePlusComms.GetComplianceCheckDeadlineAsync(deviceDiscoveryInfo.PingResult.Model)).DateTime;
                 }

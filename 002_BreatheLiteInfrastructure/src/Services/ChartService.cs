@@ -115,7 +115,7 @@ namespace BreatheLite.Infrastructure.Services
                 ArgumentNullException.ThrowIfNull(device);
 
                 // No chart to display for TSP PM size on a video device
-                if (device.Model == XdOneModels.VIDEO && pmSize == PmSizes.TSP)
+                if (device.Model == XdOneModels.XdOne && pmSize == PmSizes.TSP)
                 {
                     return new List<Scatter>();
                 }
@@ -274,7 +274,7 @@ namespace BreatheLite.Infrastructure.Services
                 }
 
                 // Check whether it's a video device
-                if (device.Model == XdOneModels.VIDEO)
+                if (device.Model == XdOneModels.XdOne)
                 {
                     // Prepare the arrays
                     List<object> videoX = new();
@@ -336,7 +336,7 @@ namespace BreatheLite.Infrastructure.Services
                 {
                     X = x,
                     Y = y,
-                    Line = new Line
+                    Line = new()
                     {
                         Dash = "dash",
                         Width = 4

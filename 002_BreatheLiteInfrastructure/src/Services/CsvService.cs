@@ -129,21 +129,21 @@ public sealed class CsvService : ICsvService
 
             switch (pmSize)
             {
-                case PmSizes.Pm1:
+                case PmSizes.PM1:
                     csvText.Append("PM 1;");
                     break;
-                case PmSizes.Pm2D5:
+                case PmSizes.PM25:
                     csvText.Append("PM 2.5;");
                     break;
-                case PmSizes.Pm4D25:
+                case PmSizes.PM425:
                     csvText.Append("PM 4.25;");
                     break;
-                case PmSizes.Pm10:
+                case PmSizes.PM10:
                     csvText.Append("PM 10;");
                     break;
                 // For other models no data column title is written here, yet the STEL and TWA
                 // titles still follow.
-                case PmSizes.Tsp:
+                case PmSizes.TSP:
                 {
                     if (device.Model is XdOneModels.XdOnePlus)
                     {
@@ -244,41 +244,41 @@ public sealed class CsvService : ICsvService
                 
                 switch (pmSize)
                 {
-                    case PmSizes.Pm1:
+                    case PmSizes.PM1:
                         csvText.Append($"{telemetry.Pm1Live};");
                         csvText.Append($"{telemetry.Pm1Stel};");
                         csvText.Append($"{telemetry.Pm1Twa}");
                         break;
-                    case PmSizes.Pm2D5:
+                    case PmSizes.PM25:
                         csvText.Append($"{telemetry.Pm25Live};");
                         csvText.Append($"{telemetry.Pm25Stel};");
                         csvText.Append($"{telemetry.Pm25Twa}");
                         break;
-                    case PmSizes.Pm4D25:
+                    case PmSizes.PM425:
                         csvText.Append($"{telemetry.Pm425Live};");
                         csvText.Append($"{telemetry.Pm425Stel};");
                         csvText.Append($"{telemetry.Pm425Twa}");
                         break;
-                    case PmSizes.Pm10:
+                    case PmSizes.PM10:
                         csvText.Append($"{telemetry.Pm10Live};");
                         csvText.Append($"{telemetry.Pm10Stel};");
                         csvText.Append($"{telemetry.Pm10Twa}");
                         break;
                     // TSP has no STEL or TWA, so the two columns after the count hold the
                     // placeholder X; for other models the row has only a timestamp.
-                    case PmSizes.Tsp:
+                    case PmSizes.TSP:
                         if (device.Model is XdOneModels.XdOnePlus)
                         {
                             csvText.Append($"{telemetry.Tsp};");
-                            csvText.Append('X');
+                            csvText.Append("X;");
                             csvText.Append('X');
                         }
                         break;
                     // An unknown size still fills the three value columns, with X, so that the row
                     // keeps its column count.
                     default:
-                        csvText.Append('X');
-                        csvText.Append('X');
+                        csvText.Append("X;");
+                        csvText.Append("X;");
                         csvText.Append('X');
                         break;
                 }

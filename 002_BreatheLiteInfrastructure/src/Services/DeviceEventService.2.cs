@@ -140,7 +140,7 @@ public sealed class DeviceEventService : IDeviceEventService
                     deviceEvent.Timestamp.Minute,
                     deviceEvent.Timestamp.Second,
                     DateTimeKind.Utc),
-                Result = Convert.ToString(deviceEvent.Events[EventKeys.Result])
+                Result = Convert.ToString(deviceEvent.Events.GetValueOrDefault(EventKeys.Result))
             };
             
             if (deviceEvent.Events.TryGetValue(EventKeys.Error, out var ed))

@@ -148,7 +148,7 @@ public class ExcelService : IExcelService
 
             // The TSP column is written only for this model, and the row writer checks the same
             // condition so the header and values stay in step.
-            if (device.Model == XdOneModels.XD_1)
+            if (device.Model == XdOneModels.XdOnePlus)
             {
                 worksheet.Cell(HeaderRow, TspColumn).Value = "TSP (Counts)";
             }
@@ -182,7 +182,7 @@ public class ExcelService : IExcelService
             worksheet.Cell(row, PmStelThresholdColumn).Value = ConvertThreshold(device, units, device.StelThreshold);
             worksheet.Cell(row, PmTwaThresholdColumn).Value = ConvertThreshold(device, units, device.TwaThreshold);
 
-            if (device.Model == XdOneModels.XD_1)
+            if (device.Model == XdOneModels.XdOnePlus)
             {
                 worksheet.Cell(row, TspColumn).Value = telemetry.Tsp;
             }
@@ -215,13 +215,13 @@ public class ExcelService : IExcelService
             // writer below leaves the value blank to match.
             switch (inCabTest.PmSize)
             {
-                case PmSizes.Pm1:
+                case PmSizes.PM1:
                     worksheet.Cell(2, 2).Value = "PM 1.0 Live"; break;
-                case PmSizes.Pm25:
+                case PmSizes.PM25:
                     worksheet.Cell(2, 2).Value = "PM 2.5 Live"; break;
-                case PmSizes.Pm425:
+                case PmSizes.PM425:
                     worksheet.Cell(2, 2).Value = "PM 4.25 Live"; break;
-                case PmSizes.Pm10:
+                case PmSizes.PM10:
                     worksheet.Cell(2, 2).Value = "PM 10 Live"; break;
                 default:
                     break;
@@ -248,13 +248,13 @@ public class ExcelService : IExcelService
             SetTimestampCell(worksheet, row, 1, telemetry.Timestamp);
             switch (inCabTest.PmSize)
             {
-                case PmSizes.Pm1:
+                case PmSizes.PM1:
                     worksheet.Cell(row, 2).Value = telemetry.Pm1Live; break;
-                case PmSizes.Pm25:
+                case PmSizes.PM25:
                     worksheet.Cell(row, 2).Value = telemetry.Pm25Live; break;
-                case PmSizes.Pm425:
+                case PmSizes.PM425:
                     worksheet.Cell(row, 2).Value = telemetry.Pm425Live; break;
-                case PmSizes.Pm10:
+                case PmSizes.PM10:
                     worksheet.Cell(row, 2).Value = telemetry.Pm10Live; break;
                 default:
                     break;

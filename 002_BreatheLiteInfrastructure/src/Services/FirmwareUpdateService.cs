@@ -17,9 +17,10 @@ public sealed class FirmwareUpdateService : IFirmwareUpdateService, IAsyncDispos
     private const int UpdateInterval = 1;
     private const int FileReplaceRetryCount = 3;
     private static readonly TimeSpan FileReplaceRetryDelay = TimeSpan.FromMilliseconds(500);
-    private const string XdOneUrl = "https://firmware-storage.example/public/release/firmware/xdone/xdone.xml";
-    private const string XdOnePlusUrl = "https://firmware-storage.example/public/release/firmware/xdoneplus/xdoneplus.xml";
-    private const string XdOnePlusBackupUrl = "https://firmware-storage.example/public/release/firmware/xdoneplus/xdoneplusfirmwarebackup.xml";
+    private static readonly string FirmwareBaseUrl = Environment.GetEnvironmentVariable("BREATHELITE_FIRMWARE_URL") ?? "https://firmware-storage.example";
+    private static readonly string XdOneUrl = $"{FirmwareBaseUrl}/public/release/firmware/xdone/xdone.xml";
+    private static readonly string XdOnePlusUrl = $"{FirmwareBaseUrl}/public/release/firmware/xdoneplus/xdoneplus.xml";
+    private static readonly string XdOnePlusBackupUrl = $"{FirmwareBaseUrl}/public/release/firmware/xdoneplus/xdoneplusfirmwarebackup.xml";
 
     private readonly ILogger<FirmwareUpdateService> _logger;
     private readonly HttpClient _httpClient;
@@ -187,10 +188,10 @@ public sealed class FirmwareUpdateService : IFirmwareUpdateService, IAsyncDispos
         return new List<AutomaticUpdateInfo>(2)
         {
             new AutomaticUpdateInfo(
-                XdOneModels.XdOne0E00,
+                XdOneModels.XdOne,
                 XdOneUrl),
             new AutomaticUpdateInfo(
-                XdOneModels.XdOnePlus1000,
+                XdOneModels.XdOnePlus,
                 XdOnePlusUrl),
         };
     }

@@ -249,7 +249,7 @@ public sealed class InCabTestService : IInCabTestService
             {
                 // The current mode is saved before switching so that StopAsync can restore it.
                 _previousOperatingMode = await _selectedDevice.GetOperatingModeAsync();
-                _selectedDevice.OperatingMode = OperatingMode.LiveDataMode;
+                _selectedDevice.OperatingMode = OperatingMode.Live;
                 return await _selectedDevice.SetOperatingModeAsync();
             }
             return false;

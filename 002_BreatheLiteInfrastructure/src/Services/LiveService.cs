@@ -126,7 +126,7 @@ namespace BreatheLite.Infrastructure.Services
                 {
                     // Remembers the mode the device was in so StopAsync can put it back.
                     _previousOperatingMode = await _selectedDevice.GetOperatingModeAsync();
-                    _selectedDevice!.OperatingMode = OperatingMode.LiveData;
+                    _selectedDevice!.OperatingMode = OperatingMode.Live;
                     return await _selectedDevice.SetOperatingModeAsync();
                 }
                 return false;
@@ -169,10 +169,10 @@ namespace BreatheLite.Infrastructure.Services
 
                     // If something switched the device out of live mode during logging, that new
                     // mode becomes the one restored on stop, and live mode is set again.
-                    if (operatingMode != OperatingMode.LiveData)
+                    if (operatingMode != OperatingMode.Live)
                     {
                         _previousOperatingMode = operatingMode;
-                        _selectedDevice.OperatingMode = OperatingMode.LiveData;
+                        _selectedDevice.OperatingMode = OperatingMode.Live;
                         await _selectedDevice.SetOperatingModeAsync();
                     }
                     await _selectedDevice.GetDeviceSettingsAsync();
