@@ -35,8 +35,7 @@ if ! command -v socat >/dev/null; then
     apt-get update -qq && apt-get install -y -qq socat >/dev/null
 fi
 
-dotnet build "$here/XdOnePlusDevice/XdOnePlusDevice.csproj" -nologo -v q >&2
-dll="$here/XdOnePlusDevice/bin/Debug/net10.0/XdOnePlusDevice.dll"
+dotnet build "$here/XdOnePlusDevice/XdOnePlusDevice.csproj" -nologo -v q -clp:NoSummary >&2
 
 work=$(mktemp -d /tmp/with-device.XXXXXX)
 pids=()
@@ -49,6 +48,9 @@ cleanup() {
 }
 trap cleanup EXIT
 trap 'exit 130' INT TERM
+# Run from a copy, so that CMD may rebuild the solution while the devices run.
+cp -r "$here/XdOnePlusDevice/bin/Debug/net10.0" "$work/bin"
+dll="$work/bin/XdOnePlusDevice.dll"
 
 i=0
 for spec in "${devices[@]}"; do
