@@ -363,7 +363,7 @@ namespace BreatheLite.Infrastructure.Services
                 // An empty error list publishes nothing.
                 if (errors is not null && errors.Count > 0)
                 {
-                    _messageHub.Publish(new Message<IReadOnlyList<string>>(Core.Enums.MessageType.CommunicationStatus, errors));
+                    _messageHub.Publish(new Message<IReadOnlyList<string>>(Core.Enums.MessageType.Error, errors));
                 }
             }
             catch (Exception ex)
