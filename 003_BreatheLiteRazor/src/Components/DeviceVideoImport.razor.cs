@@ -256,8 +256,8 @@ public class DeviceVideoImport : ComponentBase
             // never copied over.
             if (await videoService.CheckIfAlreadyExistsAsync(_xdOneVideo))
             {
-                await appNotificationService.AddAsync(new AppNotification(serialNumber: Device.Serial,
-                    type: NotificationType.Error,
+                await appNotificationService.AddAsync(new AppNotification(serial: Device.Serial,
+                    notificationType: NotificationType.Error,
                     title: "Video Import Failed",
                     message: "The video for for <b>" + Device.Name + "</b> already exists in the library and cannot be imported again."));
                 
@@ -275,8 +275,8 @@ public class DeviceVideoImport : ComponentBase
                 // the selection in place, so Save can be tried again.
                 _videoFile = new FluentInputFileEventArgs();
                 
-                await appNotificationService.AddAsync(new AppNotification(serialNumber: Device.Serial,
-                    type: NotificationType.Success,
+                await appNotificationService.AddAsync(new AppNotification(serial: Device.Serial,
+                    notificationType: NotificationType.Success,
                     title: "Video Imported",
                     message: "The video for for <b>" + Device.Name + "</b> has been imported successfully."));
                 
@@ -286,8 +286,8 @@ public class DeviceVideoImport : ComponentBase
             }
             else
             {
-                await appNotificationService.AddAsync(new AppNotification(serialNumber: Device.Serial,
-                    type: NotificationType.Error,
+                await appNotificationService.AddAsync(new AppNotification(serial: Device.Serial,
+                    notificationType: NotificationType.Error,
                     title: "Video Import Failed",
                     message: "The video for for <b>" + Device.Name + "</b> could not be imported."));
                 
@@ -301,7 +301,7 @@ public class DeviceVideoImport : ComponentBase
         }
         catch (Exception e)
         {
-            logger.LogError(e, nameof(VideoLibraryDialog) + "." + nameof(SaveVideoAsync));
+            logger.LogError(e, nameof(DeviceVideoImport) + "." + nameof(SaveVideoAsync));
             toastService.ShowError("An error has occurred: " + e.Message);
         }
     }
@@ -333,8 +333,8 @@ public class DeviceVideoImport : ComponentBase
                 _isError = true;
                 _errorMessage = _videoFile.Name + " could not be imported due to invalid metadata. Please try re-encoding the video.";
                 
-                await appNotificationService.AddAsync(new AppNotification(serialNumber: Device.Serial,
-                    type: NotificationType.Error,
+                await appNotificationService.AddAsync(new AppNotification(serial: Device.Serial,
+                    notificationType: NotificationType.Error,
                     title: "Video Import Failed",
                     message: _errorMessage));
                 
@@ -363,8 +363,8 @@ public class DeviceVideoImport : ComponentBase
         {
             logger.LogError(e, nameof(DeviceVideoImport) + ".HandleFileSelected");
             
-            await appNotificationService.AddAsync(new AppNotification(serialNumber: Device.Serial,
-                type: NotificationType.Error,
+            await appNotificationService.AddAsync(new AppNotification(serial: Device.Serial,
+                notificationType: NotificationType.Error,
                 title: "Video Import Failed",
                 message: "The video for for <b>" + Device.Name + "</b> could not be imported."));
             

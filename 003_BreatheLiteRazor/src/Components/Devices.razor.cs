@@ -8,7 +8,6 @@ using BreatheLite.Core.Services;
 using BreatheLite.Core.Enums;
 using BreatheLite.Core.Models;
 using Microsoft.FluentUI.AspNetCore.Components;
-using Message = BreatheLite.Core.Models.Message;
 using MessageType = BreatheLite.Core.Enums.MessageType;
 
 namespace BreatheLite.Razor.Components;
@@ -48,7 +47,7 @@ public partial class Devices
         // this component until then.
         _messageHubErrorsSubscription = messageHub.Subscribe<Message<IReadOnlyList<string>>>(p => DisplayErrors(p));
         // Any plain Message triggers a redraw, e.g. after the device cache changes.
-        _messageHubRefreshSubscription = messageHub.Subscribe<Message>(async p => await RefreshAsync());
+        _messageHubRefreshSubscription = messageHub.Subscribe<BreatheLite.Core.Models.Message>(async p => await RefreshAsync());
     }
 
     private async Task RefreshAsync()

@@ -23,7 +23,7 @@ namespace BreatheLite.Razor.Dialogs
         private FluentInputFileEventArgs[] Files = [];
         private bool _validFile = false;
         private string _filePath = string.Empty;
-        private SelraBex.Enums.Model _model = SelraBex.Enums.Model.XDOne;
+        private SelraBex.Enums.Model _model = SelraBex.Enums.Model.XdOne;
         private PeriodicTimer? _refreshTimer;
         private CancellationTokenSource? _refreshTimerCts;
         private Task? _refreshTask;
@@ -97,7 +97,7 @@ namespace BreatheLite.Razor.Dialogs
         {
             // The file picker appears only in manual mode, only until a valid file has been
             // accepted, and never after the update has completed.
-            if (!this.appSettingsService.AppSettings.AutomaticallyCheckForFirmwareUpdates && !this._validFile && this.bootloader.State != SelraBex.Enums.BootloaderState.UpdateComplete)
+            if (!this.appSettingsService.AppSettings.AutomaticallyCheckForFirmwareUpdates && !this._validFile && this.bootloader.State != SelraBex.Enums.BootloaderState.Complete)
             {
                 this.BuildFileInput(builder);
             }
@@ -107,12 +107,12 @@ namespace BreatheLite.Razor.Dialogs
                 this.BuildProgramDetails(builder);
             }
 
-            if (this.bootloader.State == SelraBex.Enums.BootloaderState.Updating)
+            if (this.bootloader.State == SelraBex.Enums.BootloaderState.UpdateInProgress)
             {
                 this.BuildUpdateProgress(builder);
             }
 
-            if (this.bootloader.State == SelraBex.Enums.BootloaderState.UpdateComplete)
+            if (this.bootloader.State == SelraBex.Enums.BootloaderState.Complete)
             {
                 this.BuildUpdateComplete(builder);
             }
@@ -201,14 +201,14 @@ namespace BreatheLite.Razor.Dialogs
 
                 // Error and UpdateComplete have their own sections, which show the status or
                 // result, so the status line is hidden here to avoid showing it twice.
-                if (this.bootloader.State != SelraBex.Enums.BootloaderState.Error && this.bootloader.State != SelraBex.Enums.BootloaderState.UpdateComplete)
+                if (this.bootloader.State != SelraBex.Enums.BootloaderState.Error && this.bootloader.State != SelraBex.Enums.BootloaderState.Complete)
                 {
                     BuildLabel(details, 85, "Status: ", this.bootloader.Status);
                 }
 
                 // The Update button is offered only once preparation has left the bootloader in
                 // ReadyToUpdate.
-                if (this.bootloader.ProgramMetaData != null && this.bootloader.State == SelraBex.Enums.BootloaderState.ReadyToUpdate)
+                if (this.bootloader.ProgramMetaData != null && this.bootloader.State == SelraBex.Enums.BootloaderState.AwaitingUserAction)
                 {
                     details.OpenComponent<FluentButton>(90);
                     details.AddComponentParameter(91, "IconStart", new Icons.Regular.Size16.ArrowCircleDown());
@@ -486,8 +486,8 @@ namespace BreatheLite.Razor.Dialogs
                 // Any device model other than XdOne is mapped to XDOnePlus, so adding a model to
                 // the device enum needs a matching case here.
                 this._model = this.Content.Model == XdOnePlusComms.Enums.XdOneModels.XdOne ?
-                    SelraBex.Enums.Model.XDOne :
-                    SelraBex.Enums.Model.XDOnePlus;
+                    SelraBex.Enums.Model.XdOne :
+                    SelraBex.Enums.Model.XdOnePlus;
 
                 await this.bootloader.PrepareForUpdateAsync(this._model, this._filePath, this.Content.Serial, this.Content.Name, this.Content.ComPort, this._cts!.Token);
             }
@@ -509,7 +509,7 @@ namespace BreatheLite.Razor.Dialogs
                 await Task.Delay(1000);
                 // A cancellation here is not caught separately, so it reaches the general handler
                 // and is shown as an error toast.
-                await this.bootloader.UpdateFirmwareAsync(this._model, this._filePath, this.Content.Serial, "Jalmebex", this.Content.ComPort, this._cts!.Token);
+                await this.bootloader.UpdateFirmwareAsync(this._model, this._filePath, this.Content.Serial, this.Content.Name, this.Content.ComPort, this._cts!.Token);
             }
             catch (Exception ex)
             {
@@ -550,12 +550,12 @@ namespace BreatheLite.Razor.Dialogs
             {
                 // The update token is cancelled only while the update has not completed, so a
                 // finished update is left as it is.
-                if (this.bootloader.State != SelraBex.Enums.BootloaderState.UpdateComplete)
+                if (this.bootloader.State != SelraBex.Enums.BootloaderState.Complete)
                 {
                     this._cts?.Cancel();
                 }
 
-                if (this.bootloader.State == SelraBex.Enums.BootloaderState.UpdateComplete)
+                if (this.bootloader.State == SelraBex.Enums.BootloaderState.Complete)
                 {
                     // The notification is recorded before the dialog closes. A true dialog result
                     // means the update completed.

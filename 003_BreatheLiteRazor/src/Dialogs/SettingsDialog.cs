@@ -11,6 +11,7 @@ using Microsoft.Extensions.Logging;
 using Microsoft.FluentUI.AspNetCore.Components;
 using Icons = Microsoft.FluentUI.AspNetCore.Components.Icons;
 using Message = BreatheLite.Core.Models.Message;
+using MessageType = BreatheLite.Core.Enums.MessageType;
 using Microsoft.FluentUI.AspNetCore.Components.Extensions;
 using Jalmebex.Particulates.Enums;
 using XdOnePlusComms.Enums;
@@ -410,7 +411,7 @@ public class SettingsDialog : ComponentBase, IDialogContentComponent<XdOneDevice
                 await deviceService.UpdateAsync(Content, false);
                 
                 // refresh the display
-                messageHub.Publish(new Message());
+                messageHub.Publish(new Message(MessageType.Refresh));
             }
             else
             {
@@ -482,7 +483,7 @@ public class SettingsDialog : ComponentBase, IDialogContentComponent<XdOneDevice
                 await InvokeAsync(StateHasChanged);
                 
                 // refresh the display
-                messageHub.Publish(new Message());
+                messageHub.Publish(new Message(MessageType.Refresh));
             }
             else
             {
