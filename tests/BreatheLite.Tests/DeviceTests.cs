@@ -9,6 +9,7 @@ namespace BreatheLite.Tests;
 
 // Against the simulated devices that stubs/with-device.sh plugs in (an XD One and an XD One Plus by
 // default), through 004's own code as the app resolves it. Devices are found only through GetComPorts.
+[Collection("Devices")]
 public class DeviceTests
 {
     private static IXdOnePlusComms Comms() =>
@@ -24,8 +25,10 @@ public class DeviceTests
             Assert.True(comms.Open(port), port);
             try
             {
-                pings.Add(await comms.PingAsync(port));
-                await check(comms, pings[^1]);
+                var ping = await comms.PingAsync(port);
+                if (!Pairs.Comms.Contains(ping.SerialNumber)) continue;
+                pings.Add(ping);
+                await check(comms, ping);
             }
             finally
             {

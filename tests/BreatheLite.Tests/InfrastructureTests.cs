@@ -15,6 +15,7 @@ namespace BreatheLite.Tests;
 // 002 as MauiProgram joins it: the same registration calls and Database.Migrate(), against the simulated
 // devices that stubs/with-device.sh plugs in. Run with HOME pointed at a temp folder (MultiPlatform keeps
 // the database and settings.json under $HOME/.BreatheLite).
+[Collection("Devices")]
 public class InfrastructureTests
 {
     private static readonly Lazy<bool> Migrated = new(() =>
@@ -71,7 +72,7 @@ public class InfrastructureTests
         var both = new TaskCompletionSource();
         discovery.DevicesDetected += (_, devices) =>
         {
-            lock (found) { found.AddRange(devices); if (found.Count >= 2) both.TrySetResult(); }
+            lock (found) { found.AddRange(devices.Where(d => Pairs.App.Contains(d.PingResult.SerialNumber))); if (found.Count >= 2) both.TrySetResult(); }
         };
 
         discovery.Start();
@@ -99,8 +100,8 @@ public class InfrastructureTests
         var services = scope.ServiceProvider;
         var deviceService = services.GetRequiredService<IDeviceService>();
         // DeviceService takes the devices that discovery (started by the app settings) reports.
-        for (int i = 0; i < 60 && deviceService.DeviceCache.Count(d => d.Connected) < 2; i++) await Task.Delay(500);
-        var devices = deviceService.DeviceCache.Where(d => d.Connected).ToList();
+        for (int i = 0; i < 60 && deviceService.DeviceCache.Count(d => d.Connected && Pairs.App.Contains(d.Serial)) < 2; i++) await Task.Delay(500);
+        var devices = deviceService.DeviceCache.Where(d => d.Connected && Pairs.App.Contains(d.Serial)).ToList();
         Assert.True(devices.Count >= 2, "no devices: run the tests under stubs/with-device.sh");
         services.GetRequiredService<IAutomaticDeviceDiscoveryService>().Stop();
         var (from, to) = AllTime;
