@@ -227,10 +227,10 @@ public sealed class FirmwareUpdateService : IFirmwareUpdateService, IAsyncDispos
                     PopulateFirmwareMetadata(firmware.FirmwareList, firmware.Model);
 
                     FirmwareInfo? latestVersion = GetLatestFirmwareVersion(firmware);
-                    if (latestVersion is not null)
+                    // Only a version whose file passed the hash check is offered.
+                    if (latestVersion is not null && await DownloadLatestFirmwareAsync(latestVersion, cancellationToken))
                     {
                         latestFirmware.Add(latestVersion);
-                        await DownloadLatestFirmwareAsync(latestVersion, cancellationToken);
                     }
                 }
                 finally
