@@ -197,18 +197,16 @@ public sealed class Bootloader : IBootloader
             }
 
             // Close comms port
+            string status = Status;
             if (!await RetryPolicyAsync(port, "Close Comms", () => _client.CloseAsync(ct), MaxRetries, delayBetweenAttempts: TimeSpan.FromMilliseconds(RetryDelayMs), ct))
             {
                 SetState(BootloaderState.Error, "Closing comms failed.");
                 return false;
             }
 
-            // The retry loop overwrites Status with attempt text during the close, so the user
-            // prompt is set again to stay on screen.
-            if(State == BootloaderState.AwaitingUserAction)
-            {
-                SetState(BootloaderState.AwaitingUserAction, "Please press the power button on the device to enter bootloader mode. Then press the 'Update' button.");
-            }
+            // The retry loop overwrites Status with attempt text during the close, so the status
+            // from before it (the user prompt, or the update's result or error) is set again.
+            Status = status;
 
             return true;
         }

@@ -16,6 +16,7 @@ public class SelraBexTests
     private sealed class BootloaderDevice : ITransportService
     {
         public readonly List<byte[]> Sent = [];
+        public bool Corrupt;
         private readonly Dictionary<int, byte> _flash = [];
         private readonly Queue<byte> _out = new();
         private bool _inApplication;
@@ -35,7 +36,7 @@ public class SelraBexTests
             {
                 0x00 => _inApplication ? new byte[12] : "BLD"u8.ToArray(),
                 0x04 => Store(address, p[5..]),
-                0x05 => [.. p[..5], .. Enumerable.Range(address, p[4]).Select(a => _flash[a])],
+                0x05 => [.. p[..5], .. Enumerable.Range(address, p[4]).Select(a => (byte)(_flash[a] ^ (Corrupt ? 1 : 0)))],
                 0x06 => Restart(),
                 0x30 => [p.Length == 1 ? (byte)0 : (byte)1],
                 _ => [1],
@@ -102,5 +103,18 @@ public class SelraBexTests
         await Assert.ThrowsAsync<FormatException>(() => bootloader.UpdateFirmwareAsync(Model.XdOnePlus, file, "AB12345", "Line 3", "/dev/cu.usbmodem1"));
 
         Assert.DoesNotContain(device.Sent, f => f[3] == 0x04);
+    }
+
+    [Fact]
+    public async Task A_failed_update_inside_Prepare_keeps_its_error_message_past_the_close()
+    {
+        var (bootloader, device, file) = Join([Header, Record1, .. Tail]);
+        device.Corrupt = true;
+        bootloader.MaxRetries = 1;
+
+        await bootloader.PrepareForUpdateAsync(Model.XdOnePlus, file, "AB12345", "Line 3", "/dev/cu.usbmodem1");
+
+        Assert.Equal(BootloaderState.Error, bootloader.State);
+        Assert.Equal("Verify Firmware failed.", bootloader.Status);
     }
 }

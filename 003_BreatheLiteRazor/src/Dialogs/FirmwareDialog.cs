@@ -207,7 +207,7 @@ namespace BreatheLite.Razor.Dialogs
                 }
 
                 // The Update button is offered only once preparation has left the bootloader in
-                // ReadyToUpdate.
+                // AwaitingUserAction.
                 if (this.bootloader.ProgramMetaData != null && this.bootloader.State == SelraBex.Enums.BootloaderState.AwaitingUserAction)
                 {
                     details.OpenComponent<FluentButton>(90);
