@@ -40,7 +40,7 @@ namespace BreatheLite.Razor.Components
 
         private List<Units>? units;
 
-        private CultureInfo? cultureInfo;
+        private CultureInfo? cultureInfo = CultureInfo.CurrentCulture;
 
         private List<DateTime>? availableDates;
 
@@ -189,14 +189,15 @@ namespace BreatheLite.Razor.Components
 
             if (devices is not null && devices.Count > 0)
             {
-                // The first device is preselected so the single-device select has a value. Its
-                // dates are not loaded here, so every day stays disabled until the device changes
-                // or telemetry arrives.
+                // The first device is preselected so the single-device select has a value, and is
+                // the selection with its dates loaded.
                 selectedDevice = devices[0];
+                SelectedDevices = [selectedDevice];
+                await GetDeviceDatesAsync();
             }
 
             // Only these two units are offered.
-            units = [Units.PPM, Units.µg_m3];
+            units = [Units.mg_m3, Units.µg_m3];
 
             pmSizes = Enum.GetValues(typeof(PmSizes))
                 .Cast<PmSizes>()
@@ -305,7 +306,7 @@ namespace BreatheLite.Razor.Components
         {
             // Only telemetry messages trigger a refresh, so new data updates the device list and
             // the days that can be picked.
-            if (message.MessageType == MessageType.Telem)
+            if (message.MessageType == MessageType.DataReceived)
             {
                 await GetDevicesAsync();
                 await GetDeviceDatesAsync();
