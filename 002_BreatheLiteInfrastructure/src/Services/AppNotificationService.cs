@@ -1,6 +1,8 @@
+using BreatheLite.Core.Enums;
 using BreatheLite.Core.Models;
 using BreatheLite.Core.Services;
 using BreatheLite.Infrastructure.Repositories;
+using Easy.MessageHub;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 
@@ -20,12 +22,14 @@ public class AppNotificationService : IAppNotificationService
 
     private readonly IDbContextFactory<SqliteDbContext> _contextFactory;
     private readonly ILogger<AppNotificationService> _logger;
+    private readonly IMessageHub _messageHub;
 
     public AppNotificationService(IDbContextFactory<SqliteDbContext> contextFactory,
-        ILogger<AppNotificationService> logger)
+        ILogger<AppNotificationService> logger, IMessageHub messageHub)
     {
         _contextFactory = contextFactory;
         _logger = logger;
+        _messageHub = messageHub;
         // Blocks the constructor until the unread list is loaded, so the cache is filled before
         // any caller uses the service.
         UpdateNotificationsCache().GetAwaiter().GetResult();
@@ -46,7 +50,10 @@ public class AppNotificationService : IAppNotificationService
                 context.AppNotifications.Add(notification);
                 // The notification is cached before saving, so a failed save leaves it in the
                 // cache but not in the database.
-                return (await context.SaveChangesAsync()) > 0;
+                var saved = (await context.SaveChangesAsync()) > 0;
+                // The bell's badge and the open panel re-render on this message.
+                _messageHub.Publish(new Message(MessageType.Notifications));
+                return saved;
             }
 
             return true;
@@ -128,11 +135,12 @@ public class AppNotificationService : IAppNotificationService
         {
             // Only read notifications older than 30 days are deleted; unread ones are kept
             // regardless of age.
-            var cutoffUtc = DateTime.UtcNow.AddDays(-30);
+            // Timestamps are stored in local time (AppNotification sets DateTime.Now).
+            var cutoff = DateTime.Now.AddDays(-30);
 
             using var context = _contextFactory.CreateDbContext();
             var deletedCount = await context.AppNotifications
-                .Where(n => n.IsRead && n.Timestamp < cutoffUtc)
+                .Where(n => n.IsRead && n.Timestamp < cutoff)
                 .ExecuteDeleteAsync();
 
             return deletedCount > 0;

@@ -63,6 +63,6 @@ public partial class NotificationTemplate
         // rebuilding the screen see it as read.
         await appNotificationService.MarkAsReadAsync(Notification);
 
-        messageHub.Publish(new Message(MessageType.RefreshUI));
+        messageHub.Publish(new Message(MessageType.Notifications));
     }
 }
