@@ -15,6 +15,7 @@ using Serilog.Events;
 using XdOnePlusComms;
 
 // MAUI's AppInfo.VersionString: 001's project sets no version; this is the one MainLayout's footer shows.
+// `--AppVersion X` stands in for an installed newer build (the Welcome / What's New check compares it).
 const string Version = "2.0.11";
 
 try
@@ -33,6 +34,7 @@ try
         .CreateLogger();
 
     var builder = WebApplication.CreateBuilder(args);
+    string version = builder.Configuration["AppVersion"] ?? Version;
     if (builder.Configuration["urls"] is null) builder.WebHost.UseUrls("http://127.0.0.1:5000");
     builder.WebHost.UseStaticWebAssets(); // _content/... of 003 and the packages, in any environment
 
@@ -42,7 +44,7 @@ try
 
     builder.Services.AddXdOnePlusComms();
     builder.Services.AddSelraBex();
-    builder.Services.AddBreatheLiteInfrastructure(Version);
+    builder.Services.AddBreatheLiteInfrastructure(version);
     builder.Services.AddScoped<ITooltipService, TooltipService>();
     builder.Logging.AddSerilog(null, dispose: false);
 
@@ -52,7 +54,7 @@ try
         dbContext.ChangeTracker.QueryTrackingBehavior = QueryTrackingBehavior.NoTracking;
     }
 
-    Log.Logger.Information("App Type: BlazorWebView host stand-in - Version: {Version}", Version);
+    Log.Logger.Information("App Type: BlazorWebView host stand-in - Version: {Version}", version);
 
     var app = builder.Build();
     app.UseAntiforgery();

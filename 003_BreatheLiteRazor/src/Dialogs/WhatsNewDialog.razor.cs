@@ -17,7 +17,7 @@ public partial class WhatsNewDialog : ComponentBase, IDialogContentComponent<(bo
     [Parameter]
     public (bool isFirstRun, string previousRelease, string currentRelease) Content { get; set; } 
 
-    private List<string> Changes { get; set; } = null!;
+    private List<string> Changes { get; set; } = new();
     private string Title => Content.isFirstRun ? "Welcome to BreatheLITE" : "What's New in v" +  Content.currentRelease;
     private bool hasPreviousTelemetryData;
 
