@@ -38,7 +38,8 @@ try
     if (builder.Configuration["urls"] is null) builder.WebHost.UseUrls("http://127.0.0.1:5000");
     builder.WebHost.UseStaticWebAssets(); // _content/... of 003 and the packages, in any environment
 
-    builder.Services.AddRazorComponents().AddInteractiveServerComponents(); // in place of AddMauiBlazorWebView
+    // in place of AddMauiBlazorWebView; a WebView's interop has no message size limit (the chart's PNG comes back as one string)
+    builder.Services.AddRazorComponents().AddInteractiveServerComponents().AddHubOptions(o => o.MaximumReceiveMessageSize = null);
 
     builder.Services.AddFluentUIComponents();
 

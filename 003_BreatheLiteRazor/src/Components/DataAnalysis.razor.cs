@@ -203,7 +203,7 @@ public partial class DataAnalysis : ComponentBase
                         __builder5.CloseComponent();
                         __builder5.AddMarkupContent(88, "\n                ");
                         __builder5.OpenComponent<global::Microsoft.FluentUI.AspNetCore.Components.FluentTab>(89);
-                        __builder5.AddComponentParameter(90, "Label", (object?)"Live Data");
+                        __builder5.AddComponentParameter(90, "Label", (object?)"Alarms");
                         __builder5.AddComponentParameter(91, "Id", (object?)"AlarmsTab");
                         __builder5.AddComponentParameter(92, "Style", (object)"width: 100%;");
                         __builder5.AddAttribute(93, "Header", (Microsoft.AspNetCore.Components.RenderFragment)((__builder6) => {
@@ -225,7 +225,7 @@ public partial class DataAnalysis : ComponentBase
                                 // The badge reads the count straight from the child component each
                                 // time the header renders, so it only changes after this component
                                 // re-renders following an update.
-                                __builder7.AddContent(106, alarmsComponent!.AlarmCount);
+                                __builder7.AddContent(106, alarmsComponent?.AlarmCount);
                             }
                             ));
                             __builder6.CloseComponent();
@@ -243,7 +243,7 @@ public partial class DataAnalysis : ComponentBase
                         __builder5.CloseComponent();
                         __builder5.AddMarkupContent(110, "\n                ");
                         __builder5.OpenComponent<global::Microsoft.FluentUI.AspNetCore.Components.FluentTab>(111);
-                        __builder5.AddComponentParameter(112, "Label", (object?)"Live Data");
+                        __builder5.AddComponentParameter(112, "Label", (object?)"Events");
                         __builder5.AddComponentParameter(113, "Id", (object?)"EventsTab");
                         __builder5.AddComponentParameter(114, "Style", (object)"width: 100%;");
                         __builder5.AddAttribute(115, "Header", (Microsoft.AspNetCore.Components.RenderFragment)((__builder6) => {
@@ -262,7 +262,7 @@ public partial class DataAnalysis : ComponentBase
                             __builder6.AddAttribute(125, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder7) => {
                                 // The same pattern as the alarms badge: the count comes from the
                                 // captured events component at render time.
-                                __builder7.AddContent(126, eventsComponent!.EventCount);
+                                __builder7.AddContent(126, eventsComponent?.EventCount);
                             }
                             ));
                             __builder6.CloseComponent();
@@ -298,7 +298,7 @@ public partial class DataAnalysis : ComponentBase
                             __builder6.AddComponentParameter(144, "Style", (object)"margin-left: 5px;");
                             __builder6.AddAttribute(145, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder7) => {
                                 // The count comes from the captured video library at render time.
-                                __builder7.AddContent(146, videosComponent!.VideoCount);
+                                __builder7.AddContent(146, videosComponent?.VideoCount);
                             }
                             ));
                             __builder6.CloseComponent();
@@ -335,7 +335,7 @@ public partial class DataAnalysis : ComponentBase
                             __builder6.AddAttribute(165, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder7) => {
                                 // The count comes from the captured shift summaries component at
                                 // render time.
-                                __builder7.AddContent(166, shiftSummariesComponent!.ShiftSummaryCount);
+                                __builder7.AddContent(166, shiftSummariesComponent?.ShiftSummaryCount);
                             }
                             ));
                             __builder6.CloseComponent();

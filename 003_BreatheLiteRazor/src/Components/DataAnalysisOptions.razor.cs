@@ -189,10 +189,10 @@ namespace BreatheLite.Razor.Components
 
             if (devices is not null && devices.Count > 0)
             {
-                // The first device is preselected so the single-device select has a value, and is
-                // the selection with its dates loaded.
+                // The first device is preselected so the single-device select has a value; in
+                // simple mode it is also the selection, with its dates loaded.
                 selectedDevice = devices[0];
-                SelectedDevices = [selectedDevice];
+                if (!appSettingsService.AppSettings.AdvancedAnalysisMode) SelectedDevices = [selectedDevice];
                 await GetDeviceDatesAsync();
             }
 
