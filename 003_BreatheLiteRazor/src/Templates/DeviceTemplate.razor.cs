@@ -636,7 +636,7 @@ public partial class DeviceTemplate
                 await appNotificationService.AddAsync(new AppNotification(Device.Serial, NotificationType.DownloadError, "Data Download Error", message.ToString()));
             }
 
-            messageHub.Publish(new Message(MessageType.Device));
+            messageHub.Publish(new Message(MessageType.DataReceived));
         }
     }
 
