@@ -3,10 +3,11 @@
 # devices on USB serial: it makes each one look like a USB modem to the unchanged code, runs CMD,
 # and removes the devices and links when CMD ends.
 #
-#   stubs/with-device.sh [--device MODEL:SERIAL[:RECORDS[:NAME]]]... CMD [ARGS...]
+#   stubs/with-device.sh [--device MODEL:SERIAL[:RECORDS[:NAME[:DEADLINE_DAYS]]]]... CMD [ARGS...]
 #
 # MODEL is XdOne or XdOnePlus, SERIAL two letters and five digits, RECORDS the number of records the
-# device has logged when it starts (default 240), NAME its device name. Without --device it starts
+# device has logged when it starts (default 240), NAME its device name, DEADLINE_DAYS the days to its
+# compliance check deadline (default 60). Without --device it starts
 #   XdOne:XD00001:240:Simulated XD One  and  XdOnePlus:XP00002:240:Simulated XD One Plus
 # The code lists only ports that SerialPort.GetPortNames() returns, and off Windows keeps only
 # /dev/cu.usbmodem*. On Linux GetPortNames() lists /dev/NAME for each /sys/class/tty/NAME that has
@@ -26,7 +27,7 @@ while [[ $# -gt 0 && $1 == --* ]]; do
     esac
 done
 if [[ $# -eq 0 ]]; then
-    sed -n '2,9p' "$0" >&2
+    sed -n '2,10p' "$0" >&2
     exit 2
 fi
 [[ ${#devices[@]} -gt 0 ]] || devices=("XdOne:XD00001:240:Simulated XD One" "XdOnePlus:XP00002:240:Simulated XD One Plus")
@@ -55,7 +56,7 @@ dll="$work/bin/XdOnePlusDevice.dll"
 i=0
 for spec in "${devices[@]}"; do
     i=$((i + 1))
-    IFS=: read -r model serial records name <<<"$spec"
+    IFS=: read -r model serial records name deadline <<<"$spec"
     socat -d -d "pty,raw,echo=0,link=$work/device$i" "pty,raw,echo=0,link=$work/app$i" 2>"$work/socat$i.log" &
     pids+=($!)
     for _ in $(seq 50); do [[ -e $work/device$i && -e $work/app$i ]] && break; sleep 0.1; done
@@ -63,7 +64,7 @@ for spec in "${devices[@]}"; do
     ln -sfn "$(readlink -f "$work/app$i")" "$port"
     links+=("$port")
     dotnet "$dll" --port "$work/device$i" --serial "$serial" --model "$model" --records "${records:-240}" \
-        ${name:+--name "$name"} > >(tee "$work/out$i" >&2) 2>&1 &
+        ${name:+--name "$name"} ${deadline:+--deadline-days "$deadline"} > >(tee "$work/out$i" >&2) 2>&1 &
     pids+=($!)
     for _ in $(seq 300); do grep -q ' ready on ' "$work/out$i" 2>/dev/null && break; sleep 0.1; done
     grep -q ' ready on ' "$work/out$i" || { echo "with-device.sh: device $serial did not start" >&2; exit 1; }
@@ -71,6 +72,8 @@ for spec in "${devices[@]}"; do
 done
 
 export WITH_DEVICE_PORTS="${links[*]}"
+# Exports are "opened" with the desktop's default app: stubs/bin/xdg-open records the path instead.
+export PATH="$here/bin:$PATH"
 set +e
 unshare -m --propagation private bash -c '
     mount -t tmpfs tmpfs /sys/class/tty || exit 1

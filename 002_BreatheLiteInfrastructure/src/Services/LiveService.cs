@@ -67,7 +67,7 @@ namespace BreatheLite.Infrastructure.Services
                         // start keeps the previous session's readings.
                         TelemetryCache = new List<XdOnePlusTelemetry>();
                         _loggingTimer.Start();
-                        _messageHub.Publish(new Message(MessageType.DeviceCollectionChanged));
+                        _messageHub.Publish(new Message(MessageType.ConnectedDevicesChanged));
                         return true;
                     }
                     IsLogging = false;
@@ -99,7 +99,7 @@ namespace BreatheLite.Infrastructure.Services
                 // Cleared after restoring the mode, because the restore needs the device and any
                 // late tick then skips its work.
                 _selectedDevice = null;
-                _messageHub.Publish(new Message(MessageType.DeviceCollectionChanged));
+                _messageHub.Publish(new Message(MessageType.ConnectedDevicesChanged));
                 return true;
             }
             catch (Exception e)

@@ -430,13 +430,15 @@ namespace BreatheLite.Razor.Components
         private async Task HandleMessageAsync(BreatheLite.Core.Models.Message message)
         {
             // Only device-list changes are handled here; all other message types are ignored.
-            // After a change, the selection resets to the first device in the new list.
-            if (message.MessageType == Core.Enums.MessageType.DevicesChanged)
+            // After a change, the selected device stays selected (live mode reads its settings into
+            // it) while it is still listed; otherwise the selection resets to the first device.
+            if (message.MessageType == Core.Enums.MessageType.ConnectedDevicesChanged)
             {
                 await GetDevicesAsync();
                 if (devices != null && devices.Count > 0)
                 {
-                    selectedDevice = devices[0];
+                    int index = devices.FindIndex(device => device.Serial == selectedDevice?.Serial);
+                    if (index >= 0) devices[index] = selectedDevice!; else selectedDevice = devices[0];
                 }
                 // The handler runs from the message hub rather than a UI event, so the re-render
                 // has to go through InvokeAsync.

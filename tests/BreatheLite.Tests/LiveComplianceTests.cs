@@ -1,0 +1,144 @@
+using BreatheLite.Core.Models;
+using BreatheLite.Core.Services;
+using BreatheLite.Infrastructure;
+using BreatheLite.Infrastructure.Interfaces;
+using BreatheLite.Infrastructure.Repositories;
+using BreatheLite.Razor.Components;
+using BreatheLite.Razor.Templates;
+using Bunit;
+using System.Globalization;
+using Microsoft.AspNetCore.Components.Web;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.FluentUI.AspNetCore.Components;
+using XdOnePlusComms;
+using XdOnePlusComms.Enums;
+using XdOnePlusComms.Extensions;
+using XdOnePlusComms.Interfaces;
+using XdOnePlusComms.Models;
+using Xunit;
+
+namespace BreatheLite.Tests;
+
+// Live data and compliance checks on the Pairs.Changes devices (both change the device's state), through the
+// registrations MauiProgram makes. Run with HOME pointed at a temp folder.
+[Collection("Devices")]
+public class LiveComplianceTests : IAsyncLifetime
+{
+    private readonly BunitContext _bunit = new();
+    private BunitServiceProvider Services => _bunit.Services;
+
+    private static readonly Lazy<bool> Migrated = new(() =>
+    {
+        using var dbContext = new SqliteDbContext();
+        dbContext.Database.Migrate();
+        return true;
+    });
+
+    public LiveComplianceTests()
+    {
+        _ = Migrated.Value;
+        Services.AddLogging().AddXdOnePlusComms().AddBreatheLiteInfrastructure("1.0.0").AddFluentUIComponents();
+        _bunit.JSInterop.Mode = JSRuntimeMode.Loose;
+        Services.Options.ValidateScopes = false; // as the app builds its provider: discovery (singleton) resolves the comms from the root
+    }
+
+    public Task InitializeAsync() => Task.CompletedTask;
+
+    public async Task DisposeAsync() => await _bunit.DisposeAsync(); // services that are only IAsyncDisposable
+
+    // The Changes pair as DeviceService holds it once discovery (started by the app settings) has reported it.
+    private async Task<List<XdOneDevice>> ChangesDevicesAsync()
+    {
+        var deviceService = Services.GetRequiredService<IDeviceService>();
+        for (int i = 0; i < 60 && deviceService.DeviceCache.Count(d => d.Connected && Pairs.Changes.Contains(d.Serial)) < 2; i++) await Task.Delay(500);
+        Services.GetRequiredService<IAutomaticDeviceDiscoveryService>().Stop();
+        var devices = deviceService.DeviceCache.Where(d => d.Connected && Pairs.Changes.Contains(d.Serial)).OrderBy(d => d.Model).ToList();
+        Assert.True(devices.Count == 2, "no devices: run the tests under stubs/with-device.sh");
+        return devices;
+    }
+
+    [Fact]
+    public async Task Live_data_on_the_chosen_device_shows_its_readings_and_stop_puts_back_the_previous_mode()
+    {
+        var device = (await ChangesDevicesAsync()).Last();
+        device.OperatingMode = OperatingMode.DataLog;
+        Assert.True(await device.SetOperatingModeAsync());
+        var cut = _bunit.Render<LiveData>();
+        var select = cut.FindComponent<FluentSelect<XdOneDevice>>().Instance;
+        var chosen = select.Items!.Single(d => d.Serial == device.Serial);
+        await cut.InvokeAsync(() => select.SelectedOptionChanged.InvokeAsync(chosen));
+
+        await cut.Find("fluent-button").ClickAsync(new MouseEventArgs()); // Start
+        Assert.Equal(OperatingMode.Live, await device.GetOperatingModeAsync());
+        var live = cut.FindComponents<ReadingTemplate>()[0].Instance;
+        cut.WaitForAssertion(() => Assert.True(float.Parse(live.Reading.Split(' ')[0], CultureInfo.CurrentCulture) > 0, live.Reading), TimeSpan.FromSeconds(10));
+        Assert.Equal($"{chosen.PmSize.GetDisplayName()} Live", live.Header);
+        // LiveService's start message refreshes the list; the chosen device stays selected.
+        Assert.Same(chosen, cut.FindComponent<FluentSelect<XdOneDevice>>().Instance.SelectedOption);
+        Assert.NotEmpty(Services.GetRequiredService<IChartService>().LiveSeries.Y);
+
+        await cut.Find("fluent-button").ClickAsync(new MouseEventArgs()); // Stop
+        Assert.Equal(OperatingMode.DataLog, await device.GetOperatingModeAsync());
+    }
+
+    [Fact]
+    public async Task Compliance_check_on_each_model_runs_to_the_device_result_which_is_stored()
+    {
+        var devices = await ChangesDevicesAsync();
+        var runners = devices.Select(d => _bunit.Render<ComplianceCheckRunner>(p => p.Add(r => r.Device, d))).ToList();
+
+        await Task.WhenAll(runners.Select(r => r.InvokeAsync(r.Instance.Start)));
+
+        foreach (var (device, runner) in devices.Zip(runners))
+        {
+            var result = runner.Instance.ComplianceCheck.Result;
+            Assert.Contains(result, new[] { ComplianceCheckResult.Pass, ComplianceCheckResult.Failed });
+            Assert.Contains(result == ComplianceCheckResult.Pass ? ">Pass<" : ">Failed<", runner.Markup);
+            var stored = (await Services.GetRequiredService<IComplianceCheckService>().GetAsync(device.Serial))[0];
+            Assert.Equal((result, runner.Instance.ComplianceCheck.PmSize), (stored.Result, stored.PmSize));
+        }
+    }
+
+}
+
+public class ComplianceResultDecodingTests
+{
+    // Result replies (frames): XD One 64 bytes, token@4 result@5 PM size float@6 tolerance@10 24 bins@14;
+    // XD One Plus 13 bytes, token@4 result@5 PM size byte@6 tolerance@7.
+    [Theory]
+    [InlineData(XdOneModels.XdOne, false)]
+    [InlineData(XdOneModels.XdOne, true)]
+    [InlineData(XdOneModels.XdOnePlus, false)]
+    [InlineData(XdOneModels.XdOnePlus, true)]
+    public void Compliance_result_reply_of_each_model_decodes_only_for_the_token_sent(XdOneModels model, bool otherToken)
+    {
+        using var provider = new ServiceCollection().AddLogging().AddXdOnePlusComms().BuildServiceProvider();
+        var service = provider.CreateScope().ServiceProvider.GetRequiredService<IXdOnePlusComplianceCheckService>();
+        var command = service.CreateCommand(model, true);
+        byte token = (byte)(command[model == XdOneModels.XdOne ? 9 : 6] + (otherToken ? 1 : 0));
+        List<byte> reply = [0xAA, 0, 0x17, 0x24, token, (byte)ComplianceCheckResult.Failed];
+        if (model == XdOneModels.XdOne)
+        {
+            reply.AddRange([.. BitConverter.GetBytes(4.25f), .. BitConverter.GetBytes(-12.5f)]);
+            for (ushort bin = 0; bin < 24; bin++) reply.AddRange(BitConverter.GetBytes((ushort)(bin * 300)));
+        }
+        else
+        {
+            reply.AddRange([(byte)PmSizes.PM10, .. BitConverter.GetBytes(-12.5f)]);
+        }
+        reply.AddRange([0, 0]);
+        reply[1] = (byte)reply.Count;
+
+        var check = service.GetComplianceCheck([.. reply])!;
+
+        if (otherToken)
+        {
+            Assert.Equal(ComplianceCheckResult.InvalidSessionToken, check.Result);
+            return;
+        }
+        Assert.Equal((ComplianceCheckResult.Failed, model == XdOneModels.XdOne ? PmSizes.PM425 : PmSizes.PM10, -12.5f),
+            (check.Result, check.PmSize, check.Tolerance));
+        Assert.Equal(model == XdOneModels.XdOne ? Enumerable.Range(0, 24).Select(b => (ushort)(b * 300)) : [], check.BinData);
+    }
+}
