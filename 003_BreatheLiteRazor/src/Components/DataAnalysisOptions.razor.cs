@@ -309,6 +309,12 @@ namespace BreatheLite.Razor.Components
             if (message.MessageType == MessageType.DataReceived)
             {
                 await GetDevicesAsync();
+                // A list that was empty at start gets its first device selected, as at start.
+                if (selectedDevice is null && devices?.Count > 0)
+                {
+                    selectedDevice = devices[0];
+                    if (!appSettingsService.AppSettings.AdvancedAnalysisMode) SelectedDevices = [selectedDevice];
+                }
                 await GetDeviceDatesAsync();
                 // Hub messages may arrive outside the renderer's context, so the re-render is
                 // dispatched through InvokeAsync.
