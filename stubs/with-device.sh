@@ -17,6 +17,7 @@
 # Device output (a ready line, LED identify, settings written, bootloader) goes to stderr.
 set -euo pipefail
 here=$(cd "$(dirname "$0")" && pwd)
+export PATH="$here/bin:$PATH" # stubs/bin/xdg-open stands in for the desktop's "open with the default app"
 
 devices=()
 while [[ $# -gt 0 && $1 == --* ]]; do
