@@ -189,11 +189,10 @@ namespace BreatheLite.Razor.Components
 
             if (devices is not null && devices.Count > 0)
             {
-                // The first device is preselected so the single-device select has a value; in
-                // simple mode it is also the selection, with its dates loaded.
+                // The first device is preselected so the single-device select has a value. Its
+                // dates are not loaded here, so every day stays disabled until the device changes
+                // or telemetry arrives.
                 selectedDevice = devices[0];
-                if (!appSettingsService.AppSettings.AdvancedAnalysisMode) SelectedDevices = [selectedDevice];
-                await GetDeviceDatesAsync();
             }
 
             // Only these two units are offered.
@@ -310,11 +309,7 @@ namespace BreatheLite.Razor.Components
             {
                 await GetDevicesAsync();
                 // A list that was empty at start gets its first device selected, as at start.
-                if (selectedDevice is null && devices?.Count > 0)
-                {
-                    selectedDevice = devices[0];
-                    if (!appSettingsService.AppSettings.AdvancedAnalysisMode) SelectedDevices = [selectedDevice];
-                }
+                selectedDevice ??= devices?.FirstOrDefault();
                 await GetDeviceDatesAsync();
                 // Hub messages may arrive outside the renderer's context, so the re-render is
                 // dispatched through InvokeAsync.
