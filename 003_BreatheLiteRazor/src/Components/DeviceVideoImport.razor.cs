@@ -199,7 +199,7 @@ public class DeviceVideoImport : ComponentBase
     private void RenderDatePicker(RenderTreeBuilder builder)
     {
         builder.OpenComponent<FluentDatePicker>(0);
-        builder.AddComponentParameter(1, "@DoubleClickToDate", (Action)(() => _videoDate = DateTime.Now));
+        builder.AddComponentParameter(1, "DoubleClickToDate", (DateTime?)DateTime.Now);
         builder.AddComponentParameter(2, "Disabled", _isDisabled);
         builder.AddComponentParameter(3, "Value", _videoDate);
         builder.AddComponentParameter(4, "ValueChanged", EventCallback.Factory.Create<DateTime?>(this, value => _videoDate = value));
@@ -331,6 +331,7 @@ public class DeviceVideoImport : ComponentBase
             if (_xdOneVideo == null)
             {
                 _isError = true;
+                IsValidFile = false;
                 _errorMessage = _videoFile.Name + " could not be imported due to invalid metadata. Please try re-encoding the video.";
                 
                 await appNotificationService.AddAsync(new AppNotification(serial: Device.Serial,

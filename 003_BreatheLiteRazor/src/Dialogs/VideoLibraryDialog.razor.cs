@@ -154,7 +154,7 @@ public class VideoLibraryDialog : ComponentBase, IDialogContentComponent<XdOneDe
         {
             // IsValidFile belongs to the child component. A change there does not re-render this
             // dialog, so the Save button appears or disappears on this dialog's next render, for
-            // example one caused by a RefreshUI message.
+            // example one caused by a File_Imported message.
             if (videoImportComponent is not null && videoImportComponent.IsValidFile)
             {
                 footerBuilder.OpenComponent<FluentButton>(63);
@@ -236,8 +236,8 @@ public class VideoLibraryDialog : ComponentBase, IDialogContentComponent<XdOneDe
 
     private async Task HandleRefreshMessageAsync(Message message)
     {
-        // Only RefreshUI messages cause a re-render; other message types are ignored.
-        if (message.MessageType == MessageType.RefreshUI)
+        // Only File_Imported messages cause a re-render; other message types are ignored.
+        if (message.MessageType == MessageType.File_Imported)
         {
             // Hub handlers may run off the renderer's synchronization context, so the re-render
             // goes through InvokeAsync.
