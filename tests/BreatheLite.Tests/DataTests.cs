@@ -101,7 +101,9 @@ public class DataExportTests : IDisposable
         Assert.Equal($"Timestamp;PM 2.5;STEL;TWA;STEL Threshold;5000;TWA Threshold;500;Device Name;{device.Name};Units;μg/m³", lines[0]);
         Assert.Equal($"{from:yyyy-MM-dd HH:mm:ss};50;0;0", lines[1]);
         Assert.Equal(6, lines.Length);
-        Assert.Contains(Newest($"{device.Name} - *.csv"), File.ReadAllLines(Path.Combine(MultiPlatform.FolderPath, "xdg-open.log")));
+        string opened = Path.Combine(MultiPlatform.FolderPath, "xdg-open.log"), file = Newest($"{device.Name} - *.csv");
+        for (int i = 0; i < 50 && !(File.Exists(opened) && File.ReadAllLines(opened).Contains(file)); i++) await Task.Delay(100); // xdg-open runs on its own
+        Assert.Contains(file, File.ReadAllLines(opened));
 
         // TSP has no STEL or TWA: its rows hold X in those two columns.
         await Task.Delay(1100); // the file name is to the second
@@ -164,7 +166,8 @@ public class DataAnalysisTests : IDisposable
         using var context = factory.CreateDbContext();
         context.Database.Migrate();
         var settings = bunit.Services.GetRequiredService<IAppSettingsService>();
-        await settings.GetSettingsAsync();
+        // settings.json is one per HOME: a class that starts the app at the same moment may be writing it.
+        for (int i = 0; ; i++) { try { await settings.GetSettingsAsync(); break; } catch (System.Text.Json.JsonException) when (i < 20) { await Task.Delay(100); } }
         bunit.Services.GetRequiredService<IAutomaticDeviceDiscoveryService>().Stop();
         settings.AppSettings.AdvancedAnalysisMode = false;
         // First start: the screen opens before any device is known.
