@@ -154,7 +154,7 @@ public class SettingsDialog : ComponentBase, IDialogContentComponent<XdOneDevice
             value => Content.PmSize = value, () => Content.PmSize);
 
         RenderEnumSelect(builder, 25, "unitsListBox", "Units", units, Content.Units,
-            value => Content.Units = value, () => Content.Units, OnUnitsChanged);
+            _ => { }, () => Content.Units, OnUnitsChanged);
 
         RenderInfoLabel(builder, 26, "TWA Period (Minutes)", "TwaPeriodIcon",
             TooltipText("Set the Time Weighted Average (TWA) period to align with working requirements, up to 12 hours. The TWA is the value accumulated from the time the instrument is turned on till the time of the last minute average."));

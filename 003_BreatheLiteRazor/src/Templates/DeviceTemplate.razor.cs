@@ -480,6 +480,8 @@ public partial class DeviceTemplate
             {
                 Device.Connected = true;
                 await deviceService.UpdateAsync(Device, false);
+                await GetDeviceStats();
+                await RefreshAsync();
             }
             else
             {
@@ -506,7 +508,7 @@ public partial class DeviceTemplate
             if (result > 0)
             {
                 logger.LogInformation("Device {DeviceName} archived", Device.Name);
-                await appNotificationService.AddAsync(new AppNotification(Device.Name, NotificationType.Device, "Device Archived", $"Device {Device.Name} has been archived."));
+                await appNotificationService.AddAsync(new AppNotification(Device.Serial, NotificationType.Device, "Device Archived", $"Device {Device.Name} has been archived."));
                 toastService.ShowSuccess($"{Device.Name} has been archived.");
                 messageHub.Publish(new Message(MessageType.Device));
             }
@@ -529,6 +531,8 @@ public partial class DeviceTemplate
                 if (result)
                 {
                     toastService.ShowSuccess($"{Device.Name} data has been cleared.");
+                    await GetDeviceStats();
+                    await RefreshAsync();
                 }
             }
         }
