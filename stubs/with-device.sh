@@ -67,6 +67,9 @@ for spec in "${devices[@]}"; do
     dotnet "$dll" --port "$work/device$i" --serial "$serial" --model "$model" --records "${records:-240}" \
         ${name:+--name "$name"} ${deadline:+--deadline-days "$deadline"} > >(tee "$work/out$i" >&2) 2>&1 &
     pids+=($!)
+    # A device that stops is unplugged: its link goes, and so (below) does its port.
+    (while kill -0 "${pids[-1]}" 2>/dev/null; do sleep 1; done; rm -f "$port") &
+    pids+=($!)
     for _ in $(seq 300); do grep -q ' ready on ' "$work/out$i" 2>/dev/null && break; sleep 0.1; done
     grep -q ' ready on ' "$work/out$i" || { echo "with-device.sh: device $serial did not start" >&2; exit 1; }
     echo "with-device.sh: $serial on $port" >&2
@@ -79,6 +82,10 @@ set +e
 unshare -m --propagation private bash -c '
     mount -t tmpfs tmpfs /sys/class/tty || exit 1
     for port in $WITH_DEVICE_PORTS; do mkdir -p "/sys/class/tty/${port#/dev/}/device/tty"; done
+    while kill -0 $$ 2>/dev/null; do
+        for port in $WITH_DEVICE_PORTS; do [[ -L $port ]] || rm -rf "/sys/class/tty/${port#/dev/}"; done
+        sleep 1
+    done >/dev/null 2>&1 &
     exec "$@"' with-device "$@"
 rc=$?
 exit $rc
