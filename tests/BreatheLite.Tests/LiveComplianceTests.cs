@@ -47,12 +47,24 @@ public class LiveComplianceTests : IAsyncLifetime
 
     public async Task DisposeAsync() => await _bunit.DisposeAsync(); // services that are only IAsyncDisposable
 
-    // The Changes pair as DeviceService holds it once discovery (started by the app settings) has reported it.
+    // The Changes pair as DeviceService holds it once discovery (started by the app settings) has reported it
+    // and DeviceService has taken it in (that renews the devices' comms): nothing else talks to the ports after.
     private async Task<List<XdOneDevice>> ChangesDevicesAsync()
     {
+        var discovery = Services.GetRequiredService<IAutomaticDeviceDiscoveryService>();
+        var found = new HashSet<string>();
+        TaskCompletionSource detected = new(), updated = new();
+        discovery.DevicesDetected += (_, devices) =>
+        {
+            lock (found) { found.UnionWith(devices.Select(d => d.PingResult.SerialNumber)); if (Pairs.Changes.All(found.Contains)) detected.TrySetResult(); }
+        };
+        Services.GetRequiredService<Easy.MessageHub.IMessageHub>().Subscribe<BreatheLite.Core.Models.Message>(m =>
+        {
+            if (detected.Task.IsCompleted && m.MessageType == Core.Enums.MessageType.ConnectedDevicesChanged) updated.TrySetResult();
+        });
         var deviceService = Services.GetRequiredService<IDeviceService>();
-        for (int i = 0; i < 60 && deviceService.DeviceCache.Count(d => d.Connected && Pairs.Changes.Contains(d.Serial)) < 2; i++) await Task.Delay(500);
-        Services.GetRequiredService<IAutomaticDeviceDiscoveryService>().Stop();
+        await updated.Task.WaitAsync(TimeSpan.FromSeconds(30));
+        discovery.Stop();
         var devices = deviceService.DeviceCache.Where(d => d.Connected && Pairs.Changes.Contains(d.Serial)).OrderBy(d => d.Model).ToList();
         Assert.True(devices.Count == 2, "no devices: run the tests under stubs/with-device.sh");
         return devices;
@@ -100,6 +112,24 @@ public class LiveComplianceTests : IAsyncLifetime
         }
     }
 
+
+    [Fact]
+    public async Task Compliance_check_cancelled_aborts_on_the_device_and_a_later_start_runs()
+    {
+        var device = (await ChangesDevicesAsync()).First(d => d.Model == XdOneModels.XdOne);
+        var runner = _bunit.Render<ComplianceCheckRunner>(p => p.Add(r => r.Device, device));
+
+        var first = runner.InvokeAsync(runner.Instance.Start);
+        await Task.Delay(2500);
+        await runner.InvokeAsync(runner.Instance.CancelAsync);
+        await first;
+        Assert.Equal(ComplianceCheckResult.AbortedByUser, runner.Instance.ComplianceCheck.Result);
+        await runner.InvokeAsync(runner.Instance.Start);
+
+        Assert.Contains(runner.Instance.ComplianceCheck.Result, new[] { ComplianceCheckResult.Pass, ComplianceCheckResult.Failed });
+        var stored = await Services.GetRequiredService<IComplianceCheckService>().GetAsync(device.Serial);
+        Assert.Equal([runner.Instance.ComplianceCheck.Result, ComplianceCheckResult.AbortedByUser], stored.Take(2).Select(c => c.Result));
+    }
 }
 
 public class ComplianceResultDecodingTests

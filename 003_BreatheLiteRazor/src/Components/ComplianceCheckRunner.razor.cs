@@ -301,9 +301,9 @@ public class ComplianceCheckRunner : ComponentBase, IDisposable
     public async Task CancelAsync()
     {
         _refreshTimer.Stop();
-        // Once cancelled, _cts is never replaced, so every later Start passes an already-cancelled
-        // token.
+        // The running check keeps the cancelled token; a new source lets a later Start run.
         _cts.Cancel();
+        _cts = new();
     }
 
     /// <summary>
