@@ -173,7 +173,8 @@ public class AppTests : IDisposable
         return bunit.Render<FluentDialogProvider>();
     }
 
-    // Renders Home as the layout hosts it (with the providers) and returns the dialog it opens, once it shows `until`.
+    // Renders Home as the layout hosts it (with the providers) and returns the dialog it opens, once it shows `until`:
+    // the markup FindComponent reads off the render tree then, as the provider's own Markup can still lag a render behind.
     private async Task<string> HomeDialogAsync(string version, string until)
     {
         await using var bunit = new BunitContext();
@@ -183,7 +184,8 @@ public class AppTests : IDisposable
         await SettingsAsync(bunit.Services);
         var dialogs = Providers(bunit);
         bunit.Render<Home>();
-        dialogs.WaitForAssertion(() => Assert.Contains(until, dialogs.FindComponent<WhatsNewDialog>().Markup), TimeSpan.FromSeconds(15));
-        return dialogs.Markup;
+        string markup = "";
+        dialogs.WaitForAssertion(() => Assert.Contains(until, markup = dialogs.FindComponent<WhatsNewDialog>().Markup), TimeSpan.FromSeconds(15));
+        return markup;
     }
 }
