@@ -1,5 +1,9 @@
 using Xunit;
 
+// One HOME holds one settings.json, which app-level tests in every class read and some write: classes run
+// one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace BreatheLite.Tests;
 
 // Test classes that talk to the simulated devices run one at a time, so no two open a port at once.

@@ -33,6 +33,7 @@ namespace BreatheLite.Infrastructure.Services
         /// </summary>
         private readonly int _port = 50505;
         private readonly CancellationTokenSource _cts = new();
+        private readonly Task _runTask;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="EmbeddedHttpServer"/> class.
@@ -116,7 +117,7 @@ namespace BreatheLite.Infrastructure.Services
                 .Build();
 
             // Start Kestrel asynchronously on a background thread
-            _ = Task.Run(async () =>
+            _runTask = Task.Run(async () =>
             {
                 try
                 {
@@ -186,11 +187,10 @@ namespace BreatheLite.Infrastructure.Services
             try
             {
                 _logger.LogInformation("Stopping Kestrel HTTP server");
-                // Cancels first so the run loop stops before StopAsync, which then waits at most 5
-                // seconds.
+                // Cancelling ends RunAsync, which stops and disposes the host itself; a second stop
+                // and dispose here raced it and crashed Kestrel's heartbeat timer.
                 await _cts.CancelAsync();
-                await _webHost.StopAsync(TimeSpan.FromSeconds(5));
-                _webHost.Dispose();
+                await _runTask;
             }
             catch (Exception ex)
             {
