@@ -25,51 +25,8 @@ namespace BreatheLite.Tests;
 // on the Pairs.Changes devices (settings are written and memory cleared), through MauiProgram's registrations
 // and the screens' own components (bUnit). Run with HOME pointed at a temp folder.
 [Collection("Devices")]
-public class DeviceCardTests : IAsyncLifetime
+public class DeviceCardTests : ChangesPairTests
 {
-    private readonly BunitContext _bunit = new();
-    private BunitServiceProvider Services => _bunit.Services;
-
-    private static readonly Lazy<bool> Migrated = new(() =>
-    {
-        using var dbContext = new SqliteDbContext();
-        dbContext.Database.Migrate();
-        return true;
-    });
-
-    public DeviceCardTests()
-    {
-        _ = Migrated.Value;
-        Services.AddLogging().AddXdOnePlusComms().AddBreatheLiteInfrastructure("1.0.0").AddFluentUIComponents()
-            .AddScoped<ITooltipService, TooltipService>();
-        _bunit.JSInterop.Mode = JSRuntimeMode.Loose;
-        Services.Options.ValidateScopes = false; // as the app builds its provider: discovery (singleton) resolves the comms from the root
-    }
-
-    public Task InitializeAsync() => Task.CompletedTask;
-
-    public async Task DisposeAsync() => await _bunit.DisposeAsync();
-
-    // The Changes pair (XD One first) as DeviceService holds it once discovery (started by the app settings) has reported
-    // it: devices stored by an earlier test are cached as connected before that, and a report re-creates their comms.
-    private async Task<List<XdOneDevice>> ChangesDevicesAsync()
-    {
-        var discovery = Services.GetRequiredService<IAutomaticDeviceDiscoveryService>();
-        var seen = new HashSet<string>();
-        var reported = new TaskCompletionSource();
-        discovery.DevicesDetected += (_, found) =>
-        {
-            lock (seen) { seen.UnionWith(found.Select(f => f.PingResult.SerialNumber)); if (Pairs.Changes.All(seen.Contains)) reported.TrySetResult(); }
-        };
-        var deviceService = Services.GetRequiredService<IDeviceService>();
-        await reported.Task.WaitAsync(TimeSpan.FromSeconds(30));
-        for (int i = 0; i < 60 && deviceService.DeviceCache.Count(d => d.Connected && Pairs.Changes.Contains(d.Serial)) < 2; i++) await Task.Delay(500);
-        Services.GetRequiredService<IAutomaticDeviceDiscoveryService>().Stop();
-        var devices = deviceService.DeviceCache.Where(d => d.Connected && Pairs.Changes.Contains(d.Serial)).OrderBy(d => d.Model).ToList();
-        Assert.True(devices.Count == 2, "no devices: run the tests under stubs/with-device.sh");
-        return devices;
-    }
-
     // A dialog as the app shows it: through IDialogService, inside the layout's FluentDialogProvider.
     private async Task<(IRenderedComponent<FluentDialogProvider>, IRenderedComponent<TDialog>)> ShowAsync<TDialog, TContent>(TContent content)
         where TDialog : Microsoft.AspNetCore.Components.IComponent, IDialogContentComponent<TContent>
@@ -139,8 +96,8 @@ public class DeviceCardTests : IAsyncLifetime
     [Fact]
     public async Task Add_device_dialog_refuses_an_empty_or_existing_serial_and_saves_a_new_one_as_a_card()
     {
-        var deviceService = Services.GetRequiredService<IDeviceService>();
         var existing = (await ChangesDevicesAsync())[0].Serial;
+        var deviceService = Services.GetRequiredService<IDeviceService>();
         var (dialogs, dialog) = await ShowAsync<AddDeviceDialog, string>(string.Empty);
         var serial = dialog.FindComponent<FluentTextField>().Instance;
         Task SaveAsync(string? value) => dialog.InvokeAsync(async () =>

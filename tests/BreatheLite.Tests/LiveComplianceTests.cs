@@ -23,53 +23,8 @@ namespace BreatheLite.Tests;
 // Live data and compliance checks on the Pairs.Changes devices (both change the device's state), through the
 // registrations MauiProgram makes. Run with HOME pointed at a temp folder.
 [Collection("Devices")]
-public class LiveComplianceTests : IAsyncLifetime
+public class LiveComplianceTests : ChangesPairTests
 {
-    private readonly BunitContext _bunit = new();
-    private BunitServiceProvider Services => _bunit.Services;
-
-    private static readonly Lazy<bool> Migrated = new(() =>
-    {
-        using var dbContext = new SqliteDbContext();
-        dbContext.Database.Migrate();
-        return true;
-    });
-
-    public LiveComplianceTests()
-    {
-        _ = Migrated.Value;
-        Services.AddLogging().AddXdOnePlusComms().AddBreatheLiteInfrastructure("1.0.0").AddFluentUIComponents();
-        _bunit.JSInterop.Mode = JSRuntimeMode.Loose;
-        Services.Options.ValidateScopes = false; // as the app builds its provider: discovery (singleton) resolves the comms from the root
-    }
-
-    public Task InitializeAsync() => Task.CompletedTask;
-
-    public async Task DisposeAsync() => await _bunit.DisposeAsync(); // services that are only IAsyncDisposable
-
-    // The Changes pair as DeviceService holds it once discovery (started by the app settings) has reported it
-    // and DeviceService has taken it in (that renews the devices' comms): nothing else talks to the ports after.
-    private async Task<List<XdOneDevice>> ChangesDevicesAsync()
-    {
-        var discovery = Services.GetRequiredService<IAutomaticDeviceDiscoveryService>();
-        var found = new HashSet<string>();
-        TaskCompletionSource detected = new(), updated = new();
-        discovery.DevicesDetected += (_, devices) =>
-        {
-            lock (found) { found.UnionWith(devices.Select(d => d.PingResult.SerialNumber)); if (Pairs.Changes.All(found.Contains)) detected.TrySetResult(); }
-        };
-        Services.GetRequiredService<Easy.MessageHub.IMessageHub>().Subscribe<BreatheLite.Core.Models.Message>(m =>
-        {
-            if (detected.Task.IsCompleted && m.MessageType == Core.Enums.MessageType.ConnectedDevicesChanged) updated.TrySetResult();
-        });
-        var deviceService = Services.GetRequiredService<IDeviceService>();
-        await updated.Task.WaitAsync(TimeSpan.FromSeconds(30));
-        discovery.Stop();
-        var devices = deviceService.DeviceCache.Where(d => d.Connected && Pairs.Changes.Contains(d.Serial)).OrderBy(d => d.Model).ToList();
-        Assert.True(devices.Count == 2, "no devices: run the tests under stubs/with-device.sh");
-        return devices;
-    }
-
     [Fact]
     public async Task Live_data_on_the_chosen_device_shows_its_readings_and_stop_puts_back_the_previous_mode()
     {
