@@ -212,6 +212,8 @@ public sealed class Bootloader : IBootloader
         }
         catch (OperationCanceledException)
         {
+            // The port is closed, so the next update opens the port it is given.
+            await _client.CloseAsync();
             SetState(BootloaderState.Error, "Operation was cancelled.");
             return false;
         }
@@ -360,6 +362,8 @@ public sealed class Bootloader : IBootloader
         }
         catch (OperationCanceledException)
         {
+            // The port is closed, so the next update opens the port it is given.
+            await _client.CloseAsync();
             SetState(BootloaderState.Error, "Operation was cancelled.");
             return false;
         }

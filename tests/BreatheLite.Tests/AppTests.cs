@@ -62,7 +62,7 @@ public class AppTests : IDisposable
     [Fact]
     public async Task Settings_saved_to_settings_json_are_loaded_back_by_the_next_start()
     {
-        var saved = new AppSettings { AutoDetection = true, ShowTimestampsOnVideoChart = true };
+        var saved = new AppSettings { AutoDetection = true, AdvancedAnalysisMode = true, ShowTimestampsOnVideoChart = true };
         string original;
         await using (var provider = Provider())
         {
@@ -77,7 +77,10 @@ public class AppTests : IDisposable
         {
             Assert.Equal(JsonSerializer.Serialize(saved), File.ReadAllText(MultiPlatform.SettingsPath));
             await using var restarted = Provider();
-            Assert.Equal(saved.ToString(), (await SettingsAsync(restarted)).AppSettings.ToString());
+            // Loaded once the service is built: the first screen reads them without waiting.
+            var loaded = restarted.GetRequiredService<IAppSettingsService>().AppSettings.ToString();
+            restarted.GetRequiredService<IAutomaticDeviceDiscoveryService>().Stop();
+            Assert.Equal(saved.ToString(), loaded);
         }
         finally
         {

@@ -105,11 +105,11 @@ public class DataExportTests : IDisposable
         for (int i = 0; i < 50 && !(File.Exists(opened) && File.ReadAllLines(opened).Contains(file)); i++) await Task.Delay(100); // xdg-open runs on its own
         Assert.Contains(file, File.ReadAllLines(opened));
 
-        // TSP has no STEL or TWA: its rows hold X in those two columns.
+        // TSP has no STEL or TWA: its rows hold X in those two columns. In mg/m³ the thresholds are in mg/m³ too.
         await Task.Delay(1100); // the file name is to the second
-        Assert.True(await csv.ExportAsync(device, PmSizes.TSP, Units.µg_m3, from, to));
+        Assert.True(await csv.ExportAsync(device, PmSizes.TSP, Units.mg_m3, from, to));
         lines = File.ReadAllLines(Newest($"{device.Name} - *.csv"));
-        Assert.StartsWith("Timestamp;TSP (Counts);STEL;TWA;", lines[0]);
+        Assert.StartsWith($"Timestamp;TSP (Counts);STEL;TWA;STEL Threshold;5;TWA Threshold;{0.5f};", lines[0]);
         Assert.Equal($"{from.AddMinutes(4):yyyy-MM-dd HH:mm:ss};5000;X;X", lines[5]);
     }
 
@@ -219,5 +219,20 @@ public class DataAnalysisTests : IDisposable
         Assert.Contains(tabs, t => t.StartsWith("Alarms") && t.EndsWith("2"));
         Assert.Contains(tabs, t => t.StartsWith("Events") && t.EndsWith("1"));
         Assert.Contains(tabs, t => t.StartsWith("Shift Summaries") && t.EndsWith("1"));
+
+        // Advanced mode, once saved, shows the device search and a date range; a range of one day takes the whole day.
+        var beta = (await bunit.Services.GetRequiredService<IDeviceService>().GetAllAsync(true)).Single(d => d.Serial == "DA00002");
+        settings.AppSettings.AdvancedAnalysisMode = true;
+        bunit.Services.GetRequiredService<IMessageHub>().Publish(new Message(MessageType.RefreshSettings));
+        screen.WaitForAssertion(() => screen.FindComponent<FluentAutocomplete<XdOneDevice>>());
+        await screen.InvokeAsync(() => screen.FindComponent<FluentAutocomplete<XdOneDevice>>().Instance.SelectedOptionsChanged.InvokeAsync([beta]));
+        foreach (var picker in screen.FindComponents<FluentDatePicker>()) // Start Date, End Date
+        {
+            await screen.InvokeAsync(() => picker.Instance.ValueChanged.InvokeAsync(DataSeed.Noon.ToLocalTime().Date));
+        }
+        await screen.Find("#DataAnalysisOptionsButton").ClickAsync(new());
+        await menus.FindAll("fluent-menu-item").Single(m => m.TextContent.Contains("View Chart")).ClickAsync(new());
+        screen.WaitForAssertion(() => Assert.Contains("Beta", screen.FindComponent<DeviceAlarms>().Markup));
+        Assert.Equal(2, screen.FindComponent<DeviceAlarms>().Instance.AlarmCount);
     }
 }

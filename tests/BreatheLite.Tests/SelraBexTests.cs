@@ -17,6 +17,7 @@ public class SelraBexTests
     {
         public readonly List<byte[]> Sent = [];
         public bool Corrupt;
+        public Action<byte>? OnCommand; // sees each command as it is sent
         private readonly Dictionary<int, byte> _flash = [];
         private readonly Queue<byte> _out = new();
         private bool _inApplication;
@@ -30,6 +31,7 @@ public class SelraBexTests
         {
             byte[] f = buffer.ToArray();
             Sent.Add(f);
+            OnCommand?.Invoke(f[3]);
             byte[] p = f[4..^2];
             int address = p.Length >= 4 ? BitConverter.ToInt32(p) : 0;
             byte[]? reply = f[3] switch
@@ -116,5 +118,18 @@ public class SelraBexTests
 
         Assert.Equal(BootloaderState.Error, bootloader.State);
         Assert.Equal("Verify Firmware failed.", bootloader.Status);
+    }
+
+    [Fact]
+    public async Task An_update_cancelled_midway_closes_the_port_so_the_next_one_opens_its_own()
+    {
+        var (bootloader, device, file) = Join([Header, Record1, .. Tail]);
+        using var cts = new CancellationTokenSource();
+        device.OnCommand = command => { if (command == 0x03) cts.Cancel(); }; // the dialog is closed while erasing
+
+        Assert.False(await bootloader.PrepareForUpdateAsync(Model.XdOnePlus, file, "AB12345", "Line 3", "/dev/cu.usbmodem1", cts.Token));
+
+        Assert.Equal("Operation was cancelled.", bootloader.Status);
+        Assert.False(device.IsOpen);
     }
 }

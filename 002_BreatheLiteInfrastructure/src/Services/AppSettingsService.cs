@@ -23,9 +23,9 @@ public class AppSettingsService : IAppSettingsService
         _firmwareUpdateService = firmwareUpdateService ?? throw new ArgumentNullException(nameof(firmwareUpdateService));
         _logger = logger ?? throw new ArgumentNullException(nameof(logger)); 
         
-        // Not awaited, so construction can finish before loading ends and any exception from it is
-        // not observed here.
-        GetSettingsAsync();
+        // Blocks the constructor until the settings are loaded, so the first screen reads them; the load
+        // runs off the caller's (render) thread.
+        Task.Run(GetSettingsAsync).GetAwaiter().GetResult();
     }
 
     public async Task<bool> GetSettingsAsync()

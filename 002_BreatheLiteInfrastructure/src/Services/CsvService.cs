@@ -161,13 +161,17 @@ public sealed class CsvService : ICsvService
             
             csvText.Append("TWA;");
 
+            // The device holds its thresholds in its own units; they are written in the export's
+            // units, as the Excel export writes them.
+            float ConvertThreshold(float threshold) => units == device.Units ? threshold : units == Units.mg_m3 ? threshold / 1000 : threshold * 1000;
+
             csvText.Append("STEL Threshold;");
             // Values are formatted with the current culture, so a decimal comma may appear; with
             // the semicolon separator this does not split a column.
-            csvText.Append($"{device.StelThreshold};");
+            csvText.Append($"{ConvertThreshold(device.StelThreshold)};");
             
             csvText.Append("TWA Threshold;");
-            csvText.Append($"{device.TwaThreshold};");
+            csvText.Append($"{ConvertThreshold(device.TwaThreshold)};");
 
             csvText.Append("Device Name;");
             csvText.Append($"{device.Name};");

@@ -266,6 +266,9 @@ namespace BreatheLite.Infrastructure.Services
                                                             device.FirmwareVersion,
                                                             device.ComplianceDueDate,
                                                             device.BatteryLevel);
+                            // The stored device takes the settings the device holds.
+                            newDevice.InitializeComms(_serviceProvider);
+                            await newDevice.GetDeviceSettingsAsync();
                             // New devices are always saved as connected, even when this call marks
                             // devices as disconnected.
                             await SaveAsync(newDevice);
@@ -301,6 +304,8 @@ namespace BreatheLite.Infrastructure.Services
                 // cache's Archived flag is left untouched.
                 await UpdateAsync(device);
             }
+            // The cards refresh on this message, as on the other changes to the list.
+            _messageHub.Publish(new Message(Core.Enums.MessageType.ConnectedDevicesChanged));
         }
 
         #endregion

@@ -118,7 +118,8 @@ namespace BreatheLite.Razor.Components
                 builder.AddComponentParameter(29, "AriaLabel", "To");
                 builder.AddComponentParameter(30, "Culture", cultureInfo);
                 builder.AddComponentParameter(31, "Value", EndDate);
-                builder.AddComponentParameter(32, "ValueChanged", EventCallback.Factory.Create<DateTime?>(this, value => EndDate = value));
+                // The end date takes its whole day, as a day picked in simple mode does.
+                builder.AddComponentParameter(32, "ValueChanged", EventCallback.Factory.Create<DateTime?>(this, value => EndDate = value?.AddDays(1).AddSeconds(-1)));
                 builder.AddComponentParameter(33, "ValueExpression", (Expression<Func<DateTime?>>)(() => EndDate));
                 builder.CloseComponent();
             }
@@ -303,9 +304,13 @@ namespace BreatheLite.Razor.Components
 
         private async Task HandleMessage(Message message)
         {
-            // Only telemetry messages trigger a refresh, so new data updates the device list and
-            // the days that can be picked.
-            if (message.MessageType == MessageType.DataReceived)
+            // New data updates the device list and the days that can be picked; saved app settings
+            // re-render the options in the analysis mode they hold.
+            if (message.MessageType == MessageType.RefreshSettings)
+            {
+                await InvokeAsync(StateHasChanged);
+            }
+            else if (message.MessageType == MessageType.DataReceived)
             {
                 await GetDevicesAsync();
                 // A list that was empty at start gets its first device selected, as at start.

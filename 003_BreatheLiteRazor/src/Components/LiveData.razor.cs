@@ -341,9 +341,10 @@ namespace BreatheLite.Razor.Components
                 // Cached culture and time-zone data is discarded, so the number formatting and
                 // DateTime.Now that follow use the current system settings.
                 System.Globalization.CultureInfo.CurrentCulture.ClearCachedData();
-                // PmSize picks both the header text and which set of readings is shown below.
-                DisplayHeader(selectedDevice.PmSize);
-                DisplayReadings(selectedDevice.Units);
+                // The live device's PmSize picks both the header text and which set of readings is
+                // shown below.
+                DisplayHeader(liveService.Device!.PmSize);
+                DisplayReadings(liveService.Device.Units);
                 await liveChart.React();
                 await InvokeAsync(StateHasChanged);
             }
@@ -380,10 +381,10 @@ namespace BreatheLite.Razor.Components
         {
             try
             {
-                // The y-axis title follows the selected device's units on every tick, replacing
+                // The y-axis title follows the live device's units on every tick, replacing
                 // the default set in OnInitializedAsync.
                 chartLayout.YAxis[0].Title.Text = units.GetDisplayName();
-                switch (selectedDevice.PmSize)
+                switch (liveService.Device!.PmSize)
                 {
                     case PmSizes.PM1:
                         // Values are shown with four decimal places followed by the unit name, for

@@ -31,6 +31,12 @@ public sealed class SerialPortTransportService : ITransportService, IDisposable
 
         try
         {
+            // A port still open for another device is closed first, so the caller talks to the port it asked for.
+            if (_serialPort.IsOpen && _serialPort.PortName != port)
+            {
+                _serialPort.Close();
+            }
+
             if (!_serialPort.IsOpen)
             {
                 // Short pause before opening, cancellable through ct.
