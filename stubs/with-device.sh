@@ -3,11 +3,13 @@
 # devices on USB serial: it makes each one look like a USB modem to the unchanged code, runs CMD,
 # and removes the devices and links when CMD ends.
 #
-#   stubs/with-device.sh [--device MODEL:SERIAL[:RECORDS[:NAME[:DEADLINE_DAYS]]]]... CMD [ARGS...]
+#   stubs/with-device.sh [--device MODEL:SERIAL[:RECORDS[:NAME[:DEADLINE_DAYS[:DUST_LEVEL]]]]]... CMD [ARGS...]
 #
 # MODEL is XdOne or XdOnePlus, SERIAL two letters and five digits, RECORDS the number of records the
 # device has logged when it starts (default 240), NAME its device name, DEADLINE_DAYS the days to its
-# compliance check deadline (default 60). Without --device it starts
+# compliance check deadline (default 60), DUST_LEVEL the PM10 peak in µg/m³ of the test dust its
+# compliance checks see (default 3.6 to 5.2 times its background, set by its serial: checks pass).
+# Without --device it starts
 #   XdOne:XD00001:240:Simulated XD One  and  XdOnePlus:XP00002:240:Simulated XD One Plus
 # The code lists only ports that SerialPort.GetPortNames() returns, and off Windows keeps only
 # /dev/cu.usbmodem*. On Linux GetPortNames() lists /dev/NAME for each /sys/class/tty/NAME that has
@@ -28,7 +30,7 @@ while [[ $# -gt 0 && $1 == --* ]]; do
     esac
 done
 if [[ $# -eq 0 ]]; then
-    sed -n '2,10p' "$0" >&2
+    sed -n '2,13p' "$0" >&2
     exit 2
 fi
 [[ ${#devices[@]} -gt 0 ]] || devices=("XdOne:XD00001:240:Simulated XD One" "XdOnePlus:XP00002:240:Simulated XD One Plus")
@@ -57,7 +59,7 @@ dll="$work/bin/XdOnePlusDevice.dll"
 i=0
 for spec in "${devices[@]}"; do
     i=$((i + 1))
-    IFS=: read -r model serial records name deadline <<<"$spec"
+    IFS=: read -r model serial records name deadline dust <<<"$spec"
     socat -d -d "pty,raw,echo=0,link=$work/device$i" "pty,raw,echo=0,link=$work/app$i" 2>"$work/socat$i.log" &
     pids+=($!)
     for _ in $(seq 50); do [[ -e $work/device$i && -e $work/app$i ]] && break; sleep 0.1; done
@@ -65,7 +67,8 @@ for spec in "${devices[@]}"; do
     ln -sfn "$(readlink -f "$work/app$i")" "$port"
     links+=("$port")
     dotnet "$dll" --port "$work/device$i" --serial "$serial" --model "$model" --records "${records:-240}" \
-        ${name:+--name "$name"} ${deadline:+--deadline-days "$deadline"} > >(tee "$work/out$i" >&2) 2>&1 &
+        ${name:+--name "$name"} ${deadline:+--deadline-days "$deadline"} \
+        ${dust:+--dust-level "$dust"} > >(tee "$work/out$i" >&2) 2>&1 &
     pids+=($!)
     # A device that stops is unplugged: its link goes, and so (below) does its port.
     (while kill -0 "${pids[-1]}" 2>/dev/null; do sleep 1; done; rm -f "$port") &

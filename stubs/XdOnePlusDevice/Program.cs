@@ -3,10 +3,12 @@
 // modem) and answers the application protocol and the bootloader protocol from its own state:
 // identity, a clock, its settings, records it logs at its log rate from a wave seeded by its serial,
 // the STEL/TWA alarms, events and shift summaries that follow from them, a compliance check it runs
-// when told, and a firmware image it is written. Nothing in a reply is canned.
+// when told, and a firmware image it is written (whose version it then reports). Nothing in a reply is canned.
 // Frame: AA len cookie cmd payload sumHi sumLo; len counts the whole frame; the cookie is echoed;
 // the checksum is the low 16 bits of the byte sum before it, high byte first; numbers little-endian.
+using System.Globalization;
 using System.Text;
+using System.Text.RegularExpressions;
 
 var options = new Dictionary<string, string>();
 for (int i = 0; i + 1 < args.Length; i += 2) options[args[i].TrimStart('-')] = args[i + 1];
@@ -15,7 +17,7 @@ string Opt(string key, string fallback) => options.TryGetValue(key, out var v) ?
 if (!options.ContainsKey("port"))
 {
     Console.Error.WriteLine("usage: XdOnePlusDevice --port PTY [--serial XP00001] [--model XdOne|XdOnePlus] [--name NAME]\n" +
-                            "       [--records 240] [--log-rate 60] [--firmware 1.4.2] [--deadline-days 60]");
+                            "       [--records 240] [--log-rate 60] [--firmware 1.4.2] [--deadline-days 60] [--dust-level µg/m³]");
     return 2;
 }
 
@@ -26,7 +28,8 @@ var device = new Device(
     Opt("firmware", "1.4.2"),
     int.Parse(Opt("records", "240")),
     ushort.Parse(Opt("log-rate", "60")),
-    int.Parse(Opt("deadline-days", "60")));
+    int.Parse(Opt("deadline-days", "60")),
+    options.TryGetValue("dust-level", out var dust) ? double.Parse(dust, CultureInfo.InvariantCulture) : null);
 
 using var port = new FileStream(Opt("port", ""), FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite, 0);
 Console.WriteLine($"{device.Serial}: {(device.IsXdOne ? "XD One" : "XD One Plus")} \"{device.Name}\" ready on {Opt("port", "")}, " +
@@ -77,7 +80,7 @@ sealed class Device
     ushort _logRate, _minShiftTime = 1800;
     byte _pmSize = 3, _operatingMode;
     float _stelThreshold = 5000f, _twaThreshold = 500f, _particleDensity = 1.65f;
-    uint _stelPeriod = 900, _twaPeriod = 28800;
+    uint _stelPeriod = 15, _twaPeriod = 480; // minutes
     float[] _calibration = [1f, 1f, 1f, 1f], _userCalibration = [1f, 1f, 1f, 1f];
     byte[] _batteryParameters = new byte[22];
     bool _locked = true;
@@ -109,7 +112,7 @@ sealed class Device
     bool _bootloader, _updateEnabled;
     readonly Dictionary<uint, byte> _flash = [];
 
-    public Device(string serial, bool isXdOne, string name, string firmware, int records, ushort logRate, int deadlineDays)
+    public Device(string serial, bool isXdOne, string name, string firmware, int records, ushort logRate, int deadlineDays, double? dustLevel)
     {
         Serial = serial; IsXdOne = isXdOne; Name = name; Firmware = firmware; _logRate = logRate;
         var random = new Random(serial.Aggregate(17, (h, c) => h * 31 + c));
@@ -120,7 +123,8 @@ sealed class Device
         _fastPhase = random.NextDouble() * Math.Tau;
         _lat = 53.3 + random.NextDouble() * 0.2;
         _lon = -1.6 + random.NextDouble() * 0.2;
-        _plume = 3.6 + random.NextDouble() * 1.6;
+        _plume = (3.6 + random.NextDouble() * 1.6) * _base; // test dust's PM10 peak in µg/m³, unless given
+        _plume = dustLevel ?? _plume;
         _startBattery = random.Next(60, 96);
         _cycleCount = random.Next(12, 150);
         _opcSerial = random.Next(10000000, 99999999).ToString();
@@ -182,6 +186,7 @@ sealed class Device
                 if (p.Length != 8 || BitConverter.ToUInt32(p, 0) == 0 || BitConverter.ToUInt32(p, 4) == 0) return [0];
                 Audit(cmd, _stelPeriod, BitConverter.ToUInt32(p, 0));
                 (_stelPeriod, _twaPeriod) = (BitConverter.ToUInt32(p, 0), BitConverter.ToUInt32(p, 4));
+                Console.WriteLine($"{Serial}: STEL/TWA periods set to {_stelPeriod}/{_twaPeriod} minutes");
                 return [1];
             case 0x1B: return [_operatingMode];
             case 0x1C:
@@ -332,7 +337,7 @@ sealed class Device
         {
             // Test dust puffed at the sensor during a compliance check rises and falls over its duration.
             double x = (time - _checkStart).TotalSeconds / Math.Max(1, (int)_checkDuration);
-            pm10 += _plume * _base * Math.Sin(Math.PI * Math.Clamp(x, 0, 1));
+            pm10 += _plume * Math.Sin(Math.PI * Math.Clamp(x, 0, 1));
         }
         return [.. SizeRatios.Select(r => (float)(pm10 * r * _calibration[0] * _userCalibration[0]))];
     }
@@ -346,7 +351,7 @@ sealed class Device
         for (int k = 0; k < 4; k++) { stel[k] = live[k]; twa[k] = live[k] * _logRate; }
         for (int i = Records.Count - 1; i >= _shiftStart && i >= 0; i--)
         {
-            double age = (time - Records[i].Time).TotalSeconds;
+            double age = (time - Records[i].Time).TotalMinutes;
             if (age >= _twaPeriod) break;
             if (age < _stelPeriod) stelCount++;
             for (int k = 0; k < 4; k++)
@@ -355,7 +360,7 @@ sealed class Device
                 twa[k] += Records[i].Values[k] * _logRate;
             }
         }
-        for (int k = 0; k < 4; k++) { stel[k] /= stelCount; twa[k] /= _twaPeriod; }
+        for (int k = 0; k < 4; k++) { stel[k] /= stelCount; twa[k] /= _twaPeriod * 60f; }
         double drift = (time - DateTime.UnixEpoch).TotalSeconds / 86400.0;
         return new Record(time, live, stel, twa, (uint)(live[3] * 1.4f), (float)(_lon + 0.001 * Math.Sin(drift * 50)), (float)(_lat + 0.001 * Math.Cos(drift * 50)));
     }
@@ -447,8 +452,11 @@ sealed class Device
             case 0x06:
                 _bootloader = false;
                 _locked = true;
+                // The application runs the image written: it reports the version that image carries.
+                var version = Regex.Match(Encoding.ASCII.GetString([.. _flash.OrderBy(b => b.Key).Select(b => b.Value)]), @"\d+\.\d+\.\d+");
+                if (version.Success) Firmware = version.Value;
                 Console.WriteLine($"{Serial}: left bootloader, image of {_flash.Count} bytes" +
-                                  (_flash.Count > 0 ? $" at 0x{_flash.Keys.Min():X8}-0x{_flash.Keys.Max():X8}" : "") + ", application running");
+                                  (_flash.Count > 0 ? $" at 0x{_flash.Keys.Min():X8}-0x{_flash.Keys.Max():X8}" : "") + $", application {Firmware} running");
                 _lastLog = Now();
                 _newShift = true;
                 return null;

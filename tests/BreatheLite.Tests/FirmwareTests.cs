@@ -3,6 +3,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
+using System.Text;
 using BreatheLite.Core.Services;
 using BreatheLite.Infrastructure;
 using Microsoft.Extensions.DependencyInjection;
@@ -26,14 +27,16 @@ internal static class Tdfu
         Environment.SetEnvironmentVariable("BREATHELITE_FIRMWARE_URL", $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}");
     }
 
-    // A .tdfu file: header, an upper address, 40 data records of 16 bytes, end of file.
+    // A .tdfu file: header, an upper address, 40 data records of 16 bytes (the image starts with the
+    // header's version, NUL-ended), end of file.
     public static string Write(string folder, string name, string header, int seed)
     {
         var lines = new List<string> { header, Record(0, 4, [0x08, 0x00]) };
         var random = new Random(seed);
+        byte[] image = [.. Encoding.ASCII.GetBytes(header.Split('/')[1] + "\0"), .. Enumerable.Range(0, 640).Select(_ => (byte)random.Next(256))];
         for (int i = 0; i < 40; i++)
         {
-            lines.Add(Record(0x1000 + i * 16, 0, [.. Enumerable.Range(0, 16).Select(_ => (byte)random.Next(256))]));
+            lines.Add(Record(0x1000 + i * 16, 0, image[(i * 16)..(i * 16 + 16)]));
         }
         lines.Add(":00000001FF");
         string path = Path.Combine(folder, name);
@@ -53,7 +56,7 @@ internal static class Tdfu
 [Collection("Devices")]
 public class FirmwareTests
 {
-    private static async Task<(string Port, string Name, uint Records)> FindAsync(IXdOnePlusComms comms, string serial)
+    private static async Task<(string Port, string Name, uint Records, string Firmware)> FindAsync(IXdOnePlusComms comms, string serial)
     {
         foreach (var port in comms.GetComPorts())
         {
@@ -63,7 +66,7 @@ public class FirmwareTests
                 var ping = await comms.PingAsync(port);
                 if (ping.SerialNumber == serial && !ping.BootloaderMode)
                 {
-                    return (port, await comms.GetDeviceNameAsync(), (await comms.GetTelemetryCountAsync()).Total);
+                    return (port, await comms.GetDeviceNameAsync(), (await comms.GetTelemetryCountAsync()).Total, await comms.GetFirmwareVersionAsync());
                 }
             }
             finally
@@ -86,7 +89,7 @@ public class FirmwareTests
         var comms = provider.GetRequiredService<IXdOnePlusComms>();
         var bootloader = provider.GetRequiredService<IBootloader>();
         string serial = Pairs.Changes[pair];
-        var (port, name, _) = await FindAsync(comms, serial);
+        var (port, name, _, _) = await FindAsync(comms, serial);
         string file = Tdfu.Write(Directory.CreateTempSubdirectory().FullName, "firmware.tdfu", $"TDFU/2.0.0/{product}", pair);
 
         Assert.True(await bootloader.PrepareForUpdateAsync(model, file, serial, name, port));
@@ -100,8 +103,9 @@ public class FirmwareTests
         Assert.Equal(BootloaderState.Complete, bootloader.State);
         Assert.Equal(100, bootloader.DownloadPercentage);
         Assert.Equal(100, bootloader.VerificationPercentage);
-        // Back in its application, under its own serial and name.
-        Assert.Equal(name, (await FindAsync(comms, serial)).Name);
+        // Back in its application, under its own serial and name, running the version the file carries.
+        var after = await FindAsync(comms, serial);
+        Assert.Equal((name, "2.0.0"), (after.Name, after.Firmware));
     }
 
     [Fact]
@@ -111,7 +115,7 @@ public class FirmwareTests
         var comms = provider.GetRequiredService<IXdOnePlusComms>();
         var bootloader = provider.GetRequiredService<IBootloader>();
         string serial = Pairs.Changes[0];
-        var (port, name, records) = await FindAsync(comms, serial);
+        var (port, name, records, _) = await FindAsync(comms, serial);
         string file = Tdfu.Write(Directory.CreateTempSubdirectory().FullName, "firmware.tdfu", "TDFU/2.0.0/TX8061/XD One Plus", 2);
 
         Assert.False(await bootloader.PrepareForUpdateAsync(Model.XdOne, file, serial, name, port));

@@ -20,8 +20,8 @@ using Xunit;
 
 namespace BreatheLite.Tests;
 
-// Live data and compliance checks on the Pairs.Changes devices (both change the device's state), through the
-// registrations MauiProgram makes. Run with HOME pointed at a temp folder.
+// Live data and compliance checks on the Pairs.Changes devices (both change the device's state) and the
+// Pairs.LowDust device, through the registrations MauiProgram makes. Run with HOME pointed at a temp folder.
 [Collection("Devices")]
 public class LiveComplianceTests : ChangesPairTests
 {
@@ -67,6 +67,18 @@ public class LiveComplianceTests : ChangesPairTests
         }
     }
 
+    [Fact]
+    public async Task Compliance_check_on_a_low_dust_device_fails_and_is_stored_as_failed()
+    {
+        var device = Assert.Single(await ChangesDevicesAsync(Pairs.LowDust));
+        var runner = _bunit.Render<ComplianceCheckRunner>(p => p.Add(r => r.Device, device));
+
+        await runner.InvokeAsync(runner.Instance.Start);
+
+        Assert.Equal(ComplianceCheckResult.Failed, runner.Instance.ComplianceCheck.Result);
+        Assert.Contains(">Failed<", runner.Markup);
+        Assert.Equal(ComplianceCheckResult.Failed, (await Services.GetRequiredService<IComplianceCheckService>().GetAsync(device.Serial))[0].Result);
+    }
 
     [Fact]
     public async Task Compliance_check_cancelled_aborts_on_the_device_and_a_later_start_runs()

@@ -23,13 +23,15 @@ namespace BreatheLite.Tests;
 [CollectionDefinition("Devices", DisableParallelization = true)]
 public class DevicesCollection;
 
-// The README's test command plugs in three pairs (an XD One and an XD One Plus each). A download
-// takes a device's new records and a clear or an update wipes them, so each group keeps to its pair.
+// The README's test command plugs in three pairs (an XD One and an XD One Plus each) and an XD One whose
+// test dust is too low for a compliance check to pass. A download takes a device's new records and a clear
+// or an update wipes them, so each group keeps to its devices.
 public static class Pairs
 {
     public static readonly string[] Comms = ["XD00001", "XP00002"];
     public static readonly string[] App = ["XD00003", "XP00004"];
     public static readonly string[] Changes = ["XD00005", "XP00006"];
+    public static readonly string[] LowDust = ["XD00007"];
 }
 
 // App-level tests on the Pairs.Changes devices, through the registrations MauiProgram makes and the screens'
@@ -59,16 +61,18 @@ public abstract class ChangesPairTests : IAsyncLifetime
 
     public async Task DisposeAsync() => await _bunit.DisposeAsync(); // services that are only IAsyncDisposable
 
-    // The Changes pair (XD One first) as DeviceService holds it once discovery (started by the app settings) has
-    // reported it and DeviceService has taken it in (that renews the devices' comms): nothing else talks to the ports after.
-    protected async Task<List<XdOneDevice>> ChangesDevicesAsync()
+    // The Changes pair (XD One first), or the serials given, as DeviceService holds them once discovery (started by the
+    // app settings) has reported them and DeviceService has taken them in (that renews the devices' comms): nothing else
+    // talks to the ports after.
+    protected async Task<List<XdOneDevice>> ChangesDevicesAsync(string[]? serials = null)
     {
+        serials ??= Pairs.Changes;
         var discovery = Services.GetRequiredService<IAutomaticDeviceDiscoveryService>();
         var found = new HashSet<string>();
         TaskCompletionSource detected = new(), updated = new();
         discovery.DevicesDetected += (_, devices) =>
         {
-            lock (found) { found.UnionWith(devices.Select(d => d.PingResult.SerialNumber)); if (Pairs.Changes.All(found.Contains)) detected.TrySetResult(); }
+            lock (found) { found.UnionWith(devices.Select(d => d.PingResult.SerialNumber)); if (serials.All(found.Contains)) detected.TrySetResult(); }
         };
         Services.GetRequiredService<IMessageHub>().Subscribe<Message>(m =>
         {
@@ -77,8 +81,8 @@ public abstract class ChangesPairTests : IAsyncLifetime
         var deviceService = Services.GetRequiredService<IDeviceService>();
         await updated.Task.WaitAsync(TimeSpan.FromSeconds(30));
         discovery.Stop();
-        var devices = deviceService.DeviceCache.Where(d => d.Connected && Pairs.Changes.Contains(d.Serial)).OrderBy(d => d.Model).ToList();
-        Assert.True(devices.Count == 2, "no devices: run the tests under stubs/with-device.sh");
+        var devices = deviceService.DeviceCache.Where(d => d.Connected && serials.Contains(d.Serial)).OrderBy(d => d.Model).ToList();
+        Assert.True(devices.Count == serials.Length, "no devices: run the tests under stubs/with-device.sh");
         return devices;
     }
 }
