@@ -14,10 +14,6 @@ namespace Jalmebex.Particulates.Enums
         µg_m3,
         [Display(Name = "mg/m³")]
         mg_m3,
-        [Display(Name = "Particles")]
-        Particles,
-        [Display(Name = "ppm")]
-        PPM,
         [Display(Name = "°C")]
         Celsius
     }
@@ -31,7 +27,6 @@ namespace Jalmebex.Particulates.Enums
         OK,
         Nack,
         Error,
-        NoData,
         NoMoreData,
         Idle,
         Startup,

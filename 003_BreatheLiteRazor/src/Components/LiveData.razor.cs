@@ -438,7 +438,14 @@ namespace BreatheLite.Razor.Components
                 if (devices != null && devices.Count > 0)
                 {
                     int index = devices.FindIndex(device => device.Serial == selectedDevice?.Serial);
-                    if (index >= 0) devices[index] = selectedDevice!; else selectedDevice = devices[0];
+                    if (index >= 0)
+                    {
+                        devices[index] = selectedDevice!;
+                    }
+                    else
+                    {
+                        selectedDevice = devices[0];
+                    }
                 }
                 // The handler runs from the message hub rather than a UI event, so the re-render
                 // has to go through InvokeAsync.

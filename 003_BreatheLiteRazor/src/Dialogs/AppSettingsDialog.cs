@@ -347,7 +347,7 @@ namespace BreatheLite.Razor.Dialogs
             pmSizes = Enum.GetValues(typeof(PmSizes)).Cast<PmSizes>().ToList();
             // Only the first stored template is edited. Any other templates the service returns
             // are ignored here.
-            deviceSettingsTemplate = (await deviceSettingsTemplateService.GetAsync()).FirstOrDefault() ?? deviceSettingsTemplate;
+            deviceSettingsTemplate = (await deviceSettingsTemplateService.GetAsync()).FirstOrDefault();
         }
 
         /// <summary>

@@ -7,16 +7,11 @@ public enum MessageType
 {
     Refresh,
     RefreshSettings,
-    RefreshUI,
     Device,
     ConnectedDevicesChanged,
-    DeviceCollectionChanged,
-    DevicesChanged,
-    CommunicationStatus,
     DataReceived,
     ComplianceCheck,
     File_Imported,
     Notifications,
-    Telem,
     Error,
 }

@@ -16,6 +16,4 @@ public interface IAutomaticDeviceDiscoveryService
     bool Start();
 
     bool Stop();
-
-    bool Resume();
 }

@@ -1,7 +1,6 @@
 using BreatheLite.Core.Models;
 using Jalmebex.Particulates.Enums;
 using XdOnePlusComms.Enums;
-using XdOnePlusComms.Interfaces;
 
 namespace BreatheLite.Core.Services;
 
@@ -11,6 +10,4 @@ namespace BreatheLite.Core.Services;
 public interface ICsvService
 {
     Task<bool> ExportAsync(XdOneDevice device, PmSizes pmSize, Units units, DateTime startDate, DateTime endDate);
-
-    bool ExportLiveReading(XdOneDevice device, IXdOnePlusTelemetry telemetry);
 }
