@@ -21,7 +21,7 @@ using MessageType = BreatheLite.Core.Enums.MessageType;
 namespace BreatheLite.Tests;
 
 // Data analysis and export on data stored through the services, as a download stores it (the download itself,
-// device to database, is InfrastructureTests'; the download dialog makes the same device and service calls).
+// device to database through the download dialog, is HomeTests').
 // No device: each test keeps its own database file. Run with HOME pointed at a temp folder (exports go to
 // $HOME/.BreatheLite/Data) and under stubs/with-device.sh, whose PATH holds the xdg-open stand-in.
 public static class DataSeed

@@ -82,7 +82,7 @@ public class DeviceCardTests : ChangesPairTests
         foreach (var device in new[] { xdOne, xdOnePlus })
         {
             Assert.False(string.IsNullOrEmpty(device.Name));
-            Assert.NotEmpty(device.FirmwareVersion);
+            Assert.Matches(@"^\d+\.\d+\.\d+$", device.FirmwareVersion);
             Assert.InRange(device.BatteryLevel, (byte)1, (byte)100);
             var card = Card(device, out _);
             Assert.Contains($"img/{device.Model}.png", card.Markup);
@@ -163,12 +163,16 @@ public class DeviceCardTests : ChangesPairTests
         var name = dialog.FindComponent<FluentTextField>().Instance;
         var logRate = dialog.FindComponent<FluentNumberField<ushort>>().Instance;
         ushort newRate = (ushort)(device.LogRate == 30 ? 40 : 30);
+        var thresholds = dialog.FindComponents<FluentNumberField<float>>(); // TWA, then STEL
+        var (twa, stel) = (device.TwaThreshold, device.StelThreshold);
         var readBack = new XdOneDevice(device.Serial, "", device.Model) { ComPort = device.ComPort };
         readBack.InitializeComms(Services);
-        Task SaveAsync(string value) => dialog.InvokeAsync(async () =>
+        Task SaveAsync(string value, float added = 0) => dialog.InvokeAsync(async () =>
         {
             await name.ValueChanged.InvokeAsync(value);
             await logRate.ValueChanged.InvokeAsync(newRate);
+            await thresholds[0].Instance.ValueChanged.InvokeAsync(twa + added / 2);
+            await thresholds[1].Instance.ValueChanged.InvokeAsync(stel + added);
             await dialog.FindAll("fluent-button").Single(b => b.TextContent.Trim() == "Save").ClickAsync(new MouseEventArgs());
         });
 
@@ -176,9 +180,9 @@ public class DeviceCardTests : ChangesPairTests
         Assert.True(await readBack.GetDeviceSettingsAsync());
         Assert.Equal(original, readBack.Name);
 
-        await SaveAsync("Bay 3");
+        await SaveAsync("Bay 3", 250.5f);
         Assert.True(await readBack.GetDeviceSettingsAsync());
-        Assert.Equal(("Bay 3", newRate), (readBack.Name, readBack.LogRate));
+        Assert.Equal(("Bay 3", newRate, twa + 125.25f, stel + 250.5f), (readBack.Name, readBack.LogRate, readBack.TwaThreshold, readBack.StelThreshold));
         Assert.Equal("Bay 3", (await Services.GetRequiredService<IDeviceService>().GetAllAsync(true)).Single(d => d.Serial == device.Serial).Name);
         await SaveAsync(original);
     }

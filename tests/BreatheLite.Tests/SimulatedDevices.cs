@@ -32,12 +32,13 @@ public static class Pairs
     public static readonly string[] Changes = ["XD00005", "XP00006"];
 }
 
-// App-level tests on the Pairs.Changes devices, through the registrations MauiProgram makes and the screens'
-// own components (bUnit). Run with HOME pointed at a temp folder.
+// App-level tests on the Pairs.Changes devices (or the pair a class names), through the registrations MauiProgram
+// makes and the screens' own components (bUnit). Run with HOME pointed at a temp folder.
 public abstract class ChangesPairTests : IAsyncLifetime
 {
     protected readonly BunitContext _bunit = new();
     protected BunitServiceProvider Services => _bunit.Services;
+    protected virtual string[] Pair => Pairs.Changes;
 
     private static readonly Lazy<bool> Migrated = new(() =>
     {
@@ -59,7 +60,7 @@ public abstract class ChangesPairTests : IAsyncLifetime
 
     public async Task DisposeAsync() => await _bunit.DisposeAsync(); // services that are only IAsyncDisposable
 
-    // The Changes pair (XD One first) as DeviceService holds it once discovery (started by the app settings) has
+    // The pair (XD One first) as DeviceService holds it once discovery (started by the app settings) has
     // reported it and DeviceService has taken it in (that renews the devices' comms): nothing else talks to the ports after.
     protected async Task<List<XdOneDevice>> ChangesDevicesAsync()
     {
@@ -68,7 +69,7 @@ public abstract class ChangesPairTests : IAsyncLifetime
         TaskCompletionSource detected = new(), updated = new();
         discovery.DevicesDetected += (_, devices) =>
         {
-            lock (found) { found.UnionWith(devices.Select(d => d.PingResult.SerialNumber)); if (Pairs.Changes.All(found.Contains)) detected.TrySetResult(); }
+            lock (found) { found.UnionWith(devices.Select(d => d.PingResult.SerialNumber)); if (Pair.All(found.Contains)) detected.TrySetResult(); }
         };
         Services.GetRequiredService<IMessageHub>().Subscribe<Message>(m =>
         {
@@ -77,7 +78,7 @@ public abstract class ChangesPairTests : IAsyncLifetime
         var deviceService = Services.GetRequiredService<IDeviceService>();
         await updated.Task.WaitAsync(TimeSpan.FromSeconds(30));
         discovery.Stop();
-        var devices = deviceService.DeviceCache.Where(d => d.Connected && Pairs.Changes.Contains(d.Serial)).OrderBy(d => d.Model).ToList();
+        var devices = deviceService.DeviceCache.Where(d => d.Connected && Pair.Contains(d.Serial)).OrderBy(d => d.Model).ToList();
         Assert.True(devices.Count == 2, "no devices: run the tests under stubs/with-device.sh");
         return devices;
     }

@@ -36,7 +36,7 @@ public class VideoTests
         return new ServiceCollection().AddLogging().AddBreatheLiteInfrastructure("1.0.0").BuildServiceProvider();
     }
 
-    // What DeviceVideoImport does with a picked file: read its details, copy it into the library, store the row.
+    // A video in the library for the tests of the service's rules (the import itself is the Videos dialog test's).
     private static async Task<XdOneVideo> ImportAsync(IVideoService videos, string serial)
     {
         var video = videos.ExtractVideoDetails(new XdOneDevice(serial, "Video test", XdOneModels.XdOne), TestVideo(), "video.mp4");
@@ -44,21 +44,6 @@ public class VideoTests
         File.Copy(TestVideo(), video.FilePath, true);
         Assert.True(await videos.AddAsync(video));
         return video;
-    }
-
-    [Fact]
-    public async Task Import_reads_timestamp_and_duration_from_the_metadata_and_stores_the_row()
-    {
-        await using var provider = Provider();
-        var videos = provider.GetRequiredService<IVideoService>();
-
-        var video = await ImportAsync(videos, "VT00001");
-
-        var stored = Assert.Single((await videos.GetAllAsync("VT00001"))!);
-        Assert.Equal(new DateTime(2025, 6, 1, 10, 20, 30, DateTimeKind.Utc), stored.TimeStamp);
-        Assert.Equal(TimeSpan.FromSeconds(2), stored.Duration);
-        Assert.Equal(("video.mp4", new FileInfo(TestVideo()).Length), (stored.OriginalFileName, stored.FileSize));
-        Assert.Single((await videos.GetAsync("VT00001", video.TimeStamp.AddMinutes(-1), video.TimeStamp.AddMinutes(1)))!);
     }
 
     [Fact]
@@ -141,7 +126,13 @@ public class VideoTests
         await saving.WaitAsync(TimeSpan.FromSeconds(10));
 
         dialogs.WaitForAssertion(() => Assert.Equal("1", dialogs.Find("fluent-badge").TextContent.Trim()));
-        var stored = Assert.Single((await bunit.Services.GetRequiredService<IVideoService>().GetAllAsync("VT00006"))!);
+        var videos = bunit.Services.GetRequiredService<IVideoService>();
+        var stored = Assert.Single((await videos.GetAllAsync("VT00006"))!);
         Assert.True(File.Exists(stored.FilePath));
+        // Timestamp and duration come from the file's metadata.
+        Assert.Equal(new DateTime(2025, 6, 1, 10, 20, 30, DateTimeKind.Utc), stored.TimeStamp);
+        Assert.Equal(TimeSpan.FromSeconds(2), stored.Duration);
+        Assert.Equal(("video.mp4", new FileInfo(TestVideo()).Length), (stored.OriginalFileName, stored.FileSize));
+        Assert.Single((await videos.GetAsync("VT00006", stored.TimeStamp.AddMinutes(-1), stored.TimeStamp.AddMinutes(1)))!);
     }
 }
