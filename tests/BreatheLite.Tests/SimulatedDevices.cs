@@ -34,12 +34,13 @@ public static class Pairs
     public static readonly string[] LowDust = ["XD00007"];
 }
 
-// App-level tests on the Pairs.Changes devices, through the registrations MauiProgram makes and the screens'
-// own components (bUnit). Run with HOME pointed at a temp folder.
+// App-level tests on the Pairs.Changes devices (or the pair a class names), through the registrations MauiProgram
+// makes and the screens' own components (bUnit). Run with HOME pointed at a temp folder.
 public abstract class ChangesPairTests : IAsyncLifetime
 {
     protected readonly BunitContext _bunit = new();
     protected BunitServiceProvider Services => _bunit.Services;
+    protected virtual string[] Pair => Pairs.Changes;
 
     private static readonly Lazy<bool> Migrated = new(() =>
     {
@@ -61,12 +62,12 @@ public abstract class ChangesPairTests : IAsyncLifetime
 
     public async Task DisposeAsync() => await _bunit.DisposeAsync(); // services that are only IAsyncDisposable
 
-    // The Changes pair (XD One first), or the serials given, as DeviceService holds them once discovery (started by the
+    // The class's pair (XD One first), or the serials given, as DeviceService holds them once discovery (started by the
     // app settings) has reported them and DeviceService has taken them in (that renews the devices' comms): nothing else
     // talks to the ports after.
     protected async Task<List<XdOneDevice>> ChangesDevicesAsync(string[]? serials = null)
     {
-        serials ??= Pairs.Changes;
+        serials ??= Pair;
         var discovery = Services.GetRequiredService<IAutomaticDeviceDiscoveryService>();
         var found = new HashSet<string>();
         TaskCompletionSource detected = new(), updated = new();
