@@ -140,6 +140,12 @@ public class DataExportTests : IDisposable
         }
         Assert.Equal("TSP (Counts)", workbook.Worksheet(mg.Name).Cell(2, 16).GetString());
         Assert.True(workbook.Worksheet(ug.Name).Cell(2, 16).IsEmpty());
+
+        // Two devices may share a name: each still gets a sheet of its own.
+        XdOneDevice twin = new("DX00002", ug.Name, XdOneModels.XdOnePlus);
+        Assert.True(await services.GetRequiredService<IExcelService>().ExportAsync([ug, twin], from, to, Units.mg_m3));
+        using var twins = new XLWorkbook(Newest($"Ug {tag}Ug {tag} - *.xlsx"));
+        Assert.Equal([ug.Name, ug.Name + " (2)"], twins.Worksheets.Select(w => w.Name));
     }
 
     private static string Newest(string pattern) =>

@@ -40,9 +40,9 @@ public class ExcelService : IExcelService
                     // name grows with each device in the export.
                     worksheetName.Append(device.Name);
 
-                    // Adding a sheet with a name the workbook already holds throws, so two devices
-                    // with the same name abort the whole export.
-                    var worksheet = workbook.Worksheets.Add(device.Name);
+                    // The sheet name is made valid and unique, so devices sharing a name each get
+                    // their own sheet.
+                    var worksheet = workbook.Worksheets.Add(GetWorksheetName(workbook.Worksheets, device.Name));
                     GenerateWorksheetHeader(device, worksheet, units);
 
                     var row = TelemetryStartRow;
@@ -87,7 +87,7 @@ public class ExcelService : IExcelService
                 // The file is named after the test, while the sheet is named after the device.
                 worksheetName.Append(inCabTest.Name);
 
-                var worksheet = workbook.Worksheets.Add(device.Name);
+                var worksheet = workbook.Worksheets.Add(GetWorksheetName(workbook.Worksheets, device.Name));
                 // Test exports are always in ug, both for the header label and for the telemetry
                 // fetched below.
                 GenerateTestWorksheetHeader(device, inCabTest, worksheet, Units.µg_m3);
@@ -332,6 +332,26 @@ public class ExcelService : IExcelService
             _logger.LogError(e, $"{nameof(ExcelService)}.{nameof(ConvertThreshold)}");
             return 0;
         }
+    }
+
+    private static string GetWorksheetName(IXLWorksheets worksheets, string name)
+    {
+        // Spreadsheet sheet names are limited to 31 characters and may not hold : \ / ? * [ ]
+        const int maxLength = 31;
+        var builder = new StringBuilder(name);
+        foreach (var c in new[] { ':', '\\', '/', '?', '*', '[', ']' })
+        {
+            builder.Replace(c, '_');
+        }
+        var cleaned = builder.ToString();
+        var candidate = cleaned.Substring(0, Math.Min(cleaned.Length, maxLength));
+        var number = 2;
+        while (worksheets.Contains(candidate))
+        {
+            var suffix = $" ({number++})";
+            candidate = cleaned.Substring(0, Math.Min(cleaned.Length, maxLength - suffix.Length)) + suffix;
+        }
+        return candidate;
     }
 
     private static void SetTimestampCell(IXLWorksheet worksheet, int row, int column, DateTime timestamp)
