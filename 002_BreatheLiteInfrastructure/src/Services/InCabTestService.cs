@@ -25,6 +25,7 @@ public sealed class InCabTestService : IInCabTestService
     private InCabTest? _selectedInCabTest;
     private XdOneDevice? _selectedDevice;
     private List<XdOnePlusTelemetry> _telemetryCache = new();
+    private readonly object _cacheLock = new();
     private OperatingMode _previousOperatingMode;
 
     private readonly System.Timers.Timer _loggingTimer;
@@ -165,13 +166,21 @@ public sealed class InCabTestService : IInCabTestService
             // cache is saved.
             await Task.Delay(1250);
 
-            if (_selectedInCabTest is not null)
+            InCabTest? selectedInCabTest = Interlocked.Exchange(ref _selectedInCabTest, null);
+            if (selectedInCabTest is not null)
             {
+                List<XdOnePlusTelemetry> readings;
+                lock (_cacheLock)
+                {
+                    readings = _telemetryCache;
+                    _telemetryCache = new List<XdOnePlusTelemetry>();
+                }
+
                 // bulk insert telemetry
-                await _telemetryService.InsertAsync(_selectedInCabTest.Serial, _telemetryCache);
-                _selectedInCabTest.End = DateTime.UtcNow;
-                await UpdateAsync(_selectedInCabTest);
-                _messageHub.Publish(_selectedInCabTest);
+                await _telemetryService.InsertAsync(selectedInCabTest.Serial, readings);
+                selectedInCabTest.End = DateTime.UtcNow;
+                await UpdateAsync(selectedInCabTest);
+                _messageHub.Publish(selectedInCabTest);
             }
 
             // The device mode is restored even when no test was selected.
@@ -232,8 +241,12 @@ public sealed class InCabTestService : IInCabTestService
 
             // Keeps only readings from the last Duration minutes, which limits how much the cache
             // can grow.
-            _telemetryCache.RemoveAll(x => x.Timestamp < DateTime.UtcNow.AddMinutes(-_selectedInCabTest.Duration));
-            _telemetryCache.Add(telemetry);
+            int duration = _selectedInCabTest.Duration;
+            lock (_cacheLock)
+            {
+                _telemetryCache.RemoveAll(x => x.Timestamp < DateTime.UtcNow.AddMinutes(-duration));
+                _telemetryCache.Add(telemetry);
+            }
         }
         catch (Exception ex)
         {
