@@ -21,6 +21,7 @@ namespace BreatheLite.Infrastructure.Services
         private readonly ILogger<LiveService> _logger;
         private readonly IServiceProvider _serviceProvider;
         private readonly Timer _loggingTimer = new(1000.0);
+        private int _tickRunning = 0;
         private XdOneDevice? _selectedDevice = null;
         private OperatingMode _previousOperatingMode;
 
@@ -115,7 +116,18 @@ namespace BreatheLite.Infrastructure.Services
         /// </summary>
         private async void LoggingTimerElapsed(object source, ElapsedEventArgs e)
         {
-            await GetLiveData();
+            if (Interlocked.Exchange(ref _tickRunning, 1) == 1)
+            {
+                return;
+            }
+            try
+            {
+                await GetLiveData();
+            }
+            finally
+            {
+                Interlocked.Exchange(ref _tickRunning, 0);
+            }
         }
 
         private async Task<bool> SetLiveDataModeAsync()
