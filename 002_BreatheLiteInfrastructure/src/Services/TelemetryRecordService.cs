@@ -155,19 +155,19 @@ public sealed class TelemetryRecordService : ITelemetryRecordService
                 var telemetryDays = await context.Telemetries
                     .Where(t => t.Serial == serialNumber)
                     .GroupBy(t => t.Timestamp.Date)
-                    .Select(g => new { UtcDate = g.Key, RepresentativeTimestamp = g.Min(t => t.Timestamp) })
+                    .Select(g => new { UtcDate = g.Key, RepresentativeTimestamp = g.Min(t => t.Timestamp), LastTimestamp = g.Max(t => t.Timestamp) })
                     .ToListAsync();
 
-                // The local date is taken from the earliest reading of each UTC day, so a UTC day
-                // whose readings cross a local midnight yields only one local date here, while
-                // InsertAsync would index both. Example: at UTC+10, readings at 13:00Z and 15:00Z
-                // on the same UTC day map to two local dates, but only the earlier one is kept.
+                // The local dates are taken from the earliest and latest readings of each UTC day,
+                // so a UTC day whose readings cross a local midnight yields both local dates, as
+                // InsertAsync would. Example: at UTC+10, readings at 13:00Z and 15:00Z on the same
+                // UTC day map to two local dates, and both are kept.
                 var uniqueTelemetryDays = telemetryDays
-                    .Select(g => new
+                    .SelectMany(g => new[] { g.RepresentativeTimestamp, g.LastTimestamp }.Select(ts => new
                     {
                         g.UtcDate,
-                        LocalDate = DateTime.SpecifyKind(g.RepresentativeTimestamp, DateTimeKind.Utc).ToLocalTime().Date
-                    })
+                        LocalDate = DateTime.SpecifyKind(ts, DateTimeKind.Utc).ToLocalTime().Date
+                    }))
                     .DistinctBy(d => new { d.UtcDate, d.LocalDate })
                     .ToList();
 
