@@ -120,6 +120,11 @@ public class VideoTests
 
         dialogs.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromBinary(File.ReadAllBytes(TestVideo()), "video.mp4"));
         dialogs.WaitForAssertion(() => Assert.Contains("Save Video", dialogs.Markup));
+        // Another pick that is no video: Save then has nothing to save, not that file under the video's details.
+        dialogs.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromText("not a video", "notes.txt"));
+        await Button(dialogs, "Save Video").ClickAsync(new()).WaitAsync(TimeSpan.FromSeconds(5));
+        Assert.Empty(await bunit.Services.GetRequiredService<IVideoService>().GetAllAsync("VT00006") ?? []);
+        dialogs.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromBinary(File.ReadAllBytes(TestVideo()), "video.mp4"));
         var saving = Button(dialogs, "Save Video").ClickAsync(new()); // ends when the confirmation does
         dialogs.WaitForAssertion(() => Button(dialogs, "Yes")); // "Have you checked the timestamp on the video is correct?"
         await Button(dialogs, "Yes").ClickAsync(new());

@@ -312,6 +312,8 @@ public class DeviceVideoImport : ComponentBase
         {
             _isError = false;
             
+            IsValidFile = false;
+            
             // With no files FirstOrDefault yields null, and the check below stops there.
             _videoFile = files.FirstOrDefault()!;
             if (_videoFile == null) return;
@@ -319,8 +321,8 @@ public class DeviceVideoImport : ComponentBase
             // This is a substring test, not an extension test. Any name containing "mp4" in any
             // case passes, such as "mp4clip.mov".
             if (!_videoFile.Name.Contains("mp4", StringComparison.OrdinalIgnoreCase)) return;
-            // The early returns here leave IsValidFile and the grid from any earlier selection as
-            // they were.
+            // The early returns here leave IsValidFile false, so the grid from any earlier
+            // selection is hidden.
             if (_videoFile.Size <= 0) return;
             if (_videoFile.LocalFile == null) return;
             
