@@ -184,21 +184,29 @@ public partial class DeviceVideoLibrary : ComponentBase, IDisposable
     /// </summary>
     private async Task DisplayVideoFromChartAsync(List<XdOneDevice> devices, DateTime startDate, PmSizes pmSize, Units units)
     {
-        foreach (var device in devices)
+        try
         {
-            // This local shadows the videos field, so the grid's list is left unchanged.
-            var videos = await videoService.GetAsync(device.Serial, startDate);
-            if (videos.Count > 0)
+            foreach (var device in devices)
             {
-                await ViewVideoAsync(new VideoViewModel
+                // This local shadows the videos field, so the grid's list is left unchanged.
+                var videos = await videoService.GetAsync(device.Serial, startDate);
+                if (videos.Count > 0)
                 {
-                    Video = videos.First(),
-                    DeviceName = device.Name!,
-                    PmSize = pmSize,
-                    Units = units
-                });
-                break;
+                    await ViewVideoAsync(new VideoViewModel
+                    {
+                        Video = videos.First(),
+                        DeviceName = device.Name!,
+                        PmSize = pmSize,
+                        Units = units
+                    });
+                    break;
+                }
             }
+        }
+        catch (Exception ex)
+        {
+            logger.LogError(ex, nameof(DeviceVideoLibrary) + "." + nameof(DisplayVideoFromChartAsync));
+            toastService.ShowError("An error has occurred: " + ex.Message);
         }
     }
 
