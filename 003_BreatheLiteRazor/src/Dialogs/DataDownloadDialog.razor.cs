@@ -840,12 +840,13 @@ public class DataDownloadDialog : ComponentBase, IDialogContentComponent<XdOneDe
 
     /// <summary>
     /// Disposing the timer ends the repaint loop even if the token was never cancelled. The token
-    /// source is disposed without being cancelled here.
+    /// source is cancelled, not disposed, so a running device transfer stops and the download's
+    /// later steps, which read its token, return at once.
     /// </summary>
     public void Dispose()
     {
+        _cts?.Cancel();
         _updateTimer?.Dispose();
-        _cts?.Dispose();
     }
 
     #endregion
