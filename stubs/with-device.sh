@@ -12,7 +12,7 @@
 # Without --device it starts
 #   XdOne:XD00001:240:Simulated XD One  and  XdOnePlus:XP00002:240:Simulated XD One Plus
 # The code lists only ports that SerialPort.GetPortNames() returns, and off Windows keeps only
-# /dev/cu.usbmodem*. On Linux GetPortNames() lists /dev/NAME for each /sys/class/tty/NAME that has
+# /dev/cu.usbmodem* and /dev/ttyACM*. On Linux GetPortNames() lists /dev/NAME for each /sys/class/tty/NAME that has
 # device/tty. So for each device: a socat pty pair (the device program holds one end), a link
 # /dev/cu.usbmodem... to the other end, and, in a private mount namespace, a tmpfs over
 # /sys/class/tty holding cu.usbmodem.../device/tty/; CMD runs inside that namespace.

@@ -109,8 +109,8 @@ namespace XdOnePlusComms
         {
             try
             {
-                // Any platform other than Windows takes the macOS path, which only keeps
-                // "/dev/cu.usbmodem" names.
+                // Any platform other than Windows takes the macOS/Linux path, which only keeps
+                // "/dev/cu.usbmodem" and "/dev/ttyACM" names.
                 return RuntimeInformation.IsOSPlatform(OSPlatform.Windows) ? GetWindowsComPorts() : GetMacComPorts();
             }
             catch (Exception exception)
@@ -241,7 +241,7 @@ namespace XdOnePlusComms
             var comPorts = new List<string>();
             try
             {
-                comPorts.AddRange(SerialPort.GetPortNames().Where(comPort => comPort.StartsWith("/dev/cu.usbmodem")));
+                comPorts.AddRange(SerialPort.GetPortNames().Where(comPort => comPort.StartsWith("/dev/cu.usbmodem") || comPort.StartsWith("/dev/ttyACM")));
             }
             catch (Exception exception)
             {
