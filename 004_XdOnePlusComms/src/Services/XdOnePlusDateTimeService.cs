@@ -42,7 +42,7 @@ internal sealed class XdOnePlusDateTimeService(ILogger<XdOnePlusDateTimeService>
     /// The instant is current UTC, labelled with the machine's present local offset.
     /// </summary>
     public DateTimeOffset GetUtcNowWithLocalTimeOffset() =>
-        new(DateTime.UtcNow, DateTimeOffset.Now.Offset);
+        DateTimeOffset.UtcNow.ToOffset(DateTimeOffset.Now.Offset);
 
     public List<byte> SetDateTime(XdOneModels model)
     {
