@@ -82,8 +82,12 @@ public partial class SemVer : IComparable, IComparable<SemVer>
         for (int i = 0; i < splits.Length; i++)
         {
             // All non-digits are removed from each part, so "3-beta" becomes 3. A part with no
-            // digits becomes empty, and Convert.ToInt32 on an empty string throws FormatException.
+            // digits becomes empty and is read as 0.
             splits[i] = MyRegex().Replace(splits[i], string.Empty);
+            if (splits[i].Length == 0)
+            {
+                splits[i] = "0";
+            }
         }
 
         if (splits.Length >= 1)
