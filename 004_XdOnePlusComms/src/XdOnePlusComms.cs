@@ -218,9 +218,9 @@ public sealed partial class XdOnePlusComms : IXdOnePlusComms
                 // Check each available COM port for XdOne devices
                 foreach (string comPort in _comms.GetComPorts())
                 {
-                    // Only macOS USB modem device names and Windows COM names are tried. Any other
-                    // port name is passed over without being opened.
-                    if ((comPort.StartsWith("/dev/tty.usbmodem") || comPort.StartsWith("COM")) && Open(comPort))
+                    // Only macOS and Linux USB modem device names and Windows COM names are tried.
+                    // Any other port name is passed over without being opened.
+                    if ((comPort.StartsWith("/dev/tty.usbmodem") || comPort.StartsWith("/dev/ttyACM") || comPort.StartsWith("COM")) && Open(comPort))
                     {
                         XdOnePlusPingResult pingResult = await PingAsync(comPort);
                         // The port is closed as soon as the ping returns, whether the ping
