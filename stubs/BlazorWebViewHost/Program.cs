@@ -1,5 +1,5 @@
 // Stand-in for MAUI's BlazorWebView host (iOS / Mac Catalyst), which can't run here. It does the host's part only:
-// the registrations of 001's MauiProgram.CreateMauiApp (same calls, same order, same Serilog file sink, same
+// the registrations of BreatheLite.MauiBlazor's MauiProgram.CreateMauiApp (same calls, same order, same Serilog file sink, same
 // Database.Migrate), then BreatheLite.Razor.Routes rendered interactively on the server, without prerendering,
 // as a WebView renders it. AddMauiBlazorWebView is what this program replaces. Listens on http://127.0.0.1:5000
 // unless --urls says otherwise.
@@ -14,7 +14,7 @@ using Serilog;
 using Serilog.Events;
 using XdOnePlusComms;
 
-// MAUI's AppInfo.VersionString: 001's project sets no version; this is the one MainLayout's footer shows.
+// MAUI's AppInfo.VersionString: BreatheLite.MauiBlazor's project sets no version; this is the one MainLayout's footer shows.
 // `--AppVersion X` stands in for an installed newer build (the Welcome / What's New check compares it).
 const string Version = "2.0.11";
 
@@ -36,7 +36,7 @@ try
     var builder = WebApplication.CreateBuilder(args);
     string version = builder.Configuration["AppVersion"] ?? Version;
     if (builder.Configuration["urls"] is null) builder.WebHost.UseUrls("http://127.0.0.1:5000");
-    builder.WebHost.UseStaticWebAssets(); // _content/... of 003 and the packages, in any environment
+    builder.WebHost.UseStaticWebAssets(); // _content/... of BreatheLite.Razor and the packages, in any environment
 
     // in place of AddMauiBlazorWebView; a WebView's interop has no message size limit (the chart's PNG comes back as one string)
     builder.Services.AddRazorComponents().AddInteractiveServerComponents().AddHubOptions(o => o.MaximumReceiveMessageSize = null);

@@ -1,5 +1,5 @@
 // A stand-in for the unserved MAUI BlazorWebView package; it renders nothing.
-// Holds only what 001 names: BlazorWebView (HostPage, RootComponents), RootComponent, AddMauiBlazorWebView.
+// Holds only what BreatheLite.MauiBlazor names: BlazorWebView (HostPage, RootComponents), RootComponent, AddMauiBlazorWebView.
 using System.Collections.ObjectModel;
 using Microsoft.Maui.Controls;
 

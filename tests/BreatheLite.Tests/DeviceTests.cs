@@ -7,7 +7,7 @@ using Xunit;
 namespace BreatheLite.Tests;
 
 // Against the simulated devices that stubs/with-device.sh plugs in (an XD One and an XD One Plus by
-// default), through 004's own code as the app resolves it. Devices are found only through GetComPorts.
+// default), through XdOnePlusComms' own code as the app resolves it. Devices are found only through GetComPorts.
 [Collection("Devices")]
 public class DeviceTests
 {

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace BreatheLite.Tests;
 
-// 002's database as MauiProgram starts it: Database.Migrate() on a fresh file.
+// BreatheLite.Infrastructure's database as MauiProgram starts it: Database.Migrate() on a fresh file.
 public class InfrastructureTests
 {
     [Fact]

@@ -16,7 +16,7 @@ using Xunit;
 
 namespace BreatheLite.Tests;
 
-// The video library through 002 as MauiProgram registers it. TestData/video.mp4 is a 2 s clip made with
+// The video library through BreatheLite.Infrastructure as MauiProgram registers it. TestData/video.mp4 is a 2 s clip made with
 // `ffmpeg -f lavfi -i color=c=blue:size=32x32:rate=5 -t 2 -c:v libx264 -pix_fmt yuv420p
 // -metadata creation_time=2025-06-01T10:20:30Z video.mp4`. Run with HOME pointed at a temp folder.
 public class VideoTests
