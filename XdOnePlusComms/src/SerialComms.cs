@@ -273,9 +273,9 @@ namespace XdOnePlusComms
                 foreach (var managementObject in managementObjects)
                 {
                     var devIdObj = managementObject["DeviceID"];
-                    var nameObj = managementObject["Description"];
+                    var descriptionObj = managementObject["Description"];
                     
-                    if (devIdObj is not null && nameObj is not null)
+                    if (devIdObj is not null && descriptionObj is not null)
                     {
                         var deviceID = devIdObj.ToString();
                         // LastIndexOf returns -1 when the marker is missing; Substring then reads
@@ -346,10 +346,10 @@ namespace XdOnePlusComms
                 if (name is not null)
                 {
                     // Uses the last bracket pair, so "USB Serial Device (COM5)" yields "COM5".
-                    var strFirstBracket = name.LastIndexOf("(");
-                    var strLastBracket = name.LastIndexOf(")");
+                    var openBracketIndex = name.LastIndexOf("(");
+                    var closeBracketIndex = name.LastIndexOf(")");
 
-                    return (strFirstBracket != -1 && strLastBracket != -1) ? name.Substring(strFirstBracket + 1, strLastBracket - strFirstBracket - 1) : string.Empty;
+                    return (openBracketIndex != -1 && closeBracketIndex != -1) ? name.Substring(openBracketIndex + 1, closeBracketIndex - openBracketIndex - 1) : string.Empty;
                 }
                 return string.Empty;
             }

@@ -89,10 +89,10 @@ public sealed partial class XdOnePlusComms
             
                 if (await SendAsync(buffer, GetTimeout))
                 {
-                    XdOnePlusShiftSummary? deviceEvent = _shiftSummaryService.GenerateShiftSummary(_receivedData);
-                    if (deviceEvent != null)
+                    XdOnePlusShiftSummary? shiftSummary = _shiftSummaryService.GenerateShiftSummary(_receivedData);
+                    if (shiftSummary != null)
                     {
-                        shiftSummaries.Add(deviceEvent);
+                        shiftSummaries.Add(shiftSummary);
                     }
                 }
             }
@@ -188,7 +188,7 @@ public sealed partial class XdOnePlusComms
     internal void Reset()
     {
         _dataReceived = false;
-        _messageBus = [];
+        _receiveBuffer = [];
     }
 
     /// <summary>
@@ -271,30 +271,30 @@ public sealed partial class XdOnePlusComms
                 return false;
             }
 
-            _messageBus.AddRange(incomingData);
+            _receiveBuffer.AddRange(incomingData);
 
-            if (_messageBus.Count < MinimumPacketSize)
+            if (_receiveBuffer.Count < MinimumPacketSize)
             {
                 return false;
             }
 
             // The scan stops three bytes from the end so that indexes i+1 and i+2 are always in
             // range.
-            for (int i = 0; i <= _messageBus.Count - 3; i++)
+            for (int i = 0; i <= _receiveBuffer.Count - 3; i++)
             {
                 // The length byte counts from the start byte. For example, a length of 8 at i=2
                 // needs at least 10 bytes in the buffer.
-                if (_messageBus[i] == StartCommand && _messageBus.Count >= (i + _messageBus[i + 1]))
+                if (_receiveBuffer[i] == StartCommand && _receiveBuffer.Count >= (i + _receiveBuffer[i + 1]))
                 {
-                    if (_messageBus[i + 2] == _magicCookie)
+                    if (_receiveBuffer[i + 2] == _magicCookie)
                     {
-                        _receivedData = _messageBus.GetRange(i, _messageBus[i + 1]).ToArray();
+                        _receivedData = _receiveBuffer.GetRange(i, _receiveBuffer[i + 1]).ToArray();
                         if (_crcService.IsValid(_receivedData))
                         {
                             _dataReceived = true;
                             // Bytes before the packet are dropped along with the packet itself.
                             // Bytes that follow stay in the buffer.
-                            _messageBus.RemoveRange(0, i + _receivedData.Length);
+                            _receiveBuffer.RemoveRange(0, i + _receivedData.Length);
                             return true;
                         }
                         _logger.LogInformation("Bad checksum on data packet");
@@ -306,7 +306,7 @@ public sealed partial class XdOnePlusComms
             // actually compared.
             _logger.LogInformation("Processing error: Id:{Id} - Message:{Message} MagicCookie:{MagicCookie}",
                 _id,
-                BitConverter.ToString(_messageBus.ToArray()),
+                BitConverter.ToString(_receiveBuffer.ToArray()),
                 _magicCookieService.MagicCookie);
 
             return false;

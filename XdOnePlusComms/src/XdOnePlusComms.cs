@@ -66,7 +66,7 @@ public sealed partial class XdOnePlusComms : IXdOnePlusComms
     /// Receive accumulator shared with the DataReceived handler. It is cleared before every send
     /// attempt, so bytes left over from an earlier reply are dropped.
     /// </summary>
-    private List<byte> _messageBus = new(150);
+    private List<byte> _receiveBuffer = new(150);
     /// <summary>
     /// The last packet that passed the checksum, including the start byte and length byte. The
     /// decoders and GetAck read this buffer only after SendAsync has returned true.
@@ -129,8 +129,8 @@ public sealed partial class XdOnePlusComms : IXdOnePlusComms
         _comms.DataReceived += Comms_DataReceived;
 
         // Initialize
-        _messageBus = [];
-        // Reset replaces _messageBus again, so the assignment above it is overwritten.
+        _receiveBuffer = [];
+        // Reset replaces _receiveBuffer again, so the assignment above it is overwritten.
         Reset();
         _receivedData = [];
         
@@ -257,9 +257,9 @@ public sealed partial class XdOnePlusComms : IXdOnePlusComms
     {
         try
         {
-            List<byte> na = _xdOnePlusCommandService.Ping();
+            List<byte> command = _xdOnePlusCommandService.Ping();
 
-            return await SendAsync(na, GetTimeout)
+            return await SendAsync(command, GetTimeout)
                 ? _deviceSettingsService.GetPingResult(_receivedData, comPort)
                 : new XdOnePlusPingResult(string.Empty, XdOneModels.XdOne, comPort, false);
         }
@@ -278,9 +278,9 @@ public sealed partial class XdOnePlusComms : IXdOnePlusComms
     {
         try
         {
-            List<byte> na = _xdOnePlusCommandService.GetBatteryLevel();
+            List<byte> command = _xdOnePlusCommandService.GetBatteryLevel();
                 
-            if (await SendAsync(na, GetTimeout))
+            if (await SendAsync(command, GetTimeout))
             {
                 return _deviceSettingsService.GetBatteryLevel(_receivedData);
             }
@@ -308,9 +308,9 @@ public sealed partial class XdOnePlusComms : IXdOnePlusComms
             // If the device does not reply, all four counts stay zero, so callers treat the result
             // as having nothing new.
             XdOnePlusAlarmsCount count = new(0, 0, 0, 0);
-            List<byte> na = _xdOnePlusCommandService.GetAlarmCount();
+            List<byte> command = _xdOnePlusCommandService.GetAlarmCount();
 
-            if (await SendAsync(na, GetTimeout))
+            if (await SendAsync(command, GetTimeout))
             {
                 count = _alarmService.GetAlarmCount(_receivedData);
                 _logger.LogInformation("Alarm Count: {Data}", count.ToString());
@@ -334,8 +334,8 @@ public sealed partial class XdOnePlusComms : IXdOnePlusComms
         try
         {
             XdOnePlusEventsCount count = new(0, 0);
-            List<byte> na = _xdOnePlusCommandService.GetEventCount();
-            if (await SendAsync(na, GetTimeout))
+            List<byte> command = _xdOnePlusCommandService.GetEventCount();
+            if (await SendAsync(command, GetTimeout))
             {
                 count = _eventService.GetEventsCount(_receivedData);
                 _logger.LogInformation("Event Count: {Data}", count.ToString());
@@ -355,9 +355,9 @@ public sealed partial class XdOnePlusComms : IXdOnePlusComms
         try
         {
             XdOnePlusEventsCount count = new(0, 0);
-            List<byte> na = _xdOnePlusCommandService.GetTelemetryCount();
+            List<byte> command = _xdOnePlusCommandService.GetTelemetryCount();
             
-            if (await SendAsync(na, GetTimeout))
+            if (await SendAsync(command, GetTimeout))
             {
                 count = _telemetryService.GetTelemetryCount(_receivedData);
                 _logger.LogInformation("Telemetry Count: {Data}", count.ToString());
@@ -380,9 +380,9 @@ public sealed partial class XdOnePlusComms : IXdOnePlusComms
     {
         try
         {
-            List<byte> na = _xdOnePlusCommandService.GetFirmwareVersion();
+            List<byte> command = _xdOnePlusCommandService.GetFirmwareVersion();
 
-            return await SendAsync(na, GetTimeout)
+            return await SendAsync(command, GetTimeout)
                 ? _deviceSettingsService.GetFirmwareVersion(_receivedData)
                 : string.Empty;
         }
@@ -401,8 +401,8 @@ public sealed partial class XdOnePlusComms : IXdOnePlusComms
     {
         try
         {
-            List<byte> na = _xdOnePlusCommandService.GetLiveTelemetry();
-            return await SendAsync(na, GetTimeout) 
+            List<byte> command = _xdOnePlusCommandService.GetLiveTelemetry();
+            return await SendAsync(command, GetTimeout) 
                 ? _telemetryService.GenerateLiveTelemetry(model, _receivedData, units) 
                 : new XdOnePlusTelemetry();
         }
@@ -429,11 +429,11 @@ public sealed partial class XdOnePlusComms : IXdOnePlusComms
                 return false;
             }
             
-            List<byte> na = _xdOnePlusCommandService.IdentifyDevice(serialNumber);
+            List<byte> command = _xdOnePlusCommandService.IdentifyDevice(serialNumber);
             
             // The command is sent with the read timeout, yet it still needs an acknowledge byte
             // from the device.
-            return await SendAsync(na, GetTimeout) && GetAck();
+            return await SendAsync(command, GetTimeout) && GetAck();
         }
         catch (Exception ex)
         {
@@ -451,9 +451,9 @@ public sealed partial class XdOnePlusComms : IXdOnePlusComms
         try
         {
             float density = 0;
-            List<byte> na = _xdOnePlusCommandService.GetParticleDensity();
+            List<byte> command = _xdOnePlusCommandService.GetParticleDensity();
             
-            if(await SendAsync(na, GetTimeout))
+            if(await SendAsync(command, GetTimeout))
             {
                 density = _deviceSettingsService.GetParticleDensity(_receivedData);
                 _logger.LogInformation("Particle Density = {ParticleDensity}", density);
@@ -566,10 +566,10 @@ public sealed partial class XdOnePlusComms : IXdOnePlusComms
     {
         try
         {
-            List<byte> na = _xdOnePlusCommandService.ClearMemory(memoryType);
+            List<byte> command = _xdOnePlusCommandService.ClearMemory(memoryType);
 
             // Clearing memory gets a fixed timeout of 1000 ms instead of either named timeout.
-            return await SendAsync(na, 1000) && GetAck();
+            return await SendAsync(command, 1000) && GetAck();
         }
         catch (Exception ex)
         {
@@ -582,16 +582,16 @@ public sealed partial class XdOnePlusComms : IXdOnePlusComms
     {
         try
         {
-            XdOnePlusAlarmThresholds dt = new(0, 0);
-            List<byte> na = _xdOnePlusCommandService.GetAlarmThresholds();
+            XdOnePlusAlarmThresholds thresholds = new(0, 0);
+            List<byte> command = _xdOnePlusCommandService.GetAlarmThresholds();
             
-            if (await SendAsync(na, GetTimeout))
+            if (await SendAsync(command, GetTimeout))
             {
-                dt = _alarmService.GetAlarmThresholds(_receivedData);
-                _logger.LogInformation("{Data}", dt.ToString());
+                thresholds = _alarmService.GetAlarmThresholds(_receivedData);
+                _logger.LogInformation("{Data}", thresholds.ToString());
             }
 
-            return dt;
+            return thresholds;
         }
         catch (Exception ex)
         {
@@ -605,8 +605,8 @@ public sealed partial class XdOnePlusComms : IXdOnePlusComms
         try
         {
             bool rval = false;
-            List<byte> na = _xdOnePlusCommandService.SetAlarmThresholds(alarmThresholds);
-            if (await SendAsync(na, SetTimeout))
+            List<byte> command = _xdOnePlusCommandService.SetAlarmThresholds(alarmThresholds);
+            if (await SendAsync(command, SetTimeout))
             {
                 rval = GetAck();
             }
@@ -625,9 +625,9 @@ public sealed partial class XdOnePlusComms : IXdOnePlusComms
         try
         {
             XdOnePlusAlarmPeriods alarmPeriods = new(0, 0);
-            List<byte> na = _xdOnePlusCommandService.GetAlarmPeriods();
+            List<byte> command = _xdOnePlusCommandService.GetAlarmPeriods();
             
-            if (await SendAsync(na, GetTimeout))
+            if (await SendAsync(command, GetTimeout))
             {
                 alarmPeriods = _alarmService.GetAlarmPeriods(_receivedData);
                 _logger.LogInformation("{Data}", alarmPeriods.ToString());
@@ -647,8 +647,8 @@ public sealed partial class XdOnePlusComms : IXdOnePlusComms
         try
         {
             bool rval = false;
-            List<byte> na = _xdOnePlusCommandService.SetAlarmPeriods(alarmPeriods);
-            if (await SendAsync(na, SetTimeout))
+            List<byte> command = _xdOnePlusCommandService.SetAlarmPeriods(alarmPeriods);
+            if (await SendAsync(command, SetTimeout))
             {
                 rval = GetAck();
             }
@@ -668,16 +668,16 @@ public sealed partial class XdOnePlusComms : IXdOnePlusComms
         {
             // With no reply this returns Normal, which cannot be told apart from a device that
             // really is in Normal mode.
-            OperatingMode om = OperatingMode.Normal;
-            List<byte> na = _xdOnePlusCommandService.GetOperatingMode();
+            OperatingMode operatingMode = OperatingMode.Normal;
+            List<byte> command = _xdOnePlusCommandService.GetOperatingMode();
             
-            if (await SendAsync(na, GetTimeout))
+            if (await SendAsync(command, GetTimeout))
             {
-                om = _deviceSettingsService.GetOperatingMode(_receivedData);
-                _logger.LogInformation("Operating Mode = {OperatingMode}", om);
+                operatingMode = _deviceSettingsService.GetOperatingMode(_receivedData);
+                _logger.LogInformation("Operating Mode = {OperatingMode}", operatingMode);
             }
 
-            return om;
+            return operatingMode;
         }
         catch (Exception ex)
         {
@@ -691,8 +691,8 @@ public sealed partial class XdOnePlusComms : IXdOnePlusComms
         try
         {
             bool rval = false;
-            List<byte> na = _xdOnePlusCommandService.SetOperatingMode(operatingMode);
-            if (await SendAsync(na, SetTimeout))
+            List<byte> command = _xdOnePlusCommandService.SetOperatingMode(operatingMode);
+            if (await SendAsync(command, SetTimeout))
             {
                 rval = GetAck();
             }
@@ -710,10 +710,10 @@ public sealed partial class XdOnePlusComms : IXdOnePlusComms
     {
         try
         {
-            List<byte> na = _xdOnePlusCommandService.GetDateTime();
+            List<byte> command = _xdOnePlusCommandService.GetDateTime();
             // With no reply this returns default(DateTimeOffset), which is 0001-01-01 with zero
             // offset.
-            return await SendAsync(na, GetTimeout) ? _deviceSettingsService.GetDateTime(model, _receivedData) : new DateTimeOffset();
+            return await SendAsync(command, GetTimeout) ? _deviceSettingsService.GetDateTime(model, _receivedData) : new DateTimeOffset();
         }
         catch (Exception ex)
         {
@@ -727,8 +727,8 @@ public sealed partial class XdOnePlusComms : IXdOnePlusComms
         try
         {
             bool rval = false;
-            List<byte> na = _xdOnePlusCommandService.SetDateTime(model);
-            if (await SendAsync(na, SetTimeout))
+            List<byte> command = _xdOnePlusCommandService.SetDateTime(model);
+            if (await SendAsync(command, SetTimeout))
             {
                 rval = GetAck();
             }
@@ -746,8 +746,8 @@ public sealed partial class XdOnePlusComms : IXdOnePlusComms
     {
         try
         {
-            List<byte> na = _xdOnePlusCommandService.GetDeviceName();
-            return await SendAsync(na, GetTimeout) ? _deviceSettingsService.GetDeviceName(_receivedData) : string.Empty;
+            List<byte> command = _xdOnePlusCommandService.GetDeviceName();
+            return await SendAsync(command, GetTimeout) ? _deviceSettingsService.GetDeviceName(_receivedData) : string.Empty;
         }
         catch (Exception ex)
         {
@@ -768,8 +768,8 @@ public sealed partial class XdOnePlusComms : IXdOnePlusComms
             }
             
             bool rval = false;
-            List<byte> na = _xdOnePlusCommandService.SetDeviceName(name);
-            if (await SendAsync(na, SetTimeout))
+            List<byte> command = _xdOnePlusCommandService.SetDeviceName(name);
+            if (await SendAsync(command, SetTimeout))
             {
                 rval = GetAck();
             }
@@ -788,8 +788,8 @@ public sealed partial class XdOnePlusComms : IXdOnePlusComms
         try
         {
             ushort rval = 0;
-            List<byte> na = _xdOnePlusCommandService.GetLogRate();
-            if (await SendAsync(na, GetTimeout))
+            List<byte> command = _xdOnePlusCommandService.GetLogRate();
+            if (await SendAsync(command, GetTimeout))
             {
                 rval = _deviceSettingsService.GetLogRate(model, _receivedData);
                 _logger.LogInformation("Log Rate = {LogRate}", rval);
@@ -809,8 +809,8 @@ public sealed partial class XdOnePlusComms : IXdOnePlusComms
         try
         {
             bool rval = false;
-            List<byte> na = _xdOnePlusCommandService.SetLogRate(model, logRate);
-            if (await SendAsync(na, SetTimeout))
+            List<byte> command = _xdOnePlusCommandService.SetLogRate(model, logRate);
+            if (await SendAsync(command, SetTimeout))
             {
                 rval = GetAck();
             }
@@ -829,8 +829,8 @@ public sealed partial class XdOnePlusComms : IXdOnePlusComms
         try
         {
             bool rval = false;
-            List<byte> na = _xdOnePlusCommandService.SetComplianceCheckMode(model, enabled);
-            if (await SendAsync(na, SetTimeout))
+            List<byte> command = _xdOnePlusCommandService.SetComplianceCheckMode(model, enabled);
+            if (await SendAsync(command, SetTimeout))
             {
                 rval = GetAck();
             }
@@ -848,8 +848,8 @@ public sealed partial class XdOnePlusComms : IXdOnePlusComms
     {
         try
         {
-            List<byte> na = _xdOnePlusCommandService.GetComplianceCheckResult();
-            return await SendAsync(na, GetTimeout) ? _xdOnePlusComplianceCheckService.GetComplianceCheck(_receivedData) : new XdOnePlusComplianceCheck();
+            List<byte> command = _xdOnePlusCommandService.GetComplianceCheckResult();
+            return await SendAsync(command, GetTimeout) ? _xdOnePlusComplianceCheckService.GetComplianceCheck(_receivedData) : new XdOnePlusComplianceCheck();
         }
         catch (Exception ex)
         {
@@ -863,14 +863,14 @@ public sealed partial class XdOnePlusComms : IXdOnePlusComms
         try
         {
             // With no reply this returns PM1, which cannot be told apart from a device set to PM1.
-            PmSizes pm = PmSizes.PM1;
-            List<byte> na = _xdOnePlusCommandService.GetPmSize();
-            if (await SendAsync(na, GetTimeout))
+            PmSizes pmSize = PmSizes.PM1;
+            List<byte> command = _xdOnePlusCommandService.GetPmSize();
+            if (await SendAsync(command, GetTimeout))
             {
-                pm = _deviceSettingsService.GetPmSize(_receivedData);
-                _logger.LogInformation("PM Size = {PmSize}", pm);
+                pmSize = _deviceSettingsService.GetPmSize(_receivedData);
+                _logger.LogInformation("PM Size = {PmSize}", pmSize);
             }
-            return pm;
+            return pmSize;
         }
         catch (Exception ex)
         {
@@ -884,8 +884,8 @@ public sealed partial class XdOnePlusComms : IXdOnePlusComms
         try
         {
             bool rval = false;
-            List<byte> na = _xdOnePlusCommandService.SetPmSize(pmSize);
-            if (await SendAsync(na, SetTimeout))
+            List<byte> command = _xdOnePlusCommandService.SetPmSize(pmSize);
+            if (await SendAsync(command, SetTimeout))
             {
                 rval = GetAck();
             }
@@ -904,10 +904,10 @@ public sealed partial class XdOnePlusComms : IXdOnePlusComms
         try
         {
             bool rval = false;
-            List<byte> na = _xdOnePlusCommandService.RemoteShutdown();
+            List<byte> command = _xdOnePlusCommandService.RemoteShutdown();
             
             // The shutdown command waits with the read timeout, not SetTimeout.
-            if (await SendAsync(na, GetTimeout))
+            if (await SendAsync(command, GetTimeout))
             {
                 rval = GetAck();
             }
@@ -954,8 +954,8 @@ public sealed partial class XdOnePlusComms : IXdOnePlusComms
             }
 
             XdOnePlusEventsCount summaryCount = new(0, 0);
-            List<byte> na = _xdOnePlusCommandService.GetShiftSummaryCount();
-            if (await SendAsync(na, GetTimeout))
+            List<byte> command = _xdOnePlusCommandService.GetShiftSummaryCount();
+            if (await SendAsync(command, GetTimeout))
             {
                 summaryCount = _shiftSummaryService.GenerateShiftSummaryCount(_receivedData);
                 _logger.LogInformation("Shift Summary Count: {Data}", summaryCount.ToString());
@@ -974,15 +974,15 @@ public sealed partial class XdOnePlusComms : IXdOnePlusComms
     {
         try
         {
-            ushort msTime = 0;
-            List<byte> na = _xdOnePlusCommandService.GetMinimumShiftTime();
-            if (await SendAsync(na, GetTimeout))
+            ushort minimumShiftTime = 0;
+            List<byte> command = _xdOnePlusCommandService.GetMinimumShiftTime();
+            if (await SendAsync(command, GetTimeout))
             {
-                msTime = _deviceSettingsService.GetMinimumShiftTime(model, _receivedData);
-                _logger.LogInformation("Minimum Shift Time = {ShiftTime}", msTime);
+                minimumShiftTime = _deviceSettingsService.GetMinimumShiftTime(model, _receivedData);
+                _logger.LogInformation("Minimum Shift Time = {ShiftTime}", minimumShiftTime);
             }
 
-            return msTime;
+            return minimumShiftTime;
         }
         catch (Exception ex)
         {
@@ -996,8 +996,8 @@ public sealed partial class XdOnePlusComms : IXdOnePlusComms
         try
         {
             bool rval = false;
-            List<byte> na = _xdOnePlusCommandService.SetMinimumShiftTime(model, shiftTime);
-            if (await SendAsync(na, SetTimeout))
+            List<byte> command = _xdOnePlusCommandService.SetMinimumShiftTime(model, shiftTime);
+            if (await SendAsync(command, SetTimeout))
             {
                 rval = GetAck();
             }
@@ -1022,8 +1022,8 @@ public sealed partial class XdOnePlusComms : IXdOnePlusComms
                 return deadline;
             }
 
-            List<byte> na = _xdOnePlusCommandService.GetComplianceCheckDeadline();
-            if (await SendAsync(na, GetTimeout))
+            List<byte> command = _xdOnePlusCommandService.GetComplianceCheckDeadline();
+            if (await SendAsync(command, GetTimeout))
             {
                 deadline = _xdOnePlusComplianceCheckService.GetComplianceCheckDeadline(_receivedData);
                 _logger.LogInformation("Compliance Check Deadline: {Deadline}", deadline.ToString("o"));
@@ -1049,8 +1049,8 @@ public sealed partial class XdOnePlusComms : IXdOnePlusComms
             }
             
             XdOnePlusCalibrationMultiplier rval = new(0,0,0,0);
-            List<byte> na = _xdOnePlusCommandService.GetUserCalibrationMultiplier();
-            if (await SendAsync(na, GetTimeout))
+            List<byte> command = _xdOnePlusCommandService.GetUserCalibrationMultiplier();
+            if (await SendAsync(command, GetTimeout))
             {
                 rval = _deviceSettingsService.GetCalibrationMultiplier(_receivedData);
                 _logger.LogInformation("User calibration multiplier = {Multiplier}", rval);
@@ -1076,8 +1076,8 @@ public sealed partial class XdOnePlusComms : IXdOnePlusComms
             }
             
             bool rval = false;
-            List<byte> na = _xdOnePlusCommandService.SetUserCalibrationMultiplier(xdOnePlusUserCalibration);
-            if (await SendAsync(na, SetTimeout))
+            List<byte> command = _xdOnePlusCommandService.SetUserCalibrationMultiplier(xdOnePlusUserCalibration);
+            if (await SendAsync(command, SetTimeout))
             {
                 rval = GetAck();
             }
@@ -1095,8 +1095,8 @@ public sealed partial class XdOnePlusComms : IXdOnePlusComms
     {
         try
         {
-            List<byte> na = _xdOnePlusCommandService.DeviceLock(deviceLock);
-            return await SendAsync(na, GetTimeout) && GetAck();
+            List<byte> command = _xdOnePlusCommandService.DeviceLock(deviceLock);
+            return await SendAsync(command, GetTimeout) && GetAck();
         }
         catch (Exception ex)
         {
@@ -1115,8 +1115,8 @@ public sealed partial class XdOnePlusComms : IXdOnePlusComms
                 return false;
             }
             
-            List<byte> na = _xdOnePlusCommandService.SetSerialNumber(serialNumber);
-            return await SendAsync(na, SetTimeout) && GetAck();
+            List<byte> command = _xdOnePlusCommandService.SetSerialNumber(serialNumber);
+            return await SendAsync(command, SetTimeout) && GetAck();
         }
         catch (Exception ex)
         {
@@ -1130,9 +1130,9 @@ public sealed partial class XdOnePlusComms : IXdOnePlusComms
         try
         {
             bool result = false;
-            List<byte> na = _xdOnePlusCommandService.SetParticleDensity(particleDensity);
+            List<byte> command = _xdOnePlusCommandService.SetParticleDensity(particleDensity);
 
-            if (await SendAsync(na, SetTimeout))
+            if (await SendAsync(command, SetTimeout))
             {
                 result = GetAck();
             }
@@ -1151,9 +1151,9 @@ public sealed partial class XdOnePlusComms : IXdOnePlusComms
         try
         {
             string serialNumber = string.Empty;
-            List<byte> na = _xdOnePlusCommandService.GetOpcSerial();
+            List<byte> command = _xdOnePlusCommandService.GetOpcSerial();
             
-            if (await SendAsync(na, GetTimeout))
+            if (await SendAsync(command, GetTimeout))
             {
                 serialNumber = _deviceSettingsService.GetOpcSerial(_receivedData);
                 _logger.LogInformation("Serial number = {SerialNumber}", serialNumber);
@@ -1173,8 +1173,8 @@ public sealed partial class XdOnePlusComms : IXdOnePlusComms
         try
         {
             float count = 0;
-            List<byte> na = _xdOnePlusCommandService.GetBatteryCycleCount();
-            if (await SendAsync(na, GetTimeout))
+            List<byte> command = _xdOnePlusCommandService.GetBatteryCycleCount();
+            if (await SendAsync(command, GetTimeout))
             {
                 count = _deviceSettingsService.GetBatteryCycleCount(_receivedData);
                 _logger.LogInformation("Battery cycle count = {BatteryCycleCount}", count);
@@ -1194,8 +1194,8 @@ public sealed partial class XdOnePlusComms : IXdOnePlusComms
         try
         {
             bool rval = false;
-            List<byte> na = _xdOnePlusCommandService.ForceChargerOnOff(onOff, stayAlive);
-            if (await SendAsync(na, SetTimeout))
+            List<byte> command = _xdOnePlusCommandService.ForceChargerOnOff(onOff, stayAlive);
+            if (await SendAsync(command, SetTimeout))
             {
                 rval = GetAck();
             }
@@ -1214,8 +1214,8 @@ public sealed partial class XdOnePlusComms : IXdOnePlusComms
         try
         {
             bool rval = false;
-            List<byte> na = _xdOnePlusCommandService.SetBatteryParameters(xdOnePlusBatteryParameters);
-            if (await SendAsync(na, SetTimeout))
+            List<byte> command = _xdOnePlusCommandService.SetBatteryParameters(xdOnePlusBatteryParameters);
+            if (await SendAsync(command, SetTimeout))
             {
                 rval = GetAck();
             }
@@ -1237,8 +1237,8 @@ public sealed partial class XdOnePlusComms : IXdOnePlusComms
         try
         {
             bool rval = false;
-            List<byte> na = _xdOnePlusCommandService.SetComplianceCheckDeadline();
-            if (await SendAsync(na, GetTimeout))
+            List<byte> command = _xdOnePlusCommandService.SetComplianceCheckDeadline();
+            if (await SendAsync(command, GetTimeout))
             {
                 rval = GetAck();
             }
@@ -1257,8 +1257,8 @@ public sealed partial class XdOnePlusComms : IXdOnePlusComms
         try
         {
             bool rval = false;
-            List<byte> na = _xdOnePlusCommandService.SetCalibrationMultiplier(xdOnePlusCalibrationMultiplier);
-            if (await SendAsync(na, SetTimeout))
+            List<byte> command = _xdOnePlusCommandService.SetCalibrationMultiplier(xdOnePlusCalibrationMultiplier);
+            if (await SendAsync(command, SetTimeout))
             {
                 rval = GetAck();
             }
@@ -1277,8 +1277,8 @@ public sealed partial class XdOnePlusComms : IXdOnePlusComms
         try
         {
             XdOnePlusCalibrationMultiplier rval = new(0, 0, 0, 0);
-            List<byte> na = _xdOnePlusCommandService.GetCalibrationMultiplier();
-            if (await SendAsync(na, GetTimeout))
+            List<byte> command = _xdOnePlusCommandService.GetCalibrationMultiplier();
+            if (await SendAsync(command, GetTimeout))
             {
                 rval = _deviceSettingsService.GetCalibrationMultiplier(_receivedData);
                 _logger.LogInformation("Calibration multiplier = {Multiplier}", rval);   

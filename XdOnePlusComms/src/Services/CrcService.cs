@@ -39,11 +39,11 @@ namespace XdOnePlusComms.Services
                 }
                 // Example: bytes 0xAA,0x01,0x02,0x03 sum to 0xB0, giving little-endian {0xB0,0x00}
                 // before the reverse.
-                var ten = BitConverter.GetBytes(BitConverter.ToUInt16(BitConverter.GetBytes(sum), 0)).ToList();
+                var checksumBytes = BitConverter.GetBytes(BitConverter.ToUInt16(BitConverter.GetBytes(sum), 0)).ToList();
                 // Reversing puts the high byte first, the order IsValid expects in the last two
                 // packet bytes.
-                ten.Reverse();
-                return ten;
+                checksumBytes.Reverse();
+                return checksumBytes;
             }
             catch (Exception ex)  
             {
@@ -74,11 +74,11 @@ namespace XdOnePlusComms.Services
                 {
                     sum += Convert.ToUInt16(command[i]);
                 }
-                var sub = BitConverter.GetBytes(sum);
+                var sumBytes = BitConverter.GetBytes(sum);
                 // The low byte of the sum must be the final byte and the high byte the one before
                 // it.
-                var isValid = sub[0] == command[command.Length - 1] 
-                              && sub[1] == command[command.Length - 2];
+                var isValid = sumBytes[0] == command[command.Length - 1] 
+                              && sumBytes[1] == command[command.Length - 2];
 
                 if (!isValid)
                 {

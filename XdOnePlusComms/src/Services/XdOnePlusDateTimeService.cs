@@ -186,10 +186,10 @@ internal sealed class XdOnePlusDateTimeService(ILogger<XdOnePlusDateTimeService>
     {
         try
         {
-            var currentDateTime = DateTime.UtcNow.AddDays(90);
+            var deadline = DateTime.UtcNow.AddDays(90);
             // Seconds since the Unix epoch as a 32-bit unsigned count, matching the timestamps
             // read elsewhere in this class. The cast holds only up to early 2106.
-            var totalSeconds = (uint)(currentDateTime - new DateTime(1970, 1, 1)).TotalSeconds;
+            var totalSeconds = (uint)(deadline - new DateTime(1970, 1, 1)).TotalSeconds;
             // BitConverter uses the machine's byte order, which is little-endian on the usual .NET
             // targets, so the four bytes go least significant first.
             return [.. BitConverter.GetBytes(totalSeconds).ToArray()];
@@ -397,10 +397,10 @@ internal sealed class XdOnePlusDateTimeService(ILogger<XdOnePlusDateTimeService>
                 // toward zero, so hours and minutes share the sign: -22 gives -5 h and -30 min,
                 // i.e. -05:30; +22 gives +05:30. Math.Floor has no effect here because the
                 // division is already integral.
-                var minutes = xdOnePlusOffset % 4;
+                var quarterHours = xdOnePlusOffset % 4;
                 var hours = Convert.ToInt32(Math.Floor(Convert.ToDouble(xdOnePlusOffset / 4)));
-                var remainingMinutes = minutes * 15;
-                return new TimeSpan(hours, remainingMinutes, 0);
+                var minutes = quarterHours * 15;
+                return new TimeSpan(hours, minutes, 0);
             }
             return new TimeSpan(0, 0, 0);
         }

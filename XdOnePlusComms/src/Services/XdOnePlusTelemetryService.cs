@@ -149,20 +149,20 @@ namespace XdOnePlusComms.Services
         {
             try
             {
-                var model = new XdOnePlusTelemetry();
+                var telemetry = new XdOnePlusTelemetry();
 
                 if (null == data || data.Length < XdOneNackPackageSize)
                 {
-                    model.Status = Status.Error;
-                    return model;
+                    telemetry.Status = Status.Error;
+                    return telemetry;
                 }
 
                 if (data.Length < XdOneMinimumDataSize)
                 {
                     // A zero at offset 4 marks a rejected request (Nack); any other value is
                     // treated as corrupt.
-                    model.Status = data[NackPosition] == 0 ? Status.Nack : Status.Error;
-                    return model;
+                    telemetry.Status = data[NackPosition] == 0 ? Status.Nack : Status.Error;
+                    return telemetry;
                 }
 
                 // XD One carries no location, so longitude and latitude are fixed at zero.
@@ -247,26 +247,26 @@ namespace XdOnePlusComms.Services
                 // This length check runs first, so Nack and error packets return null here instead
                 // of a status-only object.
                 if (null == data || data.Length < XdOneMinimumDataSize) return null;
-                var model = GenerateXdOneTelemetry(data);
+                var telemetry = GenerateXdOneTelemetry(data);
                 // Only the dust levels are scaled; Tsp is a particle count and location is in
                 // degrees, so neither is divided.
-                if (null != model && units == Units.mg_m3)
+                if (null != telemetry && units == Units.mg_m3)
                 {
-                    model.Pm1Live /= MgConversion;
-                    model.Pm25Live /= MgConversion;
-                    model.Pm425Live /= MgConversion;
-                    model.Pm10Live /= MgConversion;
-                    model.Pm1Stel /= MgConversion;
-                    model.Pm25Stel /= MgConversion;
-                    model.Pm425Stel /= MgConversion;
-                    model.Pm10Stel /= MgConversion;
-                    model.Pm1Twa /= MgConversion;
-                    model.Pm25Twa /= MgConversion;
-                    model.Pm425Twa /= MgConversion;
-                    model.Pm10Twa /= MgConversion;
+                    telemetry.Pm1Live /= MgConversion;
+                    telemetry.Pm25Live /= MgConversion;
+                    telemetry.Pm425Live /= MgConversion;
+                    telemetry.Pm10Live /= MgConversion;
+                    telemetry.Pm1Stel /= MgConversion;
+                    telemetry.Pm25Stel /= MgConversion;
+                    telemetry.Pm425Stel /= MgConversion;
+                    telemetry.Pm10Stel /= MgConversion;
+                    telemetry.Pm1Twa /= MgConversion;
+                    telemetry.Pm25Twa /= MgConversion;
+                    telemetry.Pm425Twa /= MgConversion;
+                    telemetry.Pm10Twa /= MgConversion;
                 }
 
-                return model;
+                return telemetry;
             }
             catch (Exception e)
             {
@@ -283,24 +283,24 @@ namespace XdOnePlusComms.Services
                 // status from the live path.
                 if (null == data || data.Length < XdOnePlusMinimumDataSize) return null;
 
-                var model = GenerateXdOnePlusTelemetry(data);
-                if (null != model && units == Units.mg_m3)
+                var telemetry = GenerateXdOnePlusTelemetry(data);
+                if (null != telemetry && units == Units.mg_m3)
                 {
-                    model.Pm1Live /= MgConversion;
-                    model.Pm25Live /= MgConversion;
-                    model.Pm425Live /= MgConversion;
-                    model.Pm10Live /= MgConversion;
-                    model.Pm1Stel /= MgConversion;
-                    model.Pm25Stel /= MgConversion;
-                    model.Pm425Stel /= MgConversion;
-                    model.Pm10Stel /= MgConversion;
-                    model.Pm1Twa /= MgConversion;
-                    model.Pm25Twa /= MgConversion;
-                    model.Pm425Twa /= MgConversion;
-                    model.Pm10Twa /= MgConversion;
+                    telemetry.Pm1Live /= MgConversion;
+                    telemetry.Pm25Live /= MgConversion;
+                    telemetry.Pm425Live /= MgConversion;
+                    telemetry.Pm10Live /= MgConversion;
+                    telemetry.Pm1Stel /= MgConversion;
+                    telemetry.Pm25Stel /= MgConversion;
+                    telemetry.Pm425Stel /= MgConversion;
+                    telemetry.Pm10Stel /= MgConversion;
+                    telemetry.Pm1Twa /= MgConversion;
+                    telemetry.Pm25Twa /= MgConversion;
+                    telemetry.Pm425Twa /= MgConversion;
+                    telemetry.Pm10Twa /= MgConversion;
                 }
 
-                return model;
+                return telemetry;
             }
             catch (Exception e)
             {
