@@ -110,13 +110,12 @@ namespace XdOnePlusComms.Services
             if (data.Length == XdOnePlusPacketSize)
             {
                // Plus-model audits carry only a timestamp; no tag values are read from the packet.
-               XdOnePlusDeviceEvent plus = new()
+               return new XdOnePlusDeviceEvent
                {
                   Event = EventType.Audit,
                   Timestamp = _dateTimeService.GenerateEventTimestamp(XdOneModels.XdOnePlus, data),
                   Events = []
                };
-               return plus;
             }
 
             if (data.Length == XdOnePacketSize)
@@ -124,7 +123,7 @@ namespace XdOnePlusComms.Services
                // Each tag is a 4-byte unsigned value read in the machine's byte order. The tags
                // sit at offsets 11, 15 and 19, so the last read ends at byte 22, inside the
                // 29-byte packet.
-               XdOnePlusDeviceEvent one = new()
+               return new XdOnePlusDeviceEvent
                {
                   Event = EventType.Audit,
                   Timestamp = _dateTimeService.GenerateEventTimestamp(XdOneModels.XdOne, data),
@@ -135,7 +134,6 @@ namespace XdOnePlusComms.Services
                      { EventKeys.New, Convert.ToString(BitConverter.ToUInt32(data, XdOneTagThreePosition)) },
                   }
                };
-               return one;
             }
 
             return null;
@@ -161,7 +159,7 @@ namespace XdOnePlusComms.Services
 
             if (data.Length == XdOnePacketSize)
             {
-               XdOnePlusDeviceEvent one = new()
+               XdOnePlusDeviceEvent xdOneEvent = new()
                {
                   Event = eventType,
                   Timestamp = _dateTimeService.GenerateEventTimestamp(XdOneModels.XdOne, data),
@@ -176,40 +174,40 @@ namespace XdOnePlusComms.Services
                   case EventType.TestResultHigh:
                      // Dictionary Add throws on a duplicate key. Each case adds a given key at
                      // most once to a fresh dictionary, so no duplicate arises.
-                     one.Events.Add(EventKeys.Result, GetAlarmResult(BitConverter.ToUInt32(data, XdOneTagOnePosition)));
+                     xdOneEvent.Events.Add(EventKeys.Result, GetAlarmResult(BitConverter.ToUInt32(data, XdOneTagOnePosition)));
                      break;
 
                   case EventType.TestResultHighDiscarded:
-                     one.Events.Add(EventKeys.Result, GetAlarmResult(BitConverter.ToUInt32(data, XdOneTagOnePosition)));
+                     xdOneEvent.Events.Add(EventKeys.Result, GetAlarmResult(BitConverter.ToUInt32(data, XdOneTagOnePosition)));
                      break;
 
                   case EventType.TestResultLow:
-                     one.Events.Add(EventKeys.Result, GetAlarmResult(BitConverter.ToUInt32(data, XdOneTagOnePosition)));
+                     xdOneEvent.Events.Add(EventKeys.Result, GetAlarmResult(BitConverter.ToUInt32(data, XdOneTagOnePosition)));
                      break;
 
                   case EventType.TestResultLowDiscarded:
-                     one.Events.Add(EventKeys.Result, GetPassResult(BitConverter.ToUInt32(data, XdOneTagOnePosition)));
+                     xdOneEvent.Events.Add(EventKeys.Result, GetPassResult(BitConverter.ToUInt32(data, XdOneTagOnePosition)));
                      break;
 
                   case EventType.TestResultError:
-                     one.Events.Add(EventKeys.Result, GetPassResult(BitConverter.ToUInt32(data, XdOneTagOnePosition)));
-                     one.Events.Add(EventKeys.Error, GetErrorResult(BitConverter.ToUInt32(data, XdOneTagTwoPosition)));
+                     xdOneEvent.Events.Add(EventKeys.Result, GetPassResult(BitConverter.ToUInt32(data, XdOneTagOnePosition)));
+                     xdOneEvent.Events.Add(EventKeys.Error, GetErrorResult(BitConverter.ToUInt32(data, XdOneTagTwoPosition)));
                      break;
 
                   case EventType.TestResultPass:
-                     one.Events.Add(EventKeys.Result, GetPassResult(BitConverter.ToUInt32(data, XdOneTagOnePosition)));
-                     one.Events.Add(EventKeys.Error, GetErrorResult(BitConverter.ToUInt32(data, XdOneTagTwoPosition)));
+                     xdOneEvent.Events.Add(EventKeys.Result, GetPassResult(BitConverter.ToUInt32(data, XdOneTagOnePosition)));
+                     xdOneEvent.Events.Add(EventKeys.Error, GetErrorResult(BitConverter.ToUInt32(data, XdOneTagTwoPosition)));
                      break;
                }
 
-               return one;
+               return xdOneEvent;
             }
 
             // On the plus model the tags start one byte earlier than on the other model, at
             // offsets 10 and 14, so these offsets must not be shared with the 29-byte branch.
             if (data.Length == XdOnePlusPacketSize)
             {
-               XdOnePlusDeviceEvent plus = new()
+               XdOnePlusDeviceEvent xdOnePlusEvent = new()
                {
                   Event = eventType,
                   Timestamp = _dateTimeService.GenerateEventTimestamp(XdOneModels.XdOnePlus, data),
@@ -219,33 +217,33 @@ namespace XdOnePlusComms.Services
                switch (eventType)
                {
                   case EventType.TestResultHigh:
-                     plus.Events.Add(EventKeys.Result, GetAlarmResult(BitConverter.ToUInt32(data, XdOnePlusTagOnePosition)));
+                     xdOnePlusEvent.Events.Add(EventKeys.Result, GetAlarmResult(BitConverter.ToUInt32(data, XdOnePlusTagOnePosition)));
                      break;
 
                   case EventType.TestResultHighDiscarded:
-                     plus.Events.Add(EventKeys.Result, GetAlarmResult(BitConverter.ToUInt32(data, XdOnePlusTagOnePosition)));
+                     xdOnePlusEvent.Events.Add(EventKeys.Result, GetAlarmResult(BitConverter.ToUInt32(data, XdOnePlusTagOnePosition)));
                      break;
 
                   case EventType.TestResultLow:
-                     plus.Events.Add(EventKeys.Result, GetAlarmResult(BitConverter.ToUInt32(data, XdOnePlusTagOnePosition)));
+                     xdOnePlusEvent.Events.Add(EventKeys.Result, GetAlarmResult(BitConverter.ToUInt32(data, XdOnePlusTagOnePosition)));
                      break;
 
                   case EventType.TestResultLowDiscarded:
-                     plus.Events.Add(EventKeys.Result, GetPassResult(BitConverter.ToUInt32(data, XdOnePlusTagOnePosition)));
+                     xdOnePlusEvent.Events.Add(EventKeys.Result, GetPassResult(BitConverter.ToUInt32(data, XdOnePlusTagOnePosition)));
                      break;
 
                   case EventType.TestResultError:
-                     plus.Events.Add(EventKeys.Result, GetPassResult(BitConverter.ToUInt32(data, XdOnePlusTagOnePosition)));
-                     plus.Events.Add(EventKeys.Error, GetErrorResult(BitConverter.ToUInt32(data, XdOnePlusTagTwoPosition)));
+                     xdOnePlusEvent.Events.Add(EventKeys.Result, GetPassResult(BitConverter.ToUInt32(data, XdOnePlusTagOnePosition)));
+                     xdOnePlusEvent.Events.Add(EventKeys.Error, GetErrorResult(BitConverter.ToUInt32(data, XdOnePlusTagTwoPosition)));
                      break;
 
                   case EventType.TestResultPass:
-                     plus.Events.Add(EventKeys.Result, GetPassResult(BitConverter.ToUInt32(data, XdOnePlusTagOnePosition)));
-                     plus.Events.Add(EventKeys.Error, GetErrorResult(BitConverter.ToUInt32(data, XdOnePlusTagTwoPosition)));
+                     xdOnePlusEvent.Events.Add(EventKeys.Result, GetPassResult(BitConverter.ToUInt32(data, XdOnePlusTagOnePosition)));
+                     xdOnePlusEvent.Events.Add(EventKeys.Error, GetErrorResult(BitConverter.ToUInt32(data, XdOnePlusTagTwoPosition)));
                      break;
                }
 
-               return plus;
+               return xdOnePlusEvent;
             }
 
             return null;
