@@ -13,16 +13,16 @@ public static class EnumExtensions
 	/// Retrieves the transmission code associated with the specified enum
 	/// value.
 	/// </summary>
-	/// <param name="enumType"></param>
+	/// <param name="enumValue"></param>
 	/// <returns></returns>
-	public static string GetTxCode(this Enum enumType)
+	public static string GetTxCode(this Enum enumValue)
 	{
 		// Reads the member's [Display] Name, so Model.XdOne yields "TX8060"; an enum member
 		// without a [Display] Name throws instead of returning null.
-		return enumType
+		return enumValue
 			.GetType()
 			.GetMember(
-				enumType.ToString()
+				enumValue.ToString()
 				).First()
 			.GetCustomAttribute<DisplayAttribute>()!
 			.Name!;

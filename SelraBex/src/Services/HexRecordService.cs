@@ -30,7 +30,7 @@ namespace SelraBex.Services
             {
                 // Upper 16 bits of the current address, set by each Extended Linear Address record
                 // and applied to every following Data record until the next one.
-                var heighestBytes = 0;
+                var upperAddressWord = 0;
 
                 var result = new List<HexRecord>();
 
@@ -54,13 +54,13 @@ namespace SelraBex.Services
                             case RecordType.Data:
                                 // Records keep their file order; each carries the upper address
                                 // word in force when it was read.
-                                result.Add(new HexRecord(parsedLine.Bytes, parsedLine.Address, heighestBytes));
+                                result.Add(new HexRecord(parsedLine.Bytes, parsedLine.Address, upperAddressWord));
                                 continue;
                             case RecordType.ExtendedLinearAddress:
                                 // The two data bytes are big-endian: bytes 0x00 0x08 give 0x0008,
                                 // so a later record at 0x1000 lies at 0x00081000.
-                                heighestBytes = parsedLine.Bytes[0] << 8;
-                                heighestBytes |= parsedLine.Bytes[1];
+                                upperAddressWord = parsedLine.Bytes[0] << 8;
+                                upperAddressWord |= parsedLine.Bytes[1];
                                 continue;
                             default:
                                 // End Of File and segment-address records are ignored; reading

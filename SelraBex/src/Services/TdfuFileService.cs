@@ -35,8 +35,8 @@ public sealed class TdfuFileService : ITdfuFileService
             // 1 to 3 taken, so "x/A/B/C" gives A, B, C. Fewer fields throws.
             if (lines != null && lines.Length > 3)
             {
-                var paths = lines[0].Split('/');
-                return new ProgramMetaData(paths[1], paths[2], paths[3]);
+                var headerFields = lines[0].Split('/');
+                return new ProgramMetaData(headerFields[1], headerFields[2], headerFields[3]);
             }
 
             return null;
@@ -52,7 +52,7 @@ public sealed class TdfuFileService : ITdfuFileService
     {
         try
         {
-            int HexAddressOffset = 0;
+            int upperAddressWord = 0;
             List<HexRecord> newFirmware = new();
 
             // The header line is skipped; every line after it must be a HEX record or parsing
@@ -72,13 +72,13 @@ public sealed class TdfuFileService : ITdfuFileService
                         case RecordType.Data:
                             // Each data record keeps the upper address in force when it was read,
                             // so record order matters.
-                            newFirmware.Add(new HexRecord(hexLine.Bytes, hexLine.Address, HexAddressOffset));
+                            newFirmware.Add(new HexRecord(hexLine.Bytes, hexLine.Address, upperAddressWord));
                             break;
                         case RecordType.ExtendedLinearAddress:
                             // The two data bytes are the upper 16 address bits, big-endian: bytes
                             // 0x08,0x00 give 0x0800.
-                            HexAddressOffset = hexLine.Bytes[0] << 8;
-                            HexAddressOffset |= hexLine.Bytes[1];
+                            upperAddressWord = hexLine.Bytes[0] << 8;
+                            upperAddressWord |= hexLine.Bytes[1];
                             break;
                         default:
                             break;
