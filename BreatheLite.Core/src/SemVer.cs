@@ -83,7 +83,7 @@ public partial class SemVer : IComparable, IComparable<SemVer>
         {
             // All non-digits are removed from each part, so "3-beta" becomes 3. A part with no
             // digits becomes empty and is read as 0.
-            splits[i] = MyRegex().Replace(splits[i], string.Empty);
+            splits[i] = NonDigitsRegex().Replace(splits[i], string.Empty);
             if (splits[i].Length == 0)
             {
                 splits[i] = "0";
@@ -238,5 +238,5 @@ public partial class SemVer : IComparable, IComparable<SemVer>
     }
 
     [GeneratedRegex(@"\D+")]
-    private static partial Regex MyRegex();
+    private static partial Regex NonDigitsRegex();
 }

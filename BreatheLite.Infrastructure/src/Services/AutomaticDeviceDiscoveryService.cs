@@ -224,13 +224,13 @@ public partial class AutomaticDeviceDiscoveryService : IAutomaticDeviceDiscovery
     /// both patterns are anchored.
     /// </summary>
     [GeneratedRegex($"{NewSerialNoPattern}|{OldSerialNoPattern}")]
-    private static partial Regex MyRegex();
+    private static partial Regex SerialNumberRegex();
 
     private static bool IsValidSerialNumber(string input)
     {
         // IsMatch throws on a null serial number, which the timer handler's catch then absorbs for
         // that tick.
-        return MyRegex().IsMatch(input);
+        return SerialNumberRegex().IsMatch(input);
     }
 
     public void Dispose()

@@ -53,7 +53,7 @@ namespace BreatheLite.Infrastructure.Services
 
         private float _maxReading = 0;
         private float _averageReading = 0;
-        private float _measuredAverage = 0;
+        private float _measuredReadingSum = 0;
 
         #endregion
 
@@ -145,7 +145,7 @@ namespace BreatheLite.Infrastructure.Services
 
                 // Reset
                 _maxReading = 0;
-                _measuredAverage = 0;
+                _measuredReadingSum = 0;
                 _averageReading = 0;
 
                 // Retrieve the telemetries
@@ -1922,13 +1922,13 @@ namespace BreatheLite.Infrastructure.Services
         {
             // Adding to the sum mutates class state, so this method is not repeatable for the same
             // input. Calling it twice per telemetry would double-count that reading.
-            _measuredAverage += reading;
+            _measuredReadingSum += reading;
             // Running mean of every reading passed in since the last reset, rounded to 4 places.
-            // _measuredAverage holds the running sum, not the mean. For example, readings 2, 4 and
+            // _measuredReadingSum holds the running sum, not the mean. For example, readings 2, 4 and
             // 9 with count 1, 2, 3 give 2, 3 and 5. The caller must pass count as 1, 2, 3 and so
-            // on, in step with the readings added, and must clear _measuredAverage first, or the
+            // on, in step with the readings added, and must clear _measuredReadingSum first, or the
             // sum carries over from the previous chart.
-            return (float)System.Math.Round(_measuredAverage / count, 4);
+            return (float)System.Math.Round(_measuredReadingSum / count, 4);
         }
         #endregion
     }

@@ -128,7 +128,7 @@ public sealed class DeviceEventService : IDeviceEventService
     {
         try
         {
-            DeviceEvent event1 = new()
+            DeviceEvent storedEvent = new()
             {
                 EventType = deviceEvent.Event,
                 Serial = serialNumber,
@@ -143,17 +143,17 @@ public sealed class DeviceEventService : IDeviceEventService
                 Result = Convert.ToString(deviceEvent.Events.GetValueOrDefault(EventKeys.Result))
             };
             
-            if (deviceEvent.Events.TryGetValue(EventKeys.Error, out var ed))
+            if (deviceEvent.Events.TryGetValue(EventKeys.Error, out var error))
             {
-                event1.Error = Convert.ToString(ed);
+                storedEvent.Error = Convert.ToString(error);
             }
             else
             {
                 // A missing error is stored as an empty string rather than null.
-                event1.Error = string.Empty;
+                storedEvent.Error = string.Empty;
             }
             
-            return event1;
+            return storedEvent;
         }
         catch (Exception ex)
         {

@@ -29,7 +29,7 @@ public class ExcelService : IExcelService
         try
         {
             var workbook = new XLWorkbook();
-            var worksheetName = new StringBuilder();
+            var fileNameBuilder = new StringBuilder();
 
             // With no devices nothing is saved or opened, yet the method still returns true.
             if (devices is not null && devices.Count > 0)
@@ -38,7 +38,7 @@ public class ExcelService : IExcelService
                 {
                     // Device names are joined with no separator to build the file name, so the
                     // name grows with each device in the export.
-                    worksheetName.Append(device.Name);
+                    fileNameBuilder.Append(device.Name);
 
                     // The sheet name is made valid and unique, so devices sharing a name each get
                     // their own sheet.
@@ -56,7 +56,7 @@ public class ExcelService : IExcelService
                     }
                 }
 
-                var filename = GenerateFilename(worksheetName.ToString());
+                var filename = GenerateFilename(fileNameBuilder.ToString());
                 workbook.SaveAs(filename);
 
                 //Open the export for the user
@@ -78,14 +78,14 @@ public class ExcelService : IExcelService
         try
         {
             var workbook = new XLWorkbook();
-            var worksheetName = new StringBuilder();
+            var fileNameBuilder = new StringBuilder();
 
             // A null device skips saving and opening but still returns true; inCabTest is read
             // only after this check, so it must not be null when a device is given.
             if (device is not null)
             {
                 // The file is named after the test, while the sheet is named after the device.
-                worksheetName.Append(inCabTest.Name);
+                fileNameBuilder.Append(inCabTest.Name);
 
                 var worksheet = workbook.Worksheets.Add(GetWorksheetName(workbook.Worksheets, device.Name));
                 // Test exports are always in ug, both for the header label and for the telemetry
@@ -102,7 +102,7 @@ public class ExcelService : IExcelService
                     row++;
                 }
 
-                var filename = GenerateFilename(worksheetName.ToString());
+                var filename = GenerateFilename(fileNameBuilder.ToString());
                 workbook.SaveAs(filename);
 
                 //Open the export for the user
@@ -118,7 +118,7 @@ public class ExcelService : IExcelService
         }
     }
 
-    private bool GenerateWorksheetHeader(XdOneDevice device, IXLWorksheet worksheet, Units Units)
+    private bool GenerateWorksheetHeader(XdOneDevice device, IXLWorksheet worksheet, Units units)
     {
         try
         {
@@ -128,7 +128,7 @@ public class ExcelService : IExcelService
             // Column 2 doubles as the device-name cell on the details row, so the name sits under
             // the first data heading rather than in a column of its own.
             worksheet.Cell(DeviceDetailsRow, 3).Value = "Units";
-            worksheet.Cell(DeviceDetailsRow, 4).Value = Units.GetDisplayName();
+            worksheet.Cell(DeviceDetailsRow, 4).Value = units.GetDisplayName();
 
             worksheet.Cell(HeaderRow, TimestampColumn).Value = "Timestamp";
             worksheet.Cell(HeaderRow, Pm1LiveColumn).Value = "PM 1 Live";

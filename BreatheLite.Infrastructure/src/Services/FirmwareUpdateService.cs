@@ -325,12 +325,12 @@ public sealed class FirmwareUpdateService : IFirmwareUpdateService, IAsyncDispos
     {
         try
         {
-            using HttpResponseMessage firmware = await _httpClient.GetAsync(
+            using HttpResponseMessage response = await _httpClient.GetAsync(
                 url,
                 HttpCompletionOption.ResponseHeadersRead,
                 cancellationToken).ConfigureAwait(false);
-            firmware.EnsureSuccessStatusCode();
-            await using Stream httpStream = await firmware.Content.ReadAsStreamAsync(cancellationToken)
+            response.EnsureSuccessStatusCode();
+            await using Stream httpStream = await response.Content.ReadAsStreamAsync(cancellationToken)
                 .ConfigureAwait(false);
             // FileMode.Create truncates any existing file, so a partial earlier download is
             // overwritten.
@@ -343,20 +343,20 @@ public sealed class FirmwareUpdateService : IFirmwareUpdateService, IAsyncDispos
             _logger.LogWarning(httpRequestException, "Primary XDOne Plus update URL failed. Retrying backup URL");
             try
             {
-                using HttpResponseMessage firmware = await _httpClient.GetAsync(
+                using HttpResponseMessage response = await _httpClient.GetAsync(
                     XdOnePlusBackupUrl,
                     HttpCompletionOption.ResponseHeadersRead,
                     cancellationToken).ConfigureAwait(false);
-                firmware.EnsureSuccessStatusCode();
-                await using Stream httpStream = await firmware.Content.ReadAsStreamAsync(cancellationToken)
+                response.EnsureSuccessStatusCode();
+                await using Stream httpStream = await response.Content.ReadAsStreamAsync(cancellationToken)
                     .ConfigureAwait(false);
                 await using FileStream fileStream = new(filePath, FileMode.Create, FileAccess.Write, FileShare.None);
                 await httpStream.CopyToAsync(fileStream, cancellationToken).ConfigureAwait(false);
                 return true;
             }
-            catch (HttpRequestException httpRequestException2)
+            catch (HttpRequestException backupUrlException)
             {
-                _logger.LogWarning(httpRequestException2, "Backup XDOne Plus update URL failed.");
+                _logger.LogWarning(backupUrlException, "Backup XDOne Plus update URL failed.");
 
                 return false;
             }

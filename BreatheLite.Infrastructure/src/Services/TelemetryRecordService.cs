@@ -155,7 +155,7 @@ public sealed class TelemetryRecordService : ITelemetryRecordService
                 var telemetryDays = await context.Telemetries
                     .Where(t => t.Serial == serialNumber)
                     .GroupBy(t => t.Timestamp.Date)
-                    .Select(g => new { UtcDate = g.Key, RepresentativeTimestamp = g.Min(t => t.Timestamp), LastTimestamp = g.Max(t => t.Timestamp) })
+                    .Select(g => new { UtcDate = g.Key, FirstTimestamp = g.Min(t => t.Timestamp), LastTimestamp = g.Max(t => t.Timestamp) })
                     .ToListAsync();
 
                 // The local dates are taken from the earliest and latest readings of each UTC day,
@@ -163,7 +163,7 @@ public sealed class TelemetryRecordService : ITelemetryRecordService
                 // InsertAsync would. Example: at UTC+10, readings at 13:00Z and 15:00Z on the same
                 // UTC day map to two local dates, and both are kept.
                 var uniqueTelemetryDays = telemetryDays
-                    .SelectMany(g => new[] { g.RepresentativeTimestamp, g.LastTimestamp }.Select(ts => new
+                    .SelectMany(g => new[] { g.FirstTimestamp, g.LastTimestamp }.Select(ts => new
                     {
                         g.UtcDate,
                         LocalDate = DateTime.SpecifyKind(ts, DateTimeKind.Utc).ToLocalTime().Date

@@ -83,14 +83,14 @@ public class TelemetryService : ITelemetryService
             {
                 // Both bounds always go through ToUniversalTime here. A Utc-kind value comes back
                 // unchanged, and Unspecified or Local values are treated as local time.
-                var tempData = await context.Telemetries.Where(s => s.Serial == serialNumber && s.Timestamp >= startDate.ToUniversalTime() && s.Timestamp <= endDate.ToUniversalTime()).AsNoTracking().OrderBy(o=>o.Timestamp).ToListAsync();
+                var deviceTelemetries = await context.Telemetries.Where(s => s.Serial == serialNumber && s.Timestamp >= startDate.ToUniversalTime() && s.Timestamp <= endDate.ToUniversalTime()).AsNoTracking().OrderBy(o=>o.Timestamp).ToListAsync();
                 
-                if(tempData != null && units == Units.mg_m3)
+                if(deviceTelemetries != null && units == Units.mg_m3)
                 {
-                    tempData = ConvertToMgUnits(tempData);
+                    deviceTelemetries = ConvertToMgUnits(deviceTelemetries);
                 }
                 
-                telemetries.AddRange(tempData);
+                telemetries.AddRange(deviceTelemetries);
             }
             
             return telemetries;
