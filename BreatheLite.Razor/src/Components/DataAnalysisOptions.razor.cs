@@ -94,7 +94,7 @@ namespace BreatheLite.Razor.Components
                 builder.AddComponentParameter(10, "Multiple", true);
                 // At most ten devices can be chosen at once.
                 builder.AddComponentParameter(11, "MaximumSelectedOptions", (int?)10);
-                builder.AddComponentParameter(12, "OptionText", new Func<XdOneDevice, string>(i => SetDeviceDisplayText(i)));
+                builder.AddComponentParameter(12, "OptionText", new Func<XdOneDevice, string>(i => GetDeviceDisplayText(i)));
                 builder.AddComponentParameter(13, "SelectedOptions", SelectedDevices);
                 // Changes are written straight to the public property, so a parent sees the latest
                 // selection on its next read.
@@ -204,7 +204,7 @@ namespace BreatheLite.Razor.Components
                 .ToList();
         }
 
-        private static string SetDeviceDisplayText(XdOneDevice device)
+        private static string GetDeviceDisplayText(XdOneDevice device)
             => device.Name ?? "";
 
         private void OnSearch(OptionsSearchEventArgs<XdOneDevice> e)

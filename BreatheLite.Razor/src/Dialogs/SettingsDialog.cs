@@ -103,7 +103,7 @@ public class SettingsDialog : ComponentBase, IDialogContentComponent<XdOneDevice
         if (Content == null)
         {
             builder.OpenComponent<FluentLabel>(0);
-            builder.AddComponentParameter(1, "ChildContent", TooltipText("Nothing to display..."));
+            builder.AddComponentParameter(1, "ChildContent", TextFragment("Nothing to display..."));
             builder.CloseComponent();
             return;
         }
@@ -144,12 +144,12 @@ public class SettingsDialog : ComponentBase, IDialogContentComponent<XdOneDevice
         }
 
         RenderInfoLabel(builder, 21, "Operating Mode", "OperatingModeIcon",
-            TooltipText("Select device operating mode based on application."));
+            TextFragment("Select device operating mode based on application."));
         RenderEnumSelect(builder, 22, "operatingModeListBox", null, operatingModes, Content.OperatingMode,
             value => Content.OperatingMode = value, () => Content.OperatingMode);
 
         RenderInfoLabel(builder, 23, "Alarm PM Size", "AlarmPmSizeIcon",
-            TooltipText("Select the Particulate Measurement size that the device will alarm on."));
+            TextFragment("Select the Particulate Measurement size that the device will alarm on."));
         RenderEnumSelect(builder, 24, "pmSizesListBox", null, pmSizes, Content.PmSize,
             value => Content.PmSize = value, () => Content.PmSize);
 
@@ -157,13 +157,13 @@ public class SettingsDialog : ComponentBase, IDialogContentComponent<XdOneDevice
             _ => { }, () => Content.Units, OnUnitsChanged);
 
         RenderInfoLabel(builder, 26, "TWA Period (Minutes)", "TwaPeriodIcon",
-            TooltipText("Set the Time Weighted Average (TWA) period to align with working requirements, up to 12 hours. The TWA is the value accumulated from the time the instrument is turned on till the time of the last minute average."));
+            TextFragment("Set the Time Weighted Average (TWA) period to align with working requirements, up to 12 hours. The TWA is the value accumulated from the time the instrument is turned on till the time of the last minute average."));
         // 1 to 720 minutes, which is 12 hours, matching the tooltip.
         RenderNumberField(builder, 27, "720", "1", Content.TwaPeriod,
             value => Content.TwaPeriod = value, () => Content.TwaPeriod);
 
         RenderInfoLabel(builder, 28, twaLabel, "TwaLabelIcon",
-            TooltipText("Set the Time Weighted Average (TWA) Alarm Threshold based on permissible exposure limits. This is the value that the TWA alarm will trigger on once the exposure threshold is reached. Refer to local guidelines and legislation for recommended exposure limits."));
+            TextFragment("Set the Time Weighted Average (TWA) Alarm Threshold based on permissible exposure limits. This is the value that the TWA alarm will trigger on once the exposure threshold is reached. Refer to local guidelines and legislation for recommended exposure limits."));
         // Units decide precision: µg/m³ shows one decimal, mg/m³ shows four. The two branches use
         // different sequence numbers (29/30, 34/35). Switching units then rebuilds the field
         // instead of reusing one with the old format.
@@ -179,13 +179,13 @@ public class SettingsDialog : ComponentBase, IDialogContentComponent<XdOneDevice
         }
 
         RenderInfoLabel(builder, 31, "STEL Period (Minutes)", "StelPeriodIcon",
-            TooltipText("Set the Short Term Exposure Limit (STEL) period to align with working requirements, up to 15 minutes. An average is used to update the STEL value every minute, by adding to a running sum and dividing by the number of minutes in a 15 min period."));
+            TextFragment("Set the Short Term Exposure Limit (STEL) period to align with working requirements, up to 15 minutes. An average is used to update the STEL value every minute, by adding to a running sum and dividing by the number of minutes in a 15 min period."));
         // Limited to 1 to 60 minutes.
         RenderNumberField(builder, 32, "60", "1", Content.StelPeriod,
             value => Content.StelPeriod = value, () => Content.StelPeriod);
 
         RenderInfoLabel(builder, 33, stelLabel, "StelLabelIcon",
-            TooltipText("Set the Short Term Exposure Limit (STEL) Alarm Threshold based on permissible exposure limits. This is the value that the STEL alarm will trigger on once the exposure threshold is reached. Refer to local guidelines and legislation for recommended exposure limits."));
+            TextFragment("Set the Short Term Exposure Limit (STEL) Alarm Threshold based on permissible exposure limits. This is the value that the STEL alarm will trigger on once the exposure threshold is reached. Refer to local guidelines and legislation for recommended exposure limits."));
         if (Content.Units == Units.µg_m3)
         {
             RenderNumberField(builder, 34, "50000", "0", Content.StelThreshold,
@@ -198,7 +198,7 @@ public class SettingsDialog : ComponentBase, IDialogContentComponent<XdOneDevice
         }
 
         RenderInfoLabel(builder, 36, "Log Rate (Seconds)", "LogRateIcon",
-            TooltipText("Set the data log rate for the device. Max log period 60 seconds, minimum 10 seconds."));
+            TextFragment("Set the data log rate for the device. Max log period 60 seconds, minimum 10 seconds."));
         // Limited to 10 to 60 seconds, as stated in the tooltip.
         RenderNumberField(builder, 37, "60", "10", Content.LogRate,
             value => Content.LogRate = value, () => Content.LogRate);
@@ -207,7 +207,7 @@ public class SettingsDialog : ComponentBase, IDialogContentComponent<XdOneDevice
         if (Content.Model == XdOneModels.XdOnePlus)
         {
             RenderInfoLabel(builder, 38, "Minimum Shift Time (Seconds)", "MinimumShiftTimeIcon",
-                TooltipText("Set the minimum shift time for the XD1+ in seconds."));
+                TextFragment("Set the minimum shift time for the XD1+ in seconds."));
             // 1 to 3600 seconds, which is at most one hour.
             RenderNumberField(builder, 39, "3600", "1", Content.MinimumShiftTime,
                 value => Content.MinimumShiftTime = value, () => Content.MinimumShiftTime);
@@ -238,17 +238,17 @@ public class SettingsDialog : ComponentBase, IDialogContentComponent<XdOneDevice
         builder.OpenComponent<FluentButton>(0);
         builder.AddComponentParameter(1, "Appearance", Appearance.Accent);
         builder.AddComponentParameter(2, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, SaveAsync));
-        builder.AddComponentParameter(3, "ChildContent", TooltipText("Save"));
+        builder.AddComponentParameter(3, "ChildContent", TextFragment("Save"));
         builder.CloseComponent();
 
         builder.OpenComponent<FluentButton>(4);
         builder.AddComponentParameter(5, "Appearance", Appearance.Neutral);
         builder.AddComponentParameter(6, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, CancelAsync));
-        builder.AddComponentParameter(7, "ChildContent", TooltipText("Close"));
+        builder.AddComponentParameter(7, "ChildContent", TextFragment("Close"));
         builder.CloseComponent();
     }
 
-    private static RenderFragment TooltipText(string text) => fragment => fragment.AddContent(0, text);
+    private static RenderFragment TextFragment(string text) => fragment => fragment.AddContent(0, text);
 
     private static void RenderInfoLabel(RenderTreeBuilder builder, int sequence, string label, string iconId, RenderFragment tooltip)
     {
@@ -260,7 +260,7 @@ public class SettingsDialog : ComponentBase, IDialogContentComponent<XdOneDevice
         builder.AddComponentParameter(2, "ChildContent", (RenderFragment)(stack =>
         {
             stack.OpenComponent<FluentLabel>(0);
-            stack.AddComponentParameter(1, "ChildContent", TooltipText(label));
+            stack.AddComponentParameter(1, "ChildContent", TextFragment(label));
             stack.CloseComponent();
 
             stack.OpenComponent<FluentIcon<Icons.Regular.Size16.Info>>(2);

@@ -38,12 +38,12 @@ public static class HtmlHelpers
 	public static string GetEventResultsBadge(Jalmebex.Particulates.Enums.EventType eventType, string result)
 		=> eventType switch
 		{
-			Jalmebex.Particulates.Enums.EventType.PressureCheckResult => GetPassResult(result),
-			Jalmebex.Particulates.Enums.EventType.FlowRateCheckResult => GetPassResult(result),
-			Jalmebex.Particulates.Enums.EventType.LeakCheckResult => GetPassResult(result),
-			Jalmebex.Particulates.Enums.EventType.AdvisoryAlarmTestResult => GetAlarmResult(result),
-			Jalmebex.Particulates.Enums.EventType.MajorAlarmTestResult => GetAlarmResult(result),
-			Jalmebex.Particulates.Enums.EventType.CheckAlarmThresholdsResult => GetAlarmResult(result),
+			Jalmebex.Particulates.Enums.EventType.PressureCheckResult => GetPassResultColour(result),
+			Jalmebex.Particulates.Enums.EventType.FlowRateCheckResult => GetPassResultColour(result),
+			Jalmebex.Particulates.Enums.EventType.LeakCheckResult => GetPassResultColour(result),
+			Jalmebex.Particulates.Enums.EventType.AdvisoryAlarmTestResult => GetAlarmResultColour(result),
+			Jalmebex.Particulates.Enums.EventType.MajorAlarmTestResult => GetAlarmResultColour(result),
+			Jalmebex.Particulates.Enums.EventType.CheckAlarmThresholdsResult => GetAlarmResultColour(result),
 			_ => ColourOrange
 		};
 
@@ -62,7 +62,7 @@ public static class HtmlHelpers
 	/// <summary>
 	/// Matches on display text, so renaming the Advisory display name turns these badges red.
 	/// </summary>
-	private static string GetAlarmResult(string result)
+	private static string GetAlarmResultColour(string result)
 		=> result == AlarmTypes.STEL.GetDisplayName()
 				? ColourOrange
 				: ColourRed;
@@ -70,7 +70,7 @@ public static class HtmlHelpers
 	/// <summary>
 	/// Any text other than the Pass display name, including an empty string, shows red.
 	/// </summary>
-	private static string GetPassResult(string result)
+	private static string GetPassResultColour(string result)
 		=> result == Result.Pass.GetDisplayName()
 				? ColourGreen
 				: ColourRed;

@@ -45,7 +45,7 @@ public partial class NotificationTemplate
     /// Info uses the regular icon set while the other types use the colour set; unknown types fall
     /// back to Info's icon.
     /// </summary>
-    private Icon GetIconName(NotificationType type)
+    private Icon GetNotificationIcon(NotificationType type)
     {
         return type switch
         {
