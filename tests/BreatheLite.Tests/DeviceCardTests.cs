@@ -25,7 +25,7 @@ namespace BreatheLite.Tests;
 // on the Pairs.Changes devices (settings are written and memory cleared), through MauiProgram's registrations
 // and the screens' own components (bUnit). Run with HOME pointed at a temp folder.
 [Collection("Devices")]
-public class DeviceCardTests : ChangesPairTests
+public class DeviceCardTests : DevicePairTests
 {
     // A dialog as the app shows it: through IDialogService, inside the layout's FluentDialogProvider.
     private async Task<(IRenderedComponent<FluentDialogProvider>, IRenderedComponent<TDialog>)> ShowAsync<TDialog, TContent>(TContent content)
@@ -77,7 +77,7 @@ public class DeviceCardTests : ChangesPairTests
     [Fact]
     public async Task Discovery_gives_each_device_a_card_with_its_details_and_only_a_deadline_less_XD_One_is_due()
     {
-        var (xdOne, xdOnePlus) = (await ChangesDevicesAsync()) switch { var d => (d[0], d[1]) };
+        var (xdOne, xdOnePlus) = (await PairDevicesAsync()) switch { var d => (d[0], d[1]) };
 
         foreach (var device in new[] { xdOne, xdOnePlus })
         {
@@ -96,7 +96,7 @@ public class DeviceCardTests : ChangesPairTests
     [Fact]
     public async Task Add_device_dialog_refuses_an_empty_or_existing_serial_and_saves_a_new_one_as_a_card()
     {
-        var existing = (await ChangesDevicesAsync())[0].Serial;
+        var existing = (await PairDevicesAsync())[0].Serial;
         var deviceService = Services.GetRequiredService<IDeviceService>();
         var (dialogs, dialog) = await ShowAsync<AddDeviceDialog, string>(string.Empty);
         var serial = dialog.FindComponent<FluentTextField>().Instance;
@@ -121,7 +121,7 @@ public class DeviceCardTests : ChangesPairTests
     [Fact]
     public async Task Connect_from_the_card_pings_the_device_and_the_card_shows_it_connected_then_identify_is_acknowledged()
     {
-        var device = (await ChangesDevicesAsync())[0];
+        var device = (await PairDevicesAsync())[0];
         Services.GetRequiredService<IAppSettingsService>().AppSettings.AutoDetection = false; // Connect is offered only then
         device.Connected = false;
         var card = Card(device, out _);
@@ -139,7 +139,7 @@ public class DeviceCardTests : ChangesPairTests
     [Fact]
     public async Task Settings_dialog_switching_units_converts_the_thresholds_and_their_labels()
     {
-        var device = (await ChangesDevicesAsync())[1];
+        var device = (await PairDevicesAsync())[1];
         var dialog = await SettingsDialogAsync(device);
         Assert.Contains("TWA Threshold (μg/m³)", dialog.Markup);
         var (stel, twa) = (device.StelThreshold, device.TwaThreshold);
@@ -157,7 +157,7 @@ public class DeviceCardTests : ChangesPairTests
     [Fact]
     public async Task Settings_dialog_refuses_a_bad_name_then_saves_to_the_device_which_holds_the_new_values()
     {
-        var device = (await ChangesDevicesAsync())[0];
+        var device = (await PairDevicesAsync())[0];
         var dialog = await SettingsDialogAsync(device);
         string original = device.Name;
         var name = dialog.FindComponent<FluentTextField>().Instance;
@@ -190,7 +190,7 @@ public class DeviceCardTests : ChangesPairTests
     [Fact]
     public async Task Archive_from_the_card_keeps_the_device_stored_as_archived_and_notifies_its_serial()
     {
-        var device = (await ChangesDevicesAsync())[1];
+        var device = (await PairDevicesAsync())[1];
         var deviceService = Services.GetRequiredService<IDeviceService>();
         var card = Card(device, out var dialogs);
 
@@ -205,7 +205,7 @@ public class DeviceCardTests : ChangesPairTests
     [Fact]
     public async Task Clear_data_from_the_card_empties_the_device_memory_and_the_card_counts()
     {
-        var device = (await ChangesDevicesAsync())[1];
+        var device = (await PairDevicesAsync())[1];
         Assert.True(await device.GetDeviceSettingsAsync());
         Assert.True(await device.SetDeviceSettingsAsync()); // each setting written leaves an audit event
         await device.GetStatsAsync();

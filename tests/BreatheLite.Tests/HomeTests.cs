@@ -18,14 +18,14 @@ namespace BreatheLite.Tests;
 // The start and the download, on the Pairs.App devices (a download takes their new records), through
 // MauiProgram's registrations and the app's own components (bUnit). Run with HOME pointed at a temp folder.
 [Collection("Devices")]
-public class HomeTests : ChangesPairTests
+public class HomeTests : DevicePairTests
 {
     protected override string[] Pair => Pairs.App;
 
     [Fact]
     public async Task Start_shows_the_header_nav_and_footer_and_Home_a_card_for_each_device()
     {
-        var devices = await ChangesDevicesAsync();
+        var devices = await PairDevicesAsync();
 
         var app = _bunit.Render<Routes>(); // the host's root component, at "/"
 
@@ -44,7 +44,7 @@ public class HomeTests : ChangesPairTests
     [Fact]
     public async Task Download_dialog_stores_what_each_device_sends_which_reads_back_in_ug_and_mg()
     {
-        var devices = await ChangesDevicesAsync();
+        var devices = await PairDevicesAsync();
         var (from, to) = (DateTime.Now.AddDays(-30), DateTime.Now.AddDays(1));
         var hub = Services.GetRequiredService<IMessageHub>();
         var dialogs = _bunit.Render<FluentDialogProvider>(); // as MainLayout holds it; the card opens the dialog there

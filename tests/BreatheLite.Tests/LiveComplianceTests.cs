@@ -23,12 +23,12 @@ namespace BreatheLite.Tests;
 // Live data and compliance checks on the Pairs.Changes devices (both change the device's state) and the
 // Pairs.LowDust device, through the registrations MauiProgram makes. Run with HOME pointed at a temp folder.
 [Collection("Devices")]
-public class LiveComplianceTests : ChangesPairTests
+public class LiveComplianceTests : DevicePairTests
 {
     [Fact]
     public async Task Live_data_on_the_chosen_device_shows_its_readings_and_stop_puts_back_the_previous_mode()
     {
-        var device = (await ChangesDevicesAsync()).Last();
+        var device = (await PairDevicesAsync()).Last();
         device.OperatingMode = OperatingMode.DataLog;
         Assert.True(await device.SetOperatingModeAsync());
         var cut = _bunit.Render<LiveData>();
@@ -52,7 +52,7 @@ public class LiveComplianceTests : ChangesPairTests
     [Fact]
     public async Task Compliance_check_on_each_model_runs_to_the_device_result_which_is_stored()
     {
-        var devices = await ChangesDevicesAsync();
+        var devices = await PairDevicesAsync();
         var runners = devices.Select(d => _bunit.Render<ComplianceCheckRunner>(p => p.Add(r => r.Device, d))).ToList();
 
         await Task.WhenAll(runners.Select(r => r.InvokeAsync(r.Instance.Start)));
@@ -70,7 +70,7 @@ public class LiveComplianceTests : ChangesPairTests
     [Fact]
     public async Task Compliance_check_on_a_low_dust_device_fails_and_is_stored_as_failed()
     {
-        var device = Assert.Single(await ChangesDevicesAsync(Pairs.LowDust));
+        var device = Assert.Single(await PairDevicesAsync(Pairs.LowDust));
         var runner = _bunit.Render<ComplianceCheckRunner>(p => p.Add(r => r.Device, device));
 
         await runner.InvokeAsync(runner.Instance.Start);
@@ -83,7 +83,7 @@ public class LiveComplianceTests : ChangesPairTests
     [Fact]
     public async Task Compliance_check_cancelled_aborts_on_the_device_and_a_later_start_runs()
     {
-        var device = (await ChangesDevicesAsync()).First(d => d.Model == XdOneModels.XdOne);
+        var device = (await PairDevicesAsync()).First(d => d.Model == XdOneModels.XdOne);
         var runner = _bunit.Render<ComplianceCheckRunner>(p => p.Add(r => r.Device, device));
 
         var first = runner.InvokeAsync(runner.Instance.Start);

@@ -71,7 +71,7 @@ public class SelraBexTests
         }
     }
 
-    private static (IBootloader, BootloaderDevice, string) Join(params string[] lines)
+    private static (IBootloader, BootloaderDevice, string) BootloaderWithFile(params string[] lines)
     {
         var device = new BootloaderDevice();
         var provider = new ServiceCollection().AddLogging().AddSelraBex()
@@ -84,7 +84,7 @@ public class SelraBexTests
     [Fact]
     public async Task UpdateWritesEachRecordAtItsFullAddressAndReadsItBack()
     {
-        var (bootloader, device, file) = Join([Header, ":020000040800F2", Record1, .. Tail]);
+        var (bootloader, device, file) = BootloaderWithFile([Header, ":020000040800F2", Record1, .. Tail]);
 
         Assert.True(await bootloader.UpdateFirmwareAsync(Model.XdOnePlus, file, "AB12345", "Line 3", "/dev/cu.usbmodem1"));
 
@@ -100,7 +100,7 @@ public class SelraBexTests
     [Fact]
     public async Task MalformedHexRecordIsRefusedBeforeAnyWrite()
     {
-        var (bootloader, device, file) = Join([Header, ":020000040800F3", Record1, .. Tail]);
+        var (bootloader, device, file) = BootloaderWithFile([Header, ":020000040800F3", Record1, .. Tail]);
 
         await Assert.ThrowsAsync<FormatException>(() => bootloader.UpdateFirmwareAsync(Model.XdOnePlus, file, "AB12345", "Line 3", "/dev/cu.usbmodem1"));
 
@@ -110,7 +110,7 @@ public class SelraBexTests
     [Fact]
     public async Task A_failed_update_inside_Prepare_keeps_its_error_message_past_the_close()
     {
-        var (bootloader, device, file) = Join([Header, Record1, .. Tail]);
+        var (bootloader, device, file) = BootloaderWithFile([Header, Record1, .. Tail]);
         device.Corrupt = true;
         bootloader.MaxRetries = 1;
 
@@ -123,7 +123,7 @@ public class SelraBexTests
     [Fact]
     public async Task An_update_cancelled_midway_closes_the_port_so_the_next_one_opens_its_own()
     {
-        var (bootloader, device, file) = Join([Header, Record1, .. Tail]);
+        var (bootloader, device, file) = BootloaderWithFile([Header, Record1, .. Tail]);
         using var cts = new CancellationTokenSource();
         device.OnCommand = command => { if (command == 0x03) cts.Cancel(); }; // the dialog is closed while erasing
 

@@ -34,9 +34,9 @@ public static class Pairs
     public static readonly string[] LowDust = ["XD00007"];
 }
 
-// App-level tests on the Pairs.Changes devices (or the pair a class names), through the registrations MauiProgram
+// App-level tests on a pair of simulated devices (Pairs.Changes, or the pair a class names), through the registrations MauiProgram
 // makes and the screens' own components (bUnit). Run with HOME pointed at a temp folder.
-public abstract class ChangesPairTests : IAsyncLifetime
+public abstract class DevicePairTests : IAsyncLifetime
 {
     protected readonly BunitContext _bunit = new();
     protected BunitServiceProvider Services => _bunit.Services;
@@ -49,7 +49,7 @@ public abstract class ChangesPairTests : IAsyncLifetime
         return true;
     });
 
-    protected ChangesPairTests()
+    protected DevicePairTests()
     {
         _ = Migrated.Value;
         Services.AddLogging().AddXdOnePlusComms().AddBreatheLiteInfrastructure("1.0.0").AddFluentUIComponents()
@@ -65,7 +65,7 @@ public abstract class ChangesPairTests : IAsyncLifetime
     // The class's pair (XD One first), or the serials given, as DeviceService holds them once discovery (started by the
     // app settings) has reported them and DeviceService has taken them in (that renews the devices' comms): nothing else
     // talks to the ports after.
-    protected async Task<List<XdOneDevice>> ChangesDevicesAsync(string[]? serials = null)
+    protected async Task<List<XdOneDevice>> PairDevicesAsync(string[]? serials = null)
     {
         serials ??= Pair;
         var discovery = Services.GetRequiredService<IAutomaticDeviceDiscoveryService>();
