@@ -323,7 +323,7 @@ namespace XdOnePlusComms
                 // PID happens in the caller.
                 var objectSearcher = new ManagementObjectSearcher(@"root\CIMV2", "SELECT * FROM Win32_PnPEntity");
 
-                return objectSearcher is not null ? objectSearcher.Get().Cast<ManagementObject>().Select(obj => obj).ToList() : null;
+                return objectSearcher is not null ? objectSearcher.Get().Cast<ManagementObject>().ToList() : null;
             }
             catch (Exception exception)
             {

@@ -172,7 +172,7 @@ public sealed class AlarmService : IAlarmService
         {
             // Start and end are the same instant, built from the event's date and time parts with
             // any offset dropped and sub-second precision removed.
-            Alarm alarm = new()
+            return new Alarm
             {
                 Serial = serialNumber,
                 StartTimestamp = new DateTime(deviceEvent.Timestamp.Year, deviceEvent.Timestamp.Month, deviceEvent.Timestamp.Day, deviceEvent.Timestamp.Hour, deviceEvent.Timestamp.Minute, deviceEvent.Timestamp.Second, DateTimeKind.Utc),
@@ -185,8 +185,6 @@ public sealed class AlarmService : IAlarmService
                 Latitude = Convert.ToSingle(deviceEvent.Events[EventKeys.Latitude]),
                 Longitude = Convert.ToSingle(deviceEvent.Events[EventKeys.Longitude])
             };
-
-            return alarm;
         }
         catch (Exception e)
         {

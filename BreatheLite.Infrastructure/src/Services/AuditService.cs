@@ -116,7 +116,7 @@ public sealed class AuditService : IAuditService
         {
             // The device time is copied field by field and marked UTC, dropping sub-second parts:
             // 12:30:45.678 becomes 12:30:45 UTC.
-            var audit = new Audit
+            return new Audit
             {
                 Serial = serialNumber,
                 Timestamp = new DateTime(deviceEvent.Timestamp.Year,
@@ -130,7 +130,6 @@ public sealed class AuditService : IAuditService
                 Original = System.Convert.ToUInt32(deviceEvent.Events[XdOnePlusComms.Enums.EventKeys.Original]),
                 New = System.Convert.ToUInt32(deviceEvent.Events[XdOnePlusComms.Enums.EventKeys.New])
             };
-            return audit;
         }
         catch (Exception e)
         {

@@ -332,7 +332,7 @@ namespace BreatheLite.Infrastructure.Services
             {
                 // The reference line is labelled WEL. It is wider and dashed so that it stands
                 // apart from the measured lines.
-                Scatter series = new()
+                return new Scatter
                 {
                     X = x,
                     Y = y,
@@ -345,8 +345,6 @@ namespace BreatheLite.Infrastructure.Services
                     Mode = GetModeFlag(chartType),
                     Name = device.Name + " " + "WEL" + " " + pmSize.GetDisplayName()
                 };
-
-                return series;
             }
             catch (Exception e)
             {
@@ -1002,7 +1000,7 @@ namespace BreatheLite.Infrastructure.Services
                 const int markerSize = 30;
                 // Markers only, with no line, so each video shows as a single arrow at its
                 // timestamp.
-                Scatter series = new()
+                return new Scatter
                 {
                     X = x,
                     Y = y,
@@ -1016,8 +1014,6 @@ namespace BreatheLite.Infrastructure.Services
                     Mode = ModeFlag.Markers,
                     Name = device.Name + " Video"
                 };
-
-                return series;
             }
             catch (Exception e)
             {

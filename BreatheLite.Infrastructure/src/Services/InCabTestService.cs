@@ -217,9 +217,7 @@ public sealed class InCabTestService : IInCabTestService
                 // formatted with current settings.
                 System.Globalization.CultureInfo.CurrentCulture.ClearCachedData();
 
-                XdOnePlusTelemetry LatestReading = await _selectedDevice.GetLiveReadingAsync();
-
-                AddToCache(LatestReading);
+                AddToCache(await _selectedDevice.GetLiveReadingAsync());
             }
         }
         catch (Exception ex)

@@ -42,8 +42,7 @@ namespace BreatheLite.Infrastructure.Services
         {
             try
             {
-                var exists = await CheckIfExists(particleDensity.Value);
-                if (exists)
+                if (await CheckIfExists(particleDensity.Value))
                     return 0;
 
                 using var context = _contextFactory.CreateDbContext();

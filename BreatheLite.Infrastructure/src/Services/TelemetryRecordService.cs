@@ -94,12 +94,10 @@ public sealed class TelemetryRecordService : ITelemetryRecordService
         try
         {
             using var context = _contextFactory.CreateDbContext();
-            var records = await context.TelemetryRecords
+            return await context.TelemetryRecords
                 .Where(r => r.SerialNo == serialNumber)
                 .OrderByDescending(r => r.LocalDate)
                 .ToListAsync();
-
-            return records;
         }
         catch (Exception ex)
         {
@@ -116,13 +114,11 @@ public sealed class TelemetryRecordService : ITelemetryRecordService
         try
         {
             using var context = _contextFactory.CreateDbContext();
-            var records = await context.TelemetryRecords
+            return await context.TelemetryRecords
                 .Where(r => r.SerialNo == serialNumber)
                 .OrderByDescending(r => r.LocalDate)
                 .Take(maxRecords)
                 .ToListAsync();
-
-            return records;
         }
         catch (Exception ex)
         {
@@ -177,7 +173,6 @@ public sealed class TelemetryRecordService : ITelemetryRecordService
                     .Where(r => r.SerialNo == serialNumber)
                     .Select(r => new { r.UtcDate, r.LocalDate })
                     .ToListAsync())
-                    .Select(r => new { r.UtcDate, r.LocalDate })
                     .ToHashSet();
 
                 var newRecords = uniqueTelemetryDays
@@ -224,8 +219,7 @@ public sealed class TelemetryRecordService : ITelemetryRecordService
         try
         {
             using var context = _contextFactory.CreateDbContext();
-            var allRecords = context.TelemetryRecords;
-            context.TelemetryRecords.RemoveRange(allRecords);
+            context.TelemetryRecords.RemoveRange(context.TelemetryRecords);
             await context.SaveChangesAsync();
         }
         catch (Exception ex)

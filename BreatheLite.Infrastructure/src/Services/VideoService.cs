@@ -47,9 +47,7 @@ public sealed class VideoService : IVideoService
             using var context = _contextFactory.CreateDbContext();
             // A duplicate means the same serial number and an exactly equal timestamp. File name
             // and path play no part in the match.
-            var existingVideo = await context.XdOneVideos.FirstOrDefaultAsync(s=>s.SerialNo == video.SerialNo && s.TimeStamp==video.TimeStamp);
-
-            return existingVideo != null;
+            return await context.XdOneVideos.FirstOrDefaultAsync(s=>s.SerialNo == video.SerialNo && s.TimeStamp==video.TimeStamp) != null;
     
         }
         catch (Exception ex)
@@ -256,7 +254,7 @@ public sealed class VideoService : IVideoService
                 // UTC time. The stored time is then the moment of extraction, not of recording.
                 if (video.TimeStamp <= new DateTime(2020, 1, 1))
                 {
-                    video.TimeStamp = DateTime.SpecifyKind(DateTime.UtcNow, DateTimeKind.Utc);
+                    video.TimeStamp = DateTime.UtcNow;
                 }
                 
                 // A missing value, or one that is not a TimeSpan, leaves Duration at zero.

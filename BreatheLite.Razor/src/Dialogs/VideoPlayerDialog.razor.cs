@@ -187,24 +187,24 @@ public partial class VideoPlayerDialog : ComponentBase, IDialogContentComponent<
         switch (Content.PmSize)
         {
             case PmSizes.PM1:
-                var liveData1 = telemetry.Select(t => (float)t.Pm1Live).ToArray();
-                var stelData1 = telemetry.Select(t => (float)t.Pm1Stel).ToArray();
-                var twaData1 = telemetry.Select(t => (float)t.Pm1Twa).ToArray();
+                var liveData1 = telemetry.Select(t => t.Pm1Live).ToArray();
+                var stelData1 = telemetry.Select(t => t.Pm1Stel).ToArray();
+                var twaData1 = telemetry.Select(t => t.Pm1Twa).ToArray();
                 return (labels, liveData1, stelData1, twaData1);
             case PmSizes.PM25:
-                var liveData25 = telemetry.Select(t => (float)t.Pm25Live).ToArray();
-                var stelData25 = telemetry.Select(t => (float)t.Pm25Stel).ToArray();
-                var twaData25 = telemetry.Select(t => (float)t.Pm25Twa).ToArray();
+                var liveData25 = telemetry.Select(t => t.Pm25Live).ToArray();
+                var stelData25 = telemetry.Select(t => t.Pm25Stel).ToArray();
+                var twaData25 = telemetry.Select(t => t.Pm25Twa).ToArray();
                 return (labels, liveData25, stelData25, twaData25);
             case PmSizes.PM425:
-                var liveData425 = telemetry.Select(t => (float)t.Pm425Live).ToArray();
-                var stelData425 = telemetry.Select(t => (float)t.Pm425Stel).ToArray();
-                var twaData425 = telemetry.Select(t => (float)t.Pm425Twa).ToArray();
+                var liveData425 = telemetry.Select(t => t.Pm425Live).ToArray();
+                var stelData425 = telemetry.Select(t => t.Pm425Stel).ToArray();
+                var twaData425 = telemetry.Select(t => t.Pm425Twa).ToArray();
                 return (labels, liveData425, stelData425, twaData425);
             case PmSizes.PM10:
-                var liveData10 = telemetry.Select(t => (float)t.Pm10Live).ToArray();
-                var stelData10 = telemetry.Select(t => (float)t.Pm10Stel).ToArray();
-                var twaData10 = telemetry.Select(t => (float)t.Pm10Twa).ToArray();
+                var liveData10 = telemetry.Select(t => t.Pm10Live).ToArray();
+                var stelData10 = telemetry.Select(t => t.Pm10Stel).ToArray();
+                var twaData10 = telemetry.Select(t => t.Pm10Twa).ToArray();
                 return (labels, liveData10, stelData10, twaData10);
             default:
                 // An unrecognised size still sends the labels, but with empty series.

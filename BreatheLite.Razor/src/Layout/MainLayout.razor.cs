@@ -43,31 +43,27 @@ public partial class MainLayout : LayoutComponentBase, IDisposable
 
     private async Task OpenAppSettingsAsync()
     {
-        IDialogService dialogService = DialogService;
-        object appSettings = this.appSettings;
         DialogParameters<AppSettings> dialogParameters = new DialogParameters<AppSettings>();
         dialogParameters.Content = this.appSettings;
-        ((DialogParameters)dialogParameters).Alignment = HorizontalAlignment.Right;
-        ((DialogParameters)dialogParameters).Title = "Settings";
-        ((DialogParameters)dialogParameters).PrimaryAction = string.Empty;
-        ((DialogParameters)dialogParameters).SecondaryAction = string.Empty;
+        dialogParameters.Alignment = HorizontalAlignment.Right;
+        dialogParameters.Title = "Settings";
+        dialogParameters.PrimaryAction = string.Empty;
+        dialogParameters.SecondaryAction = string.Empty;
         // Both panels are given the same AppSettings instance as content, so edits made in one
         // panel are visible in the other.
-        _dialog = await dialogService.ShowPanelAsync<AppSettingsDialog>(appSettings, (DialogParameters)dialogParameters);
+        _dialog = await DialogService.ShowPanelAsync<AppSettingsDialog>(this.appSettings, dialogParameters);
         DialogResult result = await _dialog.Result;
         CloseSettingsPanel(result);
     }
     private async Task OpenNotificationsAsync()
     {
-        IDialogService dialogService = DialogService;
-        object appSettings = this.appSettings;
         DialogParameters<AppSettings> dialogParameters = new DialogParameters<AppSettings>();
         dialogParameters.Content = this.appSettings;
-        ((DialogParameters)dialogParameters).Alignment = HorizontalAlignment.Right;
-        ((DialogParameters)dialogParameters).Title = "Notifications";
-        ((DialogParameters)dialogParameters).PrimaryAction = "Clear All";
-        ((DialogParameters)dialogParameters).SecondaryAction = string.Empty;
-        _dialog = await dialogService.ShowPanelAsync<NotificationDialog>(appSettings, (DialogParameters)dialogParameters);
+        dialogParameters.Alignment = HorizontalAlignment.Right;
+        dialogParameters.Title = "Notifications";
+        dialogParameters.PrimaryAction = "Clear All";
+        dialogParameters.SecondaryAction = string.Empty;
+        _dialog = await DialogService.ShowPanelAsync<NotificationDialog>(this.appSettings, dialogParameters);
         DialogResult result = await _dialog.Result;
 
         // A non-cancelled result comes from the "Clear All" primary action; closing or cancelling

@@ -286,7 +286,7 @@ public partial class DeviceTemplate
         {
             if (Device != null && !DeviceIsBusy())
             {
-                var dialog = await DialogService.ShowDialogAsync<SettingsDialog>(Device, new DialogParameters
+                await DialogService.ShowDialogAsync<SettingsDialog>(Device, new DialogParameters
                 {
                     PrimaryAction = "Yes",
                     PrimaryActionEnabled = true,
@@ -311,7 +311,7 @@ public partial class DeviceTemplate
         {
             if (Device != null && !DeviceIsBusy())
             {
-                var dialog = await DialogService.ShowDialogAsync<VideoLibraryDialog>(Device, new DialogParameters
+                await DialogService.ShowDialogAsync<VideoLibraryDialog>(Device, new DialogParameters
                 {
                     PrimaryAction = "Yes",
                     PrimaryActionEnabled = true,
@@ -337,7 +337,7 @@ public partial class DeviceTemplate
         {
             if (Device != null && !DeviceIsBusy())
             {
-                var dialog = await DialogService.ShowDialogAsync<DataDownloadDialog>(Device, new DialogParameters
+                await DialogService.ShowDialogAsync<DataDownloadDialog>(Device, new DialogParameters
                 {
                     PrimaryAction = "Yes",
                     PrimaryActionEnabled = true,
@@ -417,7 +417,7 @@ public partial class DeviceTemplate
         {
             if (Device != null && !DeviceIsBusy())
             {
-                var result = await DialogService.ShowDialogAsync<ComplianceCheckDialog>(Device, new DialogParameters
+                await DialogService.ShowDialogAsync<ComplianceCheckDialog>(Device, new DialogParameters
                 {
                     PrimaryAction = "Yes",
                     PrimaryActionEnabled = true,

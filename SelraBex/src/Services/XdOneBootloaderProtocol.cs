@@ -72,8 +72,7 @@ namespace SelraBex.Services
 				// An empty string is reported as ArgumentNullException, the same as null.
 				if (string.IsNullOrEmpty(serialNumber))
 				{
-					var exc = new ArgumentNullException(nameof(serialNumber));
-					throw exc;
+					throw new ArgumentNullException(nameof(serialNumber));
 				}
 
 				// Validate serial length before encoding so failures occur locally.
@@ -81,11 +80,10 @@ namespace SelraBex.Services
 				if (serialLength < MinimumSerialNumberLength ||
 					serialLength > MaximumSerialNumberLength)
 				{
-					var exc = new ArgumentOutOfRangeException(
+					throw new ArgumentOutOfRangeException(
 						nameof(serialNumber),
 						serialNumber,
 						$"{nameof(serialNumber)} length should be between {MinimumSerialNumberLength} and {MaximumSerialNumberLength} characters long");
-					throw exc;
 				}
 
 				// Assemble the restart command with the encoded serial number bytes
@@ -194,8 +192,7 @@ namespace SelraBex.Services
 			try
 			{
 				if (address < 0){
-					var exc = new ArgumentOutOfRangeException(nameof(address));
-					throw exc;
+					throw new ArgumentOutOfRangeException(nameof(address));
 				}
 
 				// On a little-endian host, address 0x00012345 becomes 45 23 01 00.
@@ -471,9 +468,8 @@ namespace SelraBex.Services
 				// not a throw.
 				if (totalLength > IXdOneBootloaderProtocol.MaximumPacketLength)
 				{
-					var exc = new ArgumentOutOfRangeException(
+					throw new ArgumentOutOfRangeException(
 						nameof(command), $"Packet length {totalLength} exceeds {IXdOneBootloaderProtocol.MaximumPacketLength}.");
-					throw exc;
 				}
 
 				// Build packet: [header][length][magicCookie][command][payload...][checksum hi][checksum lo]
@@ -546,10 +542,8 @@ namespace SelraBex.Services
 				// Compare last two bytes against calculated checksum
 				var checksum = CalculateChecksum(command[..^IXdOneBootloaderProtocol.ChecksumLength]);
 				// Same byte order as GenerateChecksum: high byte, then low byte.
-				var checksumValid = command[^2] == (byte)(checksum >> 8)
+				return command[^2] == (byte)(checksum >> 8)
 							&& command[^1] == (byte)checksum;
-
-				return checksumValid;
 			}
 			catch (Exception exc)
 			{

@@ -72,7 +72,7 @@ namespace XdOnePlusComms.Services
                 ushort sum = 0;
                 for (int i = 0; i < command.Length - 2; i++)
                 {
-                    sum += Convert.ToUInt16(command[i]);
+                    sum += command[i];
                 }
                 var sumBytes = BitConverter.GetBytes(sum);
                 // The low byte of the sum must be the final byte and the high byte the one before

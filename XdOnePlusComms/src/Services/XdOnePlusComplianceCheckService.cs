@@ -178,7 +178,7 @@ internal sealed class XdOnePlusComplianceCheckService(IXdOnePlusDateTimeService 
             // no bins read.
             if (result.SessionToken == _sessionToken)
             {
-                result.Result = (ComplianceCheckResult)Convert.ToInt32(data[TestResultPosition]);
+                result.Result = (ComplianceCheckResult)data[TestResultPosition];
                 result.PmSize = GetPmSizeAsEnum(BitConverter.ToSingle(data, PmSizePosition));
                 result.Tolerance = BitConverter.ToSingle(data, XdOneTolerancePosition);
                 // The timestamp is the time the reply was parsed, not a time taken from the
@@ -215,7 +215,7 @@ internal sealed class XdOnePlusComplianceCheckService(IXdOnePlusDateTimeService 
             };
             if (result.SessionToken == _sessionToken)
             {
-                result.Result = (ComplianceCheckResult)Convert.ToInt32(data[TestResultPosition]);
+                result.Result = (ComplianceCheckResult)data[TestResultPosition];
                 // XdOnePlus reports PM size as a raw enum byte, unlike XdOne's float, so no float
                 // mapping is used here.
                 result.PmSize = (PmSizes)data[PmSizePosition];

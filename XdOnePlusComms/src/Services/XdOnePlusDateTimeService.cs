@@ -192,7 +192,7 @@ internal sealed class XdOnePlusDateTimeService(ILogger<XdOnePlusDateTimeService>
             var totalSeconds = (uint)(deadline - new DateTime(1970, 1, 1)).TotalSeconds;
             // BitConverter uses the machine's byte order, which is little-endian on the usual .NET
             // targets, so the four bytes go least significant first.
-            return [.. BitConverter.GetBytes(totalSeconds).ToArray()];
+            return [.. BitConverter.GetBytes(totalSeconds)];
         }
         catch (Exception ex)
         {
@@ -395,10 +395,9 @@ internal sealed class XdOnePlusDateTimeService(ILogger<XdOnePlusDateTimeService>
 
                 // The device offset counts quarter hours as a signed byte. % and / both truncate
                 // toward zero, so hours and minutes share the sign: -22 gives -5 h and -30 min,
-                // i.e. -05:30; +22 gives +05:30. Math.Floor has no effect here because the
-                // division is already integral.
+                // i.e. -05:30; +22 gives +05:30.
                 var quarterHours = xdOnePlusOffset % 4;
-                var hours = Convert.ToInt32(Math.Floor(Convert.ToDouble(xdOnePlusOffset / 4)));
+                var hours = xdOnePlusOffset / 4;
                 var minutes = quarterHours * 15;
                 return new TimeSpan(hours, minutes, 0);
             }
