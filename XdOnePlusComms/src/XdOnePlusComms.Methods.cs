@@ -324,7 +324,7 @@ public sealed partial class XdOnePlusComms
         {
             // A reply shorter than five bytes makes the index throw. The exception is caught and
             // reported as no acknowledgement.
-            return _receivedData[AckPosition] == 0x01;
+            return _receivedData[AckPosition] == (byte)CommsStatus.Ack;
         }
         catch (Exception ex)
         {

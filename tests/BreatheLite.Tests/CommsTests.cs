@@ -70,8 +70,8 @@ public class CommsTests
         var count = new byte[8];
         BitConverter.GetBytes(3u).CopyTo(count, 0);
         BitConverter.GetBytes(3u).CopyTo(count, 4);
-        link.Replies[0x04] = new([count]);
-        link.Replies[0x10] = new([RecordPayload(), [0x00]]);
+        link.Replies[(byte)Command.GetTelemetryCount] = new([count]);
+        link.Replies[(byte)Command.GetNewTelemetry] = new([RecordPayload(), [0x00]]);
 
         var (status, records) = await comms.GetTelemetryAsync(XdOneModels.XdOnePlus, CancellationToken.None);
 
@@ -83,14 +83,14 @@ public class CommsTests
             [t.Pm1Live, t.Pm25Live, t.Pm425Live, t.Pm10Live, t.Pm1Stel, t.Pm25Stel, t.Pm425Stel, t.Pm10Stel, t.Pm1Twa, t.Pm25Twa, t.Pm425Twa, t.Pm10Twa]);
         Assert.Equal((-1.5f, 53.25f), (t.Longitude, t.Latitude));
         // The no-data reply to the second request ends the download before the third.
-        Assert.Equal(2, link.Commands.Count(c => c == 0x10));
+        Assert.Equal(2, link.Commands.Count(c => c == (byte)Command.GetNewTelemetry));
     }
 
     [Fact]
     public async Task Live_telemetry_in_mg_m3_divides_dust_readings_by_1000()
     {
         var (comms, link) = Create();
-        link.Replies[0x06] = new([RecordPayload()]);
+        link.Replies[(byte)Command.GetLiveTelemetry] = new([RecordPayload()]);
 
         var t = await comms.GetLiveTelemetryAsync(XdOneModels.XdOnePlus, Units.mg_m3);
 
@@ -107,7 +107,7 @@ public class CommsTests
     {
         var (comms, _) = Create();
         comms._magicCookie = 0x42;
-        var frame = Frame(badCookie ? (byte)0x43 : (byte)0x42, 0x01, [80]);
+        var frame = Frame(badCookie ? (byte)0x43 : (byte)0x42, (byte)Command.GetBatteryLevel, [80]);
         if (badChecksum)
         {
             frame[^1] ^= 0x01;

@@ -34,13 +34,13 @@ public class SelraBexTests
             OnCommand?.Invoke(f[3]);
             byte[] p = f[4..^2];
             int address = p.Length >= 4 ? BitConverter.ToInt32(p) : 0;
-            byte[]? reply = f[3] switch
+            byte[]? reply = (XdOneCommand)f[3] switch
             {
-                0x00 => _inApplication ? new byte[12] : "BLD"u8.ToArray(),
-                0x04 => Store(address, p[5..]),
-                0x05 => [.. p[..5], .. Enumerable.Range(address, p[4]).Select(a => (byte)(_flash[a] ^ (Corrupt ? 1 : 0)))],
-                0x06 => Restart(),
-                0x30 => [p.Length == 1 ? (byte)0 : (byte)1],
+                XdOneCommand.Ping => _inApplication ? new byte[12] : "BLD"u8.ToArray(),
+                XdOneCommand.WriteFirmware => Store(address, p[5..]),
+                XdOneCommand.ReadFirmware => [.. p[..5], .. Enumerable.Range(address, p[4]).Select(a => (byte)(_flash[a] ^ (Corrupt ? 1 : 0)))],
+                XdOneCommand.Exit => Restart(),
+                XdOneCommand.DeviceUnlock => [p.Length == 1 ? (byte)0 : (byte)1],
                 _ => [1],
             };
             if (reply is not null)
@@ -89,12 +89,12 @@ public class SelraBexTests
         Assert.True(await bootloader.UpdateFirmwareAsync(Model.XdOnePlus, file, "AB12345", "Line 3", "/dev/cu.usbmodem1"));
 
         Assert.Equal(BootloaderState.Complete, bootloader.State);
-        var writes = device.Sent.Where(f => f[3] == 0x04).ToList();
+        var writes = device.Sent.Where(f => f[3] == (byte)XdOneCommand.WriteFirmware).ToList();
         Assert.Equal(2, writes.Count);
         // AA, length 27, cookie 02, Write, address 0x08001000 LE, 16 bytes, then the 16-bit sum 0x016B.
         Assert.Equal(Convert.FromHexString("AA1B020400100008" + "10" + "000102030405060708090A0B0C0D0E0F" + "016B"), writes[0]);
         Assert.Equal(Convert.FromHexString("10100008" + "10"), writes[1][4..9]);
-        Assert.Equal(2, device.Sent.Count(f => f[3] == 0x05 && f[2] == 0x01));
+        Assert.Equal(2, device.Sent.Count(f => f[3] == (byte)XdOneCommand.ReadFirmware && f[2] == 0x01));
     }
 
     [Fact]
@@ -104,7 +104,7 @@ public class SelraBexTests
 
         await Assert.ThrowsAsync<FormatException>(() => bootloader.UpdateFirmwareAsync(Model.XdOnePlus, file, "AB12345", "Line 3", "/dev/cu.usbmodem1"));
 
-        Assert.DoesNotContain(device.Sent, f => f[3] == 0x04);
+        Assert.DoesNotContain(device.Sent, f => f[3] == (byte)XdOneCommand.WriteFirmware);
     }
 
     [Fact]
@@ -125,7 +125,7 @@ public class SelraBexTests
     {
         var (bootloader, device, file) = BootloaderWithFile([Header, Record1, .. Tail]);
         using var cts = new CancellationTokenSource();
-        device.OnCommand = command => { if (command == 0x03) cts.Cancel(); }; // the dialog is closed while erasing
+        device.OnCommand = command => { if (command == (byte)XdOneCommand.Erase) cts.Cancel(); }; // the dialog is closed while erasing
 
         Assert.False(await bootloader.PrepareForUpdateAsync(Model.XdOnePlus, file, "AB12345", "Line 3", "/dev/cu.usbmodem1", cts.Token));
 

@@ -203,31 +203,31 @@ public class ExcelService : IExcelService
         try
         {
             //Add the values
-            worksheet.Cell(1, 1).Value = "Device";
-            worksheet.Cell(1, 2).Value = device.Name;
-            worksheet.Cell(1, 3).Value = "Units";
-            worksheet.Cell(1, 4).Value = units.GetDisplayName();
-            worksheet.Cell(1, 5).Value = "Test Name";
-            worksheet.Cell(1, 6).Value = inCabTest.Name ?? "";
+            worksheet.Cell(DeviceDetailsRow, TimestampColumn).Value = "Device";
+            worksheet.Cell(DeviceDetailsRow, 2).Value = device.Name;
+            worksheet.Cell(DeviceDetailsRow, 3).Value = "Units";
+            worksheet.Cell(DeviceDetailsRow, 4).Value = units.GetDisplayName();
+            worksheet.Cell(DeviceDetailsRow, 5).Value = "Test Name";
+            worksheet.Cell(DeviceDetailsRow, 6).Value = inCabTest.Name ?? "";
 
-            worksheet.Cell(2, 1).Value = "Timestamp";
+            worksheet.Cell(HeaderRow, TimestampColumn).Value = "Timestamp";
             // A test has a single size; an unknown size leaves the heading blank, and the row
             // writer below leaves the value blank to match.
             switch (inCabTest.PmSize)
             {
                 case PmSizes.PM1:
-                    worksheet.Cell(2, 2).Value = "PM 1.0 Live"; break;
+                    worksheet.Cell(HeaderRow, 2).Value = "PM 1.0 Live"; break;
                 case PmSizes.PM25:
-                    worksheet.Cell(2, 2).Value = "PM 2.5 Live"; break;
+                    worksheet.Cell(HeaderRow, 2).Value = "PM 2.5 Live"; break;
                 case PmSizes.PM425:
-                    worksheet.Cell(2, 2).Value = "PM 4.25 Live"; break;
+                    worksheet.Cell(HeaderRow, 2).Value = "PM 4.25 Live"; break;
                 case PmSizes.PM10:
-                    worksheet.Cell(2, 2).Value = "PM 10 Live"; break;
+                    worksheet.Cell(HeaderRow, 2).Value = "PM 10 Live"; break;
                 default:
                     break;
             }
-            worksheet.Cell(2, 3).Value = "Min Threshold";
-            worksheet.Cell(2, 4).Value = "Max Threshold Threshold";
+            worksheet.Cell(HeaderRow, 3).Value = "Min Threshold";
+            worksheet.Cell(HeaderRow, 4).Value = "Max Threshold Threshold";
             return true;
         }
         catch (Exception e)
@@ -245,7 +245,7 @@ public class ExcelService : IExcelService
     {
         try
         {
-            SetTimestampCell(worksheet, row, 1, telemetry.Timestamp);
+            SetTimestampCell(worksheet, row, TimestampColumn, telemetry.Timestamp);
             switch (inCabTest.PmSize)
             {
                 case PmSizes.PM1:

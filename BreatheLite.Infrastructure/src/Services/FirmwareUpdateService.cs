@@ -38,7 +38,7 @@ public sealed class FirmwareUpdateService : IFirmwareUpdateService, IAsyncDispos
     /// the same time; a second caller skips the fetch rather than waiting.
     /// </summary>
     private readonly SemaphoreSlim _fetchLock = new(1, 1);
-    private readonly TimeSpan _interval = TimeSpan.FromHours(1);
+    private readonly TimeSpan _interval = TimeSpan.FromHours(UpdateInterval);
 
     #endregion
 

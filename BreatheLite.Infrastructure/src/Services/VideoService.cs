@@ -245,7 +245,7 @@ public sealed class VideoService : IVideoService
             if (quickTimeDirectory != null)
             {
                 // The header date is taken as UTC.
-                if (quickTimeDirectory.TryGetDateTime(0x0003, out var timestamp))
+                if (quickTimeDirectory.TryGetDateTime(QuickTimeMovieHeaderDirectory.TagCreated, out var timestamp))
                 {
                     video.TimeStamp = DateTime.SpecifyKind(timestamp, DateTimeKind.Utc);
                 }
@@ -258,7 +258,7 @@ public sealed class VideoService : IVideoService
                 }
                 
                 // A missing value, or one that is not a TimeSpan, leaves Duration at zero.
-                video.Duration = quickTimeDirectory.GetObject(0x0006) as TimeSpan? ?? TimeSpan.Zero;
+                video.Duration = quickTimeDirectory.GetObject(QuickTimeMovieHeaderDirectory.TagDuration) as TimeSpan? ?? TimeSpan.Zero;
             }
 
             return video;

@@ -65,7 +65,7 @@ public partial class SerialNumberService : ISerialNumberService
             {
                 // Current-format serials go out as 10 bytes, the same length as an old-format
                 // serial, with the last 3 left zero.
-                byte[] serialNoData = new byte[serialNumber.Length + 3];
+                byte[] serialNoData = new byte[SerialNumberOldVersion];
                 Encoding.ASCII.GetBytes(serialNumber, 0, serialNumber.Length, serialNoData, 0);
                 return serialNoData;
             }

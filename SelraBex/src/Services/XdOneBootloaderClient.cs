@@ -431,8 +431,8 @@ public sealed class XdOneBootloaderClient(ITransportService transport, IXdOneBoo
             }
 
             byte[] packet = new byte[length];
-            packet[0] = IXdOneBootloaderProtocol.Header;
-            packet[1] = length;
+            packet[IXdOneBootloaderProtocol.HeaderPosition] = IXdOneBootloaderProtocol.Header;
+            packet[IXdOneBootloaderProtocol.LengthPosition] = length;
 
             await ReadExactAsync(packet.AsMemory(2), ct);
 

@@ -294,7 +294,7 @@ namespace SelraBex.Services
 
 				// The block is always 30 bytes; bytes past the name's end are not written by this
 				// method.
-				Span<byte> nameBlock = stackalloc byte[30];
+				Span<byte> nameBlock = stackalloc byte[maxNameLength];
 				if (!string.IsNullOrEmpty(name))
 				{
 					if (name.Length > nameBlock.Length)
@@ -414,13 +414,13 @@ namespace SelraBex.Services
 				return false;
 			}
 			// Check header
-			if (packet[0] != IXdOneBootloaderProtocol.Header)
+			if (packet[IXdOneBootloaderProtocol.HeaderPosition] != IXdOneBootloaderProtocol.Header)
 			{
 				error = "Invalid header.";
 				return false;
 			}
 			// Check that the length byte matches the actual packet length for frame integrity validation
-			if (packet[1] != packet.Length)
+			if (packet[IXdOneBootloaderProtocol.LengthPosition] != packet.Length)
 			{
 				// This byte counts the whole frame, checksum included; frames longer than 255
 				// bytes can never match it.

@@ -1,6 +1,7 @@
 using Microsoft.Extensions.Logging;
 using System.Collections.Generic;
 using System.Linq;
+using XdOnePlusComms.Enums;
 using XdOnePlusComms.Interfaces;
 using XdOnePlusComms.Models;
 
@@ -64,7 +65,7 @@ namespace XdOnePlusComms.Services
                 {
                     return false; 
                 }
-                if (!command.Contains((byte)170)) 
+                if (!command.Contains((byte)Command.Start)) 
                 {
                     return false; 
                 }

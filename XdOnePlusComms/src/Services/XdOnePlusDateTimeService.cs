@@ -211,7 +211,7 @@ internal sealed class XdOnePlusDateTimeService(ILogger<XdOnePlusDateTimeService>
             if (data is not null && data.Length >= 10)
             {
                 var datetime = new DateTime(1970, 1, 1, 0, 0, 0)
-                    .AddSeconds(BitConverter.ToUInt32(data, 4));
+                    .AddSeconds(BitConverter.ToUInt32(data, XdOneTelemetryTimestampPosition));
                 return new DateTimeOffset(
                     datetime,
                     new TimeSpan(
