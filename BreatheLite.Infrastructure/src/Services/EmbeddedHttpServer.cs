@@ -187,8 +187,8 @@ namespace BreatheLite.Infrastructure.Services
             try
             {
                 _logger.LogInformation("Stopping Kestrel HTTP server");
-                // Cancelling ends RunAsync, which stops and disposes the host itself; a second stop
-                // and dispose here raced it and crashed Kestrel's heartbeat timer.
+                // Cancelling ends RunAsync, which stops and disposes the host itself, so it is not
+                // stopped or disposed here as well.
                 await _cts.CancelAsync();
                 await _runTask;
             }

@@ -150,8 +150,8 @@ public sealed class FirmwareUpdateService : IFirmwareUpdateService, IAsyncDispos
 
             FirmwareInfo? item = LatestFirmware
                 .FirstOrDefault(x => x.Model == model);
-            // A device version that SemVer cannot parse ends up in the catch and also reads as "no
-            // update".
+            // SemVer reads a part without digits as 0; only a part too large for an int throws,
+            // which ends in the catch and also reads as "no update".
             return item is not null && item.VersionNo.IsGreaterThan(new SemVer(deviceFirmwareVersion));
         }
         catch (Exception ex)
@@ -265,7 +265,7 @@ public sealed class FirmwareUpdateService : IFirmwareUpdateService, IAsyncDispos
         for (int i = 0; i < firmwareList.Count; i++)
         {
             firmwareList[i].Model = model;
-            // For example, model XdOne0E00 with version "1.2.3" gives "XdOne0E001.2.3.tdfu".
+            // For example, model XdOne with version "1.2.3" gives "XdOne1.2.3.tdfu".
             firmwareList[i].FileName = $"{model}{firmwareList[i].Version}.tdfu";
             firmwareList[i].FilePath = MultiPlatform.FirmwarePath + firmwareList[i].FileName;
         }

@@ -78,7 +78,7 @@ public class ComplianceCheckEvents : ComponentBase
             columns.AddComponentParameter(12, "Title", "Result");
             columns.AddComponentParameter(13, "ChildContent", (RenderFragment<ComplianceCheck>)(context => cell =>
             {
-                // Only Passed gets the green checkmark; every other result, including None and
+                // Only Pass gets the green checkmark; every other result, including NotRunning and
                 // InProgress, shows the red warning icon.
                 if (context.Result == XdOnePlusComms.Enums.ComplianceCheckResult.Pass)
                 {

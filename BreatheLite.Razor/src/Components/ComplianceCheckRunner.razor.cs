@@ -144,8 +144,8 @@ public class ComplianceCheckRunner : ComponentBase, IDisposable
                     content.AddComponentParameter(44, "Color", Color.Success);
                     content.CloseComponent();
                 }
-                // Aborted, Exception and Timeout are all shown to the user as "Failed", with the
-                // same troubleshooting tips.
+                // Failed, both aborts and an invalid session token are all shown to the user as
+                // "Failed", with the same troubleshooting tips.
                 if(ComplianceCheck.Result == XdOnePlusComms.Enums.ComplianceCheckResult.Failed || 
                                                      ComplianceCheck.Result == XdOnePlusComms.Enums.ComplianceCheckResult.AbortedByUser ||
                                                      ComplianceCheck.Result == XdOnePlusComms.Enums.ComplianceCheckResult.InvalidSessionToken || 
@@ -327,7 +327,7 @@ public class ComplianceCheckRunner : ComponentBase, IDisposable
                 await appNotificationService!.AddAsync(new AppNotification(Device!.Serial, NotificationType.Error, "Compliance Check Aborted", $"The compliance check for <b>{Device!.Name}</b> has been aborted. Please try again."));
                 break;
             case XdOnePlusComms.Enums.ComplianceCheckResult.AbortedByDevice:
-                // Timeout uses the same title and text as Aborted.
+                // AbortedByDevice uses the same title and text as AbortedByUser.
                 await appNotificationService!.AddAsync(new AppNotification(Device!.Serial, NotificationType.Error, "Compliance Check Aborted", $"The compliance check for <b>{Device!.Name}</b> has been aborted. Please try again."));
                 break;
             case XdOnePlusComms.Enums.ComplianceCheckResult.InvalidSessionToken:
@@ -341,7 +341,7 @@ public class ComplianceCheckRunner : ComponentBase, IDisposable
                 break;
         }
 
-        // The message is published for every result, including None and InProgress, after any
+        // The message is published for every result, including NotRunning and InProgress, after any
         // notification has been added.
         messageHub!.Publish(new Message(MessageType.ComplianceCheck));
     }

@@ -9,7 +9,7 @@ namespace BreatheLite.Razor.Components;
 public partial class DataAnalysis : ComponentBase
 {
     /// <summary>
-    /// The five child-component fields below are filled by reference capture when the tree renders,
+    /// The seven child-component fields below are filled by reference capture when the tree renders,
     /// so they stay null until the first render has completed.
     /// </summary>
     private DataAnalysisOptions? dataAnalysisOptions;

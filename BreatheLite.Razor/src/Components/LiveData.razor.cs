@@ -408,7 +408,7 @@ namespace BreatheLite.Razor.Components
                         stelReading = $"{liveService.LatestReading.Pm10Stel:0.0000} {units.GetDisplayName()}";
                         twaReading = $"{liveService.LatestReading.Pm10Twa:0.0000} {units.GetDisplayName()}";
                         break;
-                    // For the all setting, the three readings keep whatever text they last had.
+                    // For TSP, the three readings keep whatever text they last had.
                     case PmSizes.TSP:
                         break;
                     default:

@@ -158,8 +158,6 @@ namespace BreatheLite.Razor.Dialogs
                         __builder3.OpenComponent<FluentSelect<PmSizes>>(48);
                         __builder3.AddComponentParameter(49, "Width", "100%");
                         __builder3.AddComponentParameter(50, "Label", "Alarm PM Size");
-                        // pmSizes has PmSize0_1 removed in OnInitializedAsync, so that size cannot
-                        // be picked here.
                         __builder3.AddComponentParameter(51, "Items", RuntimeHelpers.TypeCheck<IEnumerable<PmSizes>>(pmSizes));
                         __builder3.AddComponentParameter(52, "Id", "pmSizesListBox");
                         __builder3.AddComponentParameter(53, "OptionText", (Func<PmSizes, string>)((PmSizes p) => p.GetDisplayName()));
@@ -282,7 +280,7 @@ namespace BreatheLite.Razor.Dialogs
                         __builder3.AddComponentParameter(135, "ValueChanged", EventCallback.Factory.Create(this, RuntimeHelpers.CreateInferredEventCallback(this, (ushort __value) => deviceSettingsTemplate.LogRate = __value, deviceSettingsTemplate.LogRate)));
                         __builder3.AddComponentParameter(136, "ValueExpression", (Expression<Func<ushort>>)(() => deviceSettingsTemplate.LogRate));
                         __builder3.CloseComponent();
-                        // Shown only when the template's Model is Alarm. Nothing in this dialog
+                        // Shown only when the template's Model is XdOnePlus. Nothing in this dialog
                         // sets Model, so this field's visibility follows the stored template.
                         if (deviceSettingsTemplate.Model == XdOneModels.XdOnePlus)
                         {
@@ -358,11 +356,11 @@ namespace BreatheLite.Razor.Dialogs
         {
             try
             {
-                // The list is built from every OperatingMode member, then BG_SCAN is removed so it
+                // The list is built from every OperatingMode member, then Live is removed so it
                 // cannot be chosen as a default.
                 operatingModes = Enum.GetValues(typeof(OperatingMode)).Cast<OperatingMode>().ToList();
                 
-                // Remove BG Scan mode
+                // Remove Live mode
                 operatingModes.Remove(OperatingMode.Live);
             }
             catch (Exception ex)

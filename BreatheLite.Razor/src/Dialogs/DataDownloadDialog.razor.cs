@@ -397,10 +397,10 @@ public class DataDownloadDialog : ComponentBase, IDialogContentComponent<XdOneDe
                             }
                             ));
                         childBuilder2.CloseComponent();
-                        // Shift summary rows are rendered for every model except Standard. The
-                        // footer and the download itself test for Model1 instead, so a model that
-                        // is neither Standard nor Model1 shows shift summary rows, but no shift
-                        // summary download runs for it.
+                        // Shift summary rows are rendered for every model except XdOne. The
+                        // footer and the download itself test for XdOnePlus instead, so a model
+                        // that is neither XdOne nor XdOnePlus shows shift summary rows, but no
+                        // shift summary download runs for it.
                         if (Content is not null && Content.Model != XdOneModels.XdOne)
                         {
                             childBuilder2.OpenComponent<FluentGridItem>(170);
@@ -488,7 +488,7 @@ public class DataDownloadDialog : ComponentBase, IDialogContentComponent<XdOneDe
         builder.AddAttribute(209, "ChildContent",
             (Microsoft.AspNetCore.Components.RenderFragment)((childBuilder) =>
             {
-                // On Model1 the footer reads Cancel while any of the four statuses is still Idle.
+                // On XdOnePlus the footer reads Cancel while any of the four statuses is still Idle.
                 // Otherwise only the first three statuses count, because shift summaries are never
                 // downloaded there and their status stays Idle.
                 if (Content is not null && Content.Model is XdOneModels.XdOnePlus)
@@ -627,7 +627,7 @@ public class DataDownloadDialog : ComponentBase, IDialogContentComponent<XdOneDe
             // if plus model, else standard
             if (Content.Model is XdOneModels.XdOnePlus)
             {
-                // On any model other than Model1, shiftSummariesResult keeps its default value of
+                // On any model other than XdOnePlus, shiftSummariesResult keeps its default value of
                 // (true, 0), so the missing category never turns the overall result into an error.
                 shiftSummariesResult = await DownloadShiftSummariesAsync(Content);
                 message.AppendLine($"Shift Summaries: {shiftSummariesResult.Count}");

@@ -567,7 +567,7 @@ public class SettingsDialog : ComponentBase, IDialogContentComponent<XdOneDevice
             // Get the list of all modes
             operatingModes = Enum.GetValues(typeof(OperatingMode)).Cast<OperatingMode>().ToList();
             
-            // Remove the guarding mode
+            // Remove Live mode
             operatingModes.Remove(OperatingMode.Live);
         }
         catch (Exception e)

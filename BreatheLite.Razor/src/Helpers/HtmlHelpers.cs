@@ -60,7 +60,7 @@ public static class HtmlHelpers
 		};
 
 	/// <summary>
-	/// Matches on display text, so renaming the Advisory display name turns these badges red.
+	/// Matches on display text, so renaming the STEL display name turns these badges red.
 	/// </summary>
 	private static string GetAlarmResultColour(string result)
 		=> result == AlarmTypes.STEL.GetDisplayName()

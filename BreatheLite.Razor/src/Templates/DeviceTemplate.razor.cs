@@ -629,7 +629,7 @@ public partial class DeviceTemplate
 
             // Device memory is cleared only when every download and store succeeded, so a failed
             // type is retried on a later tick rather than lost. Shift summaries apply only to the
-            // XdPlusS1 model and otherwise count as successful.
+            // XdOnePlus model and otherwise count as successful.
             if (telemetryResult && alarmsResult && eventsResult && shiftSummariesResult)
             {
                 await Device.ClearMemoryAsync(MemoryType.All);
