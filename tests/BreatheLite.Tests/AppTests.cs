@@ -166,6 +166,25 @@ public class AppTests : IDisposable
         Assert.Equal("XD00099", Assert.Single(check.TelemetryRecords).SerialNo);
     }
 
+    [Fact]
+    public async Task A_device_found_while_the_start_resets_connections_stays_connected()
+    {
+        await using var provider = Provider();
+        using (var context = provider.GetRequiredService<IDbContextFactory<SqliteDbContext>>().CreateDbContext())
+        {
+            context.Devices.Add(new XdOneDevice("XD00098", "Bay", XdOneModels.XdOne));
+            await context.SaveChangesAsync();
+        }
+
+        var deviceService = provider.GetRequiredService<IDeviceService>(); // starts marking every stored device disconnected
+        await deviceService.UpdateAsync([new DeviceDiscoveryInfo(new("XD00098", XdOneModels.XdOne, "/dev/cu.usbmodemXD98", false), "Bay", "1.0.0", DateTime.Now, 80)]);
+        await Task.Delay(1000); // the reset's last save
+        provider.GetRequiredService<IAutomaticDeviceDiscoveryService>().Stop();
+
+        Assert.True(deviceService.DeviceCache.Single(d => d.Serial == "XD00098").Connected);
+        Assert.True((await deviceService.GetAllAsync()).Single(d => d.Serial == "XD00098").Connected);
+    }
+
     // The providers MainLayout renders beside the page; returns the dialog provider.
     internal static IRenderedComponent<FluentDialogProvider> Providers(BunitContext bunit)
     {

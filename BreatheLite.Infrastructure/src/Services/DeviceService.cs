@@ -26,6 +26,9 @@ namespace BreatheLite.Infrastructure.Services
         private readonly IFirmwareUpdateService _firmwareUpdateService;
         private readonly IServiceProvider _serviceProvider;
         private readonly Guid _messageHubDeviceDiscoverSubscription;
+        // Discovery events, hub messages and the reset of connections change the cache and the
+        // stored devices one at a time.
+        private readonly SemaphoreSlim _deviceCacheLock = new(1, 1);
 
         #region Public Properties
 
@@ -146,8 +149,8 @@ namespace BreatheLite.Infrastructure.Services
         {
             try
             {
-                // The existence check and the insert use separate contexts, so two concurrent
-                // saves of the same serial can both pass the check.
+                // The existence check and the insert use separate contexts; UpdateAsync calls this
+                // under the cache lock, so the same serial is not saved twice from there.
                 if (await CheckIfDeviceAlreadyExistsAsync(device.Serial))
                 {
                     // Device already exists, do not save
@@ -213,6 +216,7 @@ namespace BreatheLite.Infrastructure.Services
         /// <returns>true if the update operation completes successfully; otherwise, an exception is thrown.</returns>
         public async Task<bool> UpdateAsync(IReadOnlyList<DeviceDiscoveryInfo> devices, bool connected = true)
         {
+            await _deviceCacheLock.WaitAsync();
             try
             {
                 // A null or empty list skips the database work but still re-sorts and publishes.
@@ -288,6 +292,10 @@ namespace BreatheLite.Infrastructure.Services
                 _logger.LogError(ex, $"{nameof(DeviceService)}.{nameof(UpdateAsync)}");
                 throw;
             }
+            finally
+            {
+                _deviceCacheLock.Release();
+            }
         }
 
         #region Private Methods
@@ -295,14 +303,22 @@ namespace BreatheLite.Infrastructure.Services
         private async Task ResetAllConnectionsAsync()
         {
             // Loads every device, archived ones included, so all stored monitors start marked as
-            // disconnected.
-            await UpdateDeviceCacheAsync();
-            foreach (var device in DeviceCache)
+            // disconnected. A device detected meanwhile is taken in after the reset.
+            await _deviceCacheLock.WaitAsync();
+            try
             {
-                device.Connected = false;
-                // Each device is written back one by one; archived stays false here, so the
-                // cache's Archived flag is left untouched.
-                await UpdateAsync(device);
+                await UpdateDeviceCacheAsync();
+                foreach (var device in DeviceCache)
+                {
+                    device.Connected = false;
+                    // Each device is written back one by one; archived stays false here, so the
+                    // cache's Archived flag is left untouched.
+                    await UpdateAsync(device);
+                }
+            }
+            finally
+            {
+                _deviceCacheLock.Release();
             }
             // The cards refresh on this message, as on the other changes to the list.
             _messageHub.Publish(new Message(Core.Enums.MessageType.ConnectedDevicesChanged));
