@@ -393,10 +393,11 @@ public class XdOneDevice : IDeviceSettings
         {
             byte batteryLevel = await comms.GetBatteryLevelAsync();
             string firmwareVersion = await comms.GetFirmwareVersionAsync();
-            XdOnePlusAlarmsCount alarms = await comms.GetAlarmCountAsync();
-            XdOnePlusEventsCount events = await comms.GetEventsCountAsync();
-            XdOnePlusEventsCount telemetry = await comms.GetTelemetryCountAsync();
-            XdOnePlusEventsCount shiftSummaries = await comms.GetShiftSummaryCountAsync(Model);
+            // A count the device did not answer shows as zero.
+            XdOnePlusAlarmsCount alarms = await comms.GetAlarmCountAsync() ?? new(0, 0, 0, 0);
+            XdOnePlusEventsCount events = await comms.GetEventsCountAsync() ?? new(0, 0);
+            XdOnePlusEventsCount telemetry = await comms.GetTelemetryCountAsync() ?? new(0, 0);
+            XdOnePlusEventsCount shiftSummaries = await comms.GetShiftSummaryCountAsync(Model) ?? new(0, 0);
 
             var deviceStats = new DeviceStats(batteryLevel, firmwareVersion,
                                               alarms.NewTwa, alarms.TotalTwa,

@@ -28,11 +28,11 @@ public interface IXdOnePlusComms
 
     Task<byte> GetBatteryLevelAsync();
 
-    Task<XdOnePlusAlarmsCount> GetAlarmCountAsync();
+    Task<XdOnePlusAlarmsCount?> GetAlarmCountAsync();
 
-    Task<XdOnePlusEventsCount> GetEventsCountAsync();
+    Task<XdOnePlusEventsCount?> GetEventsCountAsync();
     
-    Task<XdOnePlusEventsCount> GetTelemetryCountAsync();
+    Task<XdOnePlusEventsCount?> GetTelemetryCountAsync();
     
     Task<string> GetFirmwareVersionAsync();
     
@@ -104,7 +104,7 @@ public interface IXdOnePlusComms
 
     Task<(Status, List<XdOnePlusShiftSummary>)> GetShiftSummariesAsync(XdOneModels model, CancellationToken cancellationToken);
     
-    Task<XdOnePlusEventsCount> GetShiftSummaryCountAsync(XdOneModels model);
+    Task<XdOnePlusEventsCount?> GetShiftSummaryCountAsync(XdOneModels model);
     
     Task<ushort> GetMinimumShiftTimeAsync(XdOneModels model);
     

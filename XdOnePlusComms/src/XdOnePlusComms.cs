@@ -301,13 +301,13 @@ public sealed partial class XdOnePlusComms : IXdOnePlusComms
     /// Retrieves the current alarm count. See data type description for more info.
     /// </summary>
     /// <returns></returns>
-    public async Task<XdOnePlusAlarmsCount> GetAlarmCountAsync()
+    public async Task<XdOnePlusAlarmsCount?> GetAlarmCountAsync()
     {
         try
         {
-            // If the device does not reply, all four counts stay zero, so callers treat the result
-            // as having nothing new.
-            XdOnePlusAlarmsCount count = new(0, 0, 0, 0);
+            // If the device does not reply, there is no count (null), which the downloads report as
+            // Error.
+            XdOnePlusAlarmsCount? count = null;
             List<byte> command = _xdOnePlusCommandService.GetAlarmCount();
 
             if (await SendAsync(command, GetTimeout))
@@ -329,11 +329,11 @@ public sealed partial class XdOnePlusComms : IXdOnePlusComms
     /// Retrieves the current event count. See data type description for more info.
     /// </summary>
     /// <returns></returns>
-    public async Task<XdOnePlusEventsCount> GetEventsCountAsync()
+    public async Task<XdOnePlusEventsCount?> GetEventsCountAsync()
     {
         try
         {
-            XdOnePlusEventsCount count = new(0, 0);
+            XdOnePlusEventsCount? count = null;
             List<byte> command = _xdOnePlusCommandService.GetEventCount();
             if (await SendAsync(command, GetTimeout))
             {
@@ -350,11 +350,11 @@ public sealed partial class XdOnePlusComms : IXdOnePlusComms
         }
     }
 
-    public async Task<XdOnePlusEventsCount> GetTelemetryCountAsync()
+    public async Task<XdOnePlusEventsCount?> GetTelemetryCountAsync()
     {
         try
         {
-            XdOnePlusEventsCount count = new(0, 0);
+            XdOnePlusEventsCount? count = null;
             List<byte> command = _xdOnePlusCommandService.GetTelemetryCount();
             
             if (await SendAsync(command, GetTimeout))
@@ -469,17 +469,15 @@ public sealed partial class XdOnePlusComms : IXdOnePlusComms
     }
 
     /// <summary>
-    /// Decides the download from the telemetry count. A count at or above MaxDownloadValue returns
-    /// Error, and zero returns NoMoreData. With no reply the count is zero, so a missing reply also
-    /// returns NoMoreData rather than Error. Exceptions are logged and turned into Error.
+    /// Decides the download from the telemetry count. No count (the device did not reply) or a count
+    /// at or above MaxDownloadValue returns Error, and zero returns NoMoreData. Exceptions are logged
+    /// and turned into Error.
     /// </summary>
     public async Task<(Status, List<XdOnePlusTelemetry>)> GetTelemetryAsync(XdOneModels model, CancellationToken cancellationToken)
     {
         try
         {
-            XdOnePlusEventsCount eventsCount = await GetTelemetryCountAsync();
-            // New is compared with null, but a uint is never null, so the first branch only fires
-            // when eventsCount itself is null.
+            XdOnePlusEventsCount? eventsCount = await GetTelemetryCountAsync();
             return eventsCount?.New == null 
                 ? (Status.Error, []) 
                 : eventsCount.New >= MaxDownloadValue 
@@ -499,7 +497,7 @@ public sealed partial class XdOnePlusComms : IXdOnePlusComms
     {
         try
         {
-            XdOnePlusEventsCount eventsCount = await GetEventsCountAsync();
+            XdOnePlusEventsCount? eventsCount = await GetEventsCountAsync();
             return eventsCount?.New == null 
                 ? (Status.Error, []) 
                 : eventsCount.New >= MaxDownloadValue 
@@ -523,7 +521,7 @@ public sealed partial class XdOnePlusComms : IXdOnePlusComms
     {
         try
         {
-            XdOnePlusAlarmsCount alarmsCount = await GetAlarmCountAsync();
+            XdOnePlusAlarmsCount? alarmsCount = await GetAlarmCountAsync();
             return alarmsCount?.NewTwa == null 
                 ? (Status.Error, []) 
                 : alarmsCount.NewTwa >= MaxDownloadValue 
@@ -546,7 +544,7 @@ public sealed partial class XdOnePlusComms : IXdOnePlusComms
     {
         try
         {
-            XdOnePlusAlarmsCount alarmsCount = await GetAlarmCountAsync();
+            XdOnePlusAlarmsCount? alarmsCount = await GetAlarmCountAsync();
             return alarmsCount?.NewStel == null 
                 ? (Status.Error, []) 
                 : alarmsCount.NewStel >= MaxDownloadValue 
@@ -925,7 +923,7 @@ public sealed partial class XdOnePlusComms : IXdOnePlusComms
     {
         try
         {
-            XdOnePlusEventsCount summaryCount = await GetShiftSummaryCountAsync(model);
+            XdOnePlusEventsCount? summaryCount = await GetShiftSummaryCountAsync(model);
     
             return summaryCount?.New == null 
                 ? (Status.Error, []) 
@@ -942,7 +940,7 @@ public sealed partial class XdOnePlusComms : IXdOnePlusComms
         }
     }
 
-    public async Task<XdOnePlusEventsCount> GetShiftSummaryCountAsync(XdOneModels model)
+    public async Task<XdOnePlusEventsCount?> GetShiftSummaryCountAsync(XdOneModels model)
     {
         try
         {
@@ -953,7 +951,7 @@ public sealed partial class XdOnePlusComms : IXdOnePlusComms
                 return new XdOnePlusEventsCount(0, 0);
             }
 
-            XdOnePlusEventsCount summaryCount = new(0, 0);
+            XdOnePlusEventsCount? summaryCount = null;
             List<byte> command = _xdOnePlusCommandService.GetShiftSummaryCount();
             if (await SendAsync(command, GetTimeout))
             {

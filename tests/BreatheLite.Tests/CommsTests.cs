@@ -17,7 +17,7 @@ public class CommsTests
     }
 
     // The serial link as XdOnePlusComms sees it: each request is answered with the next payload queued for its command.
-    private sealed class Link : IComms
+    internal sealed class Link : IComms
     {
         public readonly Dictionary<byte, Queue<byte[]>> Replies = [];
         public readonly List<byte> Commands = [];
@@ -84,6 +84,9 @@ public class CommsTests
         Assert.Equal((-1.5f, 53.25f), (t.Longitude, t.Latitude));
         // The no-data reply to the second request ends the download before the third.
         Assert.Equal(2, link.Commands.Count(c => c == (byte)Command.GetNewTelemetry));
+        // A count request the device leaves unanswered ends the download as an error.
+        var (unanswered, _) = Create();
+        Assert.Equal(Status.Error, (await unanswered.GetTelemetryAsync(XdOneModels.XdOnePlus, CancellationToken.None)).Item1);
     }
 
     [Fact]
