@@ -81,6 +81,21 @@ public class LiveComplianceTests : DevicePairTests
     }
 
     [Fact]
+    public async Task Compliance_check_whose_result_reply_cant_be_read_goes_back_to_the_start_view()
+    {
+        var link = new CommsTests.Link();
+        link.Replies[(byte)Command.SetComplianceCheckMode] = new([[(byte)CommsStatus.Ack]]);
+        link.Replies[(byte)Command.GetComplianceCheckResult] = new([[(byte)ComplianceCheckResult.Pass, 0, 0]]); // neither model's length
+        var device = new XdOneDevice("XD00097", "Odd reply", XdOneModels.XdOne) { ComPort = link.PortName, Connected = true };
+        device.InitializeComms(new ServiceCollection().AddLogging().AddXdOnePlusComms().AddSingleton<IComms>(link).BuildServiceProvider());
+        var runner = _bunit.Render<ComplianceCheckRunner>(p => p.Add(r => r.Device, device));
+
+        await runner.InvokeAsync(runner.Instance.Start);
+
+        Assert.Contains("Start Compliance Check", runner.Markup);
+    }
+
+    [Fact]
     public async Task Compliance_check_cancelled_aborts_on_the_device_and_a_later_start_runs()
     {
         var device = (await PairDevicesAsync()).First(d => d.Model == XdOneModels.XdOne);

@@ -280,8 +280,9 @@ public class ComplianceCheckRunner : ComponentBase, IDisposable
             }
             else
             {
-                // A null result skips saving and notifying; the field is then null, and rendering
-                // reads ComplianceCheck.Result.
+                // A null result (a reply the device check can't read) skips saving and notifying;
+                // the view goes back to NotRunning, so the check can be started again.
+                ComplianceCheck = new();
                 return false; // Compliance check failed
             }
         }
@@ -359,9 +360,9 @@ public class ComplianceCheckRunner : ComponentBase, IDisposable
         }
         catch (Exception ex)
         {
+            // Nothing awaits this async void handler, so the error ends here.
             logger!.LogError(ex, null);
             toastService!.ShowError(ex.Message);
-            throw;
         }
     }
 
