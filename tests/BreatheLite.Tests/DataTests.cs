@@ -8,6 +8,7 @@ using Bunit;
 using Easy.MessageHub;
 using ClosedXML.Excel;
 using Jalmebex.Particulates.Enums;
+using Microsoft.Data.Sqlite;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.FluentUI.AspNetCore.Components;
@@ -180,8 +181,9 @@ public class DataAnalysisTests : IDisposable
         var menus = bunit.Render<FluentMenuProvider>(); // as MainLayout holds it: the Actions menu shows there
         var screen = bunit.Render<DataAnalysis>();
 
-        // Two devices are found and their data downloaded; the download dialog then publishes DataReceived.
-        context.Devices.AddRange(new XdOneDevice("DA00001", "Alpha", XdOneModels.XdOnePlus), new XdOneDevice("DA00002", "Beta", XdOneModels.XdOne));
+        // Three devices are found and two have their data downloaded; the download dialog then publishes DataReceived.
+        context.Devices.AddRange(new XdOneDevice("DA00001", "Alpha", XdOneModels.XdOnePlus), new XdOneDevice("DA00002", "Beta", XdOneModels.XdOne),
+            new XdOneDevice("DA00003", "Gamma", XdOneModels.XdOne)); // Gamma has no records
         await context.SaveChangesAsync();
         foreach (var serial in new[] { "DA00001", "DA00002" })
         {
@@ -225,6 +227,12 @@ public class DataAnalysisTests : IDisposable
         Assert.Contains(tabs, t => t.StartsWith("Alarms") && t.EndsWith("2"));
         Assert.Contains(tabs, t => t.StartsWith("Events") && t.EndsWith("1"));
         Assert.Contains(tabs, t => t.StartsWith("Shift Summaries") && t.EndsWith("1"));
+        // Switched to a device with no records, the day picked before can no longer be picked.
+        var select = screen.FindComponent<FluentSelect<XdOneDevice>>().Instance;
+        var gamma = select.Items!.Single(d => d.Serial == "DA00003");
+        await screen.InvokeAsync(() => select.SelectedOptionChanged.InvokeAsync(gamma));
+        await screen.InvokeAsync(() => select.ValueChanged.InvokeAsync(gamma.Name));
+        Assert.True(screen.FindComponent<FluentDatePicker>().Instance.DisabledDateFunc!(DataSeed.Noon.ToLocalTime().Date));
 
         // Advanced mode, once saved, shows the device search and a date range; a range of one day takes the whole day.
         var beta = (await bunit.Services.GetRequiredService<IDeviceService>().GetAllAsync(true)).Single(d => d.Serial == "DA00002");
@@ -240,5 +248,10 @@ public class DataAnalysisTests : IDisposable
         await menus.FindAll("fluent-menu-item").Single(m => m.TextContent.Contains("View Chart")).ClickAsync(new());
         screen.WaitForAssertion(() => Assert.Contains("Beta", screen.FindComponent<DeviceAlarms>().Markup));
         Assert.Equal(2, screen.FindComponent<DeviceAlarms>().Instance.AlarmCount);
+
+        // New data while the database can't be read is shown as an error; the app goes on.
+        SqliteConnection.ClearAllPools();
+        File.Delete(_database);
+        bunit.Services.GetRequiredService<IMessageHub>().Publish(new Message(MessageType.DataReceived));
     }
 }

@@ -190,9 +190,8 @@ namespace BreatheLite.Razor.Components
 
             if (devices is not null && devices.Count > 0)
             {
-                // The first device is preselected so the single-device select has a value. Its
-                // dates are not loaded here, so every day stays disabled until the device changes
-                // or telemetry arrives.
+                // The first device is preselected so the single-device select has a value. The
+                // select reports it through ValueChanged when it first renders, which loads its dates.
                 selectedDevice = devices[0];
             }
 
@@ -289,9 +288,13 @@ namespace BreatheLite.Razor.Components
             if (deviceDates is not null && deviceDates.Count > 0)
             {
                 // Only the local calendar day of each record is kept, with duplicates removed, so
-                // DisabledDate can compare against date.Date. When the service returns null or no
-                // records, the previous list is left as it was rather than cleared.
+                // DisabledDate can compare against date.Date.
                 availableDates = deviceDates.Select(p => p.LocalDate.Date).Distinct().ToList();
+            }
+            else
+            {
+                // A device with no records has no day to pick.
+                availableDates = [];
             }
         }
 
@@ -306,19 +309,28 @@ namespace BreatheLite.Razor.Components
         {
             // New data updates the device list and the days that can be picked; saved app settings
             // re-render the options in the analysis mode they hold.
-            if (message.MessageType == MessageType.RefreshSettings)
+            try
             {
-                await InvokeAsync(StateHasChanged);
+                if (message.MessageType == MessageType.RefreshSettings)
+                {
+                    await InvokeAsync(StateHasChanged);
+                }
+                else if (message.MessageType == MessageType.DataReceived)
+                {
+                    await GetDevicesAsync();
+                    // A list that was empty at start gets its first device selected, as at start.
+                    selectedDevice ??= devices?.FirstOrDefault();
+                    await GetDeviceDatesAsync();
+                    // Hub messages may arrive outside the renderer's context, so the re-render is
+                    // dispatched through InvokeAsync.
+                    await InvokeAsync(StateHasChanged);
+                }
             }
-            else if (message.MessageType == MessageType.DataReceived)
+            catch (Exception ex)
             {
-                await GetDevicesAsync();
-                // A list that was empty at start gets its first device selected, as at start.
-                selectedDevice ??= devices?.FirstOrDefault();
-                await GetDeviceDatesAsync();
-                // Hub messages may arrive outside the renderer's context, so the re-render is
-                // dispatched through InvokeAsync.
-                await InvokeAsync(StateHasChanged);
+                // The hub's handler is async void: an error that left here would end the app.
+                logger.LogError(ex, "DataAnalysis.HandleMessage");
+                toastService.ShowError("An error has occurred: " + ex.Message);
             }
         }
 
