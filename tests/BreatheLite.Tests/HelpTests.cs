@@ -35,6 +35,10 @@ public class HelpTests
             Assert.Equal(type, Shown(help));
             Assert.NotEmpty(help.FindComponent<DynamicComponent>().Markup.Trim());
         }
+
+        // Data Analysis explains each chart option under its own name.
+        await help.InvokeAsync(() => help.Instance.SelectHelpTopicAsync("dataAnalysis"));
+        Assert.All(new[] { "TWA", "Measured Average", "Monitoring Period Average" }, option => Assert.Contains(help.FindAll("li"), li => li.TextContent.StartsWith($"{option} The {option} is")));
     }
 
     [Fact]
